@@ -88,6 +88,8 @@ namespace Brabefen.Data
         /// <summary>Located item should match the specified value based on regular expression.</summary>
         RegularExpression,
         /// <summary>Located item should end with the filter value.</summary>
-        EndsWith
+        EndsWith,
+        /// <summary>Located item must not match filter value.</summary>
+        NotEquals
     }
 }
