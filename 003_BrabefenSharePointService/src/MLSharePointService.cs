@@ -1010,9 +1010,7 @@ namespace Brabefen.SharePoint.Service
     {
       try
       {
-        System.Diagnostics.EventLog eventLog = new System.Diagnostics.EventLog();
-        eventLog.Source = "Brabefen SharePoint Extensions";
-        eventLog.WriteEntry(sMessage, type);
+        Console.WriteLine("Brabefen SharePoint Extensions " + type + ": " + sMessage);
       }
       catch
       { }
@@ -1027,14 +1025,14 @@ namespace Brabefen.SharePoint.Service
           try
           {
             s_bFullLoggingChecked = true;
-            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Brabefen\\Service");
+            System.Collections.Specialized.NameValueCollection key = System.Configuration.ConfigurationManager.AppSettings;
             if (key == null)
             {
               s_bFullLogging = false;
             }
             else
             {
-              object value = key.GetValue("FullLogging");
+              object value = key["FullLogging"];
               if (value == null)
               {
                 s_bFullLogging = false;
@@ -3188,9 +3186,9 @@ namespace Brabefen.SharePoint.Service
               alert.AlertTime = DateTime.Parse(alertNode.Attributes["AlertTime"].Value);
             }
 
-            if (alertNode.OuterXml.Contains("MatchID="))
+            if (alertNode.OuterXml.Contains("MatchId="))
             {
-              alert.MatchId = new Guid(alertNode.Attributes["MatchID"].Value);
+              alert.MatchId = new Guid(alertNode.Attributes["MatchId"].Value);
             }
 
             alert.DynamicRecipient = alertNode.Attributes["DynamicRecipient"].Value;
