@@ -30,7 +30,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>A folder of a generic list.</summary>
-	public class SPFolder : SPList, IFolder
+	public partial class SPFolder : SPList, IFolder
 	{
 		internal SPFolder( SPList parent, XmlNode row ) : base( parent, row )
 		{
@@ -63,7 +63,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>A folder of a document library.</summary>
-	public class SPLibraryFolder : SPLibrary, IFolder
+	public partial class SPLibraryFolder : SPLibrary, IFolder
 	{
 		internal SPLibraryFolder( SPList parent, XmlNode row ) : base( parent, row )
 		{
@@ -96,7 +96,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>The folders directly in a list or folder, by name.</summary>
-	public class SPFolderCollection : IEnumerable
+	public partial class SPFolderCollection : IEnumerable
 	{
 		private List<IFolder> m_folders;
 

@@ -6,7 +6,7 @@ namespace Brabefen.SharePoint
 	/// <summary>
 	/// A snapshot of a list's settings, as GetList gives them.
 	/// </summary>
-	public class ListProperties
+	public partial class ListProperties
 	{
 		internal ListProperties( SPList list )
 		{

@@ -8,7 +8,7 @@ namespace Brabefen.SharePoint
 	/// A field definition: the &lt;Field …/&gt; element of a list schema, read and changed through its
 	/// attributes.
 	/// </summary>
-	public class SPField
+	public partial class SPField
 	{
 		private XmlElement m_xml;
 

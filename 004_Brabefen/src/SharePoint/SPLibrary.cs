@@ -5,7 +5,7 @@ namespace Brabefen.SharePoint
 	/// <summary>
 	/// A document library: a list whose items are files.
 	/// </summary>
-	public class SPLibrary : SPList
+	public partial class SPLibrary : SPList
 	{
 		internal SPLibrary( SPWeb web, XmlNode xmlList ) : base( web, xmlList )
 		{

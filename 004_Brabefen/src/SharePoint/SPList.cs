@@ -12,10 +12,10 @@ namespace Brabefen.SharePoint
 	/// through Lists.asmx and Views.asmx of the parent web: the schema (GetList), the items and
 	/// folders of this folder (GetListItems), the views and the content types.
 	/// </summary>
-	public class SPList : SPNode
+	public partial class SPList : SPNode
 	{
 		/// <summary>Server templates of blogs, compared with ServerTemplate.</summary>
-		public static class STemplate
+		public static partial class STemplate
 		{
 			public static readonly ServerTemplate BlogPosts = Brabefen.SharePoint.ServerTemplate.BlogPosts;
 			public static readonly ServerTemplate BlogCategories = Brabefen.SharePoint.ServerTemplate.BlogCategories;
@@ -306,7 +306,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>The lists of a web, by title or id.</summary>
-	public class SPListCollection : IEnumerable
+	public partial class SPListCollection : IEnumerable
 	{
 		private SPList[] m_lists;
 

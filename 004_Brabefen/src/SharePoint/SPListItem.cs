@@ -8,7 +8,7 @@ namespace Brabefen.SharePoint
 	/// <summary>
 	/// An item of a list, from its z:row of GetListItems: one value per field, by internal name.
 	/// </summary>
-	public class SPListItem
+	public partial class SPListItem
 	{
 		/// <summary>The forms an item's XML can take.</summary>
 		public enum XmlFormat

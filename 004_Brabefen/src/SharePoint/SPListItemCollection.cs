@@ -11,7 +11,7 @@ namespace Brabefen.SharePoint
 	/// The items of a list or folder that one query selected: the data source of the items grid, whose
 	/// columns are the list's fields. The grid's filters narrow the items read; the query is the base filter.
 	/// </summary>
-	public class SPListItemCollection : IList, ITypedList, IFilterableList
+	public partial class SPListItemCollection : IList, ITypedList, IFilterableList
 	{
 		private const string RecursiveMark = "<Rec>";
 

@@ -10,7 +10,7 @@ namespace Brabefen.SharePoint
 	/// list's path below its web. Node finds the live node again among the connected sites (a site
 	/// not connected yet is connected with the current account).
 	/// </summary>
-	public class SPLocation
+	public partial class SPLocation
 	{
 		private static readonly List<SPSite> s_roots = new List<SPSite>();
 

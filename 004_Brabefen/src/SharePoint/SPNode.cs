@@ -7,7 +7,7 @@ namespace Brabefen.SharePoint
 	/// A node of the tree read from a SharePoint server: a web, a list or a folder. Children are read
 	/// from the server on first use and again after FetchChildren().
 	/// </summary>
-	public abstract class SPNode : ILogRecord
+	public abstract partial class SPNode : ILogRecord
 	{
 		private SiteContext m_context;
 		private SPNode m_parent;

@@ -6,7 +6,7 @@ using System.Xml;
 namespace Brabefen.SharePoint
 {
 	/// <summary>A user or a group of a site.</summary>
-	public abstract class SPParty
+	public abstract partial class SPParty
 	{
 		protected SPParty( XmlNode xml )
 		{
@@ -26,7 +26,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>A user, from a &lt;User ID Name LoginName …/&gt; element of UserGroup.asmx.</summary>
-	public class SPUser : SPParty
+	public partial class SPUser : SPParty
 	{
 		internal SPUser( XmlNode xml ) : base( xml )
 		{
@@ -40,7 +40,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>A group of a site, from a &lt;Group ID Name …/&gt; element of UserGroup.asmx.</summary>
-	public class SPGroup : SPParty
+	public partial class SPGroup : SPParty
 	{
 		internal SPGroup( XmlNode xml ) : base( xml )
 		{
@@ -48,7 +48,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>The users of a web, by login.</summary>
-	public class SPUserCollection : IEnumerable
+	public partial class SPUserCollection : IEnumerable
 	{
 		private List<SPUser> m_users = new List<SPUser>();
 
@@ -79,7 +79,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>The groups of a web.</summary>
-	public class SPGroupCollection : IEnumerable
+	public partial class SPGroupCollection : IEnumerable
 	{
 		private List<SPGroup> m_groups = new List<SPGroup>();
 

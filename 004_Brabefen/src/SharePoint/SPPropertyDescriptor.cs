@@ -9,7 +9,7 @@ namespace Brabefen.SharePoint
 	/// mappings. The internal name lives in m_sfieldName, which callers may set by reflection; Name
 	/// follows it.
 	/// </summary>
-	public class SPPropertyDescriptor : PropertyDescriptor
+	public partial class SPPropertyDescriptor : PropertyDescriptor
 	{
 		private string m_sfieldName;
 		private SPField m_field;
@@ -118,7 +118,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>The fields of a list.</summary>
-	public class SPPropertyDescriptorCollection : PropertyDescriptorCollection
+	public partial class SPPropertyDescriptorCollection : PropertyDescriptorCollection
 	{
 		private SPList m_list;
 

@@ -9,7 +9,7 @@ namespace Brabefen.SharePoint
 	/// <summary>
 	/// One value of an item: the text the server sent for a field, given in the forms of SPValueType.
 	/// </summary>
-	public class SPPropertyValue
+	public partial class SPPropertyValue
 	{
 		private string m_sName;
 		private SPField m_field;
@@ -110,7 +110,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>The values of an item, by internal field name.</summary>
-	public class SPPropertyValueCollection : IEnumerable
+	public partial class SPPropertyValueCollection : IEnumerable
 	{
 		private List<SPPropertyValue> m_values;
 

@@ -10,7 +10,7 @@ namespace Brabefen.SharePoint
 	/// A connection to a server's root (its web application): the root site plus every site
 	/// collection of the server and the languages installed on it.
 	/// </summary>
-	public class SPServer : SPSite
+	public partial class SPServer : SPSite
 	{
 		private SPSiteCollection m_sites;
 		private SPLanguageCollection m_languages;
@@ -96,7 +96,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>The site collections of a server, by address.</summary>
-	public class SPSiteCollection : IEnumerable
+	public partial class SPSiteCollection : IEnumerable
 	{
 		private List<SPSite> m_sites;
 
@@ -126,7 +126,7 @@ namespace Brabefen.SharePoint
 namespace Brabefen.SharePoint
 {
 	/// <summary>A web application of a server: its address, name and managed paths ("sites").</summary>
-	public class SPWebApplication
+	public partial class SPWebApplication
 	{
 		internal SPWebApplication( string sUrl, string sName, List<string> paths )
 		{

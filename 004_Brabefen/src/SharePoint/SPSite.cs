@@ -7,7 +7,7 @@ namespace Brabefen.SharePoint
 	/// The top web of a site collection. It knows the server's version and whether the extensions
 	/// service runs on the server's machine.
 	/// </summary>
-	public class SPSite : SPWeb
+	public partial class SPSite : SPWeb
 	{
 		private string m_sSharePointVersion;
 		private bool m_bExtensionsChecked;

@@ -8,7 +8,7 @@ using Brabefen.SharePoint.BrabefenWebServiceWraps;
 namespace Brabefen.SharePoint
 {
 	/// <summary>A site template ("STS#0"), from a &lt;Template …/&gt; element of Sites.asmx GetSiteTemplates.</summary>
-	public class SPTemplate
+	public partial class SPTemplate
 	{
 		public SPTemplate( string sName )
 		{
@@ -54,7 +54,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>Site templates by name.</summary>
-	public class SPTemplateCollection : IEnumerable
+	public partial class SPTemplateCollection : IEnumerable
 	{
 		private SPTemplate[] m_templates;
 
@@ -79,7 +79,7 @@ namespace Brabefen.SharePoint
 	/// A list template, from a &lt;ListTemplate Name DisplayName Type BaseType Hidden/&gt; element (as
 	/// Webs.asmx GetListTemplates gives it and as ToXml writes it).
 	/// </summary>
-	public class SPListTemplate
+	public partial class SPListTemplate
 	{
 		public SPListTemplate( XmlNode xml )
 		{
@@ -127,7 +127,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>A language installed on the server, with its site templates.</summary>
-	public class SPLanguage
+	public partial class SPLanguage
 	{
 		private SiteContext m_context;
 		private SPTemplate[] m_templates;
@@ -161,7 +161,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>The languages of a server, by position or by LCID.</summary>
-	public class SPLanguageCollection : IEnumerable
+	public partial class SPLanguageCollection : IEnumerable
 	{
 		private List<SPLanguage> m_languages = new List<SPLanguage>();
 

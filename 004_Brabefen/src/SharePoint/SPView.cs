@@ -9,7 +9,7 @@ namespace Brabefen.SharePoint
 	/// <summary>
 	/// A view of a list, from its &lt;View&gt; element of GetViewCollection; its schema comes from GetView.
 	/// </summary>
-	public class SPView
+	public partial class SPView
 	{
 		private SPList m_list;
 		private XmlNode m_xml;
@@ -73,7 +73,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>The views of a list, by name.</summary>
-	public class SPViewCollection : IEnumerable
+	public partial class SPViewCollection : IEnumerable
 	{
 		private List<SPView> m_views = new List<SPView>();
 
@@ -112,7 +112,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>A content type of a list or web.</summary>
-	public class SPContentType
+	public partial class SPContentType
 	{
 		internal SPContentType( XmlNode xml )
 		{
@@ -126,7 +126,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>The content types of a list or web, by name.</summary>
-	public class SPContentTypeCollection : IEnumerable
+	public partial class SPContentTypeCollection : IEnumerable
 	{
 		private List<SPContentType> m_types = new List<SPContentType>();
 

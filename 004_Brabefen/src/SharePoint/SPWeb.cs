@@ -11,7 +11,7 @@ namespace Brabefen.SharePoint
 	/// A SharePoint web: its properties (Webs.asmx GetWeb), sub-webs, lists, templates, content types,
 	/// users and groups, each read on first use.
 	/// </summary>
-	public class SPWeb : SPNode
+	public partial class SPWeb : SPNode
 	{
 		private XmlNode m_xmlWeb;
 		private SPWebCollection m_subWebs;
@@ -241,7 +241,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>The sub-webs of a web, by URL name, title or address.</summary>
-	public class SPWebCollection : IEnumerable
+	public partial class SPWebCollection : IEnumerable
 	{
 		private List<SPWeb> m_webs;
 
@@ -278,7 +278,7 @@ namespace Brabefen.SharePoint
 	}
 
 	/// <summary>Descriptive data of a web.</summary>
-	public class SPWebMetaData
+	public partial class SPWebMetaData
 	{
 		internal SPWebMetaData( string sDescription )
 		{

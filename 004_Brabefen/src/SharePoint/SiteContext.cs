@@ -11,7 +11,7 @@ namespace Brabefen.SharePoint
 	/// what the last connection check found. Each web node has one; the webs below a connected site
 	/// get one of their own with the same credentials (see ForWeb).
 	/// </summary>
-	public class SiteContext
+	public partial class SiteContext
 	{
 		private const string ConnectFailureText = "Unable to connect to the remote server";
 

@@ -13,7 +13,7 @@ using Microsoft.SharePoint.StandIn;
 
 namespace SharePointServer
 {
-  internal class Operations
+  internal partial class Operations
   {
     internal static readonly XNamespace SharePointSoap = "http://schemas.microsoft.com/sharepoint/soap/";
     private static readonly XNamespace Directory = "http://schemas.microsoft.com/sharepoint/soap/directory/";
@@ -104,7 +104,9 @@ namespace SharePointServer
           Cookie = new Cookie("FedAuth", Convert.ToBase64String(Guid.NewGuid().ToByteArray()), "/");
           return new XElement(ns + "LoginResponse", new XElement(ns + "LoginResult", new XElement(ns + "CookieName", Cookie.Name), new XElement(ns + "ErrorCode", "NoError")));
         default:
-          throw new NotSupportedException("The SharePoint stand-in does not answer " + service + ".asmx " + operation);
+          if (!CallWrite(service, operation, call, ns, out result) && !CallSite(service, operation, call, ns, out result))
+            throw new NotSupportedException("The SharePoint stand-in does not answer " + service + ".asmx " + operation);
+          break;
       }
       return new XElement(ns + operation + "Response", new XElement(ns + operation + "Result", result));
     }
@@ -117,6 +119,9 @@ namespace SharePointServer
         string[] parts = Version.Split('.');
         return "<p>server version=\n<ul>\n<li>major ver=" + parts[0] + "\n<li>minor ver=" + parts[1] + "\n<li>phase ver=" + parts[2] + "\n<li>ver incr=" + parts[3] + "\n</ul>\n<p>source control=1\n";
       }
+      string answer = FrontPageWrite(method, form) ?? FrontPageSite(method, form);
+      if (answer != null)
+        return answer;
       return "<p>status=\n<ul>\n<li>status=589825\n<li>osstatus=0\n<li>msg=The method " + method + " is not answered by the SharePoint stand-in\n</ul>\n";
     }
 

@@ -6,7 +6,7 @@ namespace Brabefen.SharePoint.BrabefenWebServiceWraps
 	/// Authentication.asmx: forms-based login. The server answers with &lt;LoginResult&gt; (CookieName,
 	/// ErrorCode) and sets the cookie on the response.
 	/// </summary>
-	public class AuthenticationService : WebServiceWrap
+	public partial class AuthenticationService : WebServiceWrap
 	{
 		public AuthenticationService( SiteContext context ) : base( context, "Authentication.asmx", SoapNamespace )
 		{

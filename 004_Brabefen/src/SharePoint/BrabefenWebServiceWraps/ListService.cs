@@ -5,7 +5,7 @@ namespace Brabefen.SharePoint.BrabefenWebServiceWraps
 	/// <summary>
 	/// Lists.asmx of a web: lists, their schema, items and content types.
 	/// </summary>
-	public class ListService : WebServiceWrap
+	public partial class ListService : WebServiceWrap
 	{
 		public ListService( SiteContext context ) : base( context, "Lists.asmx", SoapNamespace )
 		{

@@ -6,7 +6,7 @@ namespace Brabefen.SharePoint.BrabefenWebServiceWraps
 	/// Sites.asmx, Admin.asmx and SiteData.asmx: the site templates of a language, the languages of
 	/// the server and its site collections.
 	/// </summary>
-	public class SitesService : WebServiceWrap
+	public partial class SitesService : WebServiceWrap
 	{
 		public SitesService( SiteContext context ) : base( context, "Sites.asmx", SoapNamespace )
 		{
@@ -19,7 +19,7 @@ namespace Brabefen.SharePoint.BrabefenWebServiceWraps
 		}
 	}
 
-	public class AdminService : WebServiceWrap
+	public partial class AdminService : WebServiceWrap
 	{
 		public const string AdminNamespace = "http://schemas.microsoft.com/sharepoint/soap/admin/";
 
@@ -34,7 +34,7 @@ namespace Brabefen.SharePoint.BrabefenWebServiceWraps
 		}
 	}
 
-	public class SiteDataService : WebServiceWrap
+	public partial class SiteDataService : WebServiceWrap
 	{
 		public SiteDataService( SiteContext context ) : base( context, "SiteData.asmx", SoapNamespace )
 		{

@@ -6,7 +6,7 @@ namespace Brabefen.SharePoint.BrabefenWebServiceWraps
 	/// UserGroup.asmx of a web: users and groups. Each answer is an element named after the operation
 	/// whose first child is &lt;Users&gt; or &lt;Groups&gt; (or &lt;User&gt; for the current user).
 	/// </summary>
-	public class UserGroupService : WebServiceWrap
+	public partial class UserGroupService : WebServiceWrap
 	{
 		public const string DirectoryNamespace = "http://schemas.microsoft.com/sharepoint/soap/directory/";
 

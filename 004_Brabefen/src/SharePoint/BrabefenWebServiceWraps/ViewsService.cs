@@ -5,7 +5,7 @@ namespace Brabefen.SharePoint.BrabefenWebServiceWraps
 	/// <summary>
 	/// Views.asmx of a web: the views of a list and their schema.
 	/// </summary>
-	public class ViewsService : WebServiceWrap
+	public partial class ViewsService : WebServiceWrap
 	{
 		public ViewsService( SiteContext context ) : base( context, "Views.asmx", SoapNamespace )
 		{

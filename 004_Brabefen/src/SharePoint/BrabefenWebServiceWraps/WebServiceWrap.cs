@@ -12,7 +12,7 @@ namespace Brabefen.SharePoint.BrabefenWebServiceWraps
 	/// (document/literal) with the credentials of a SiteContext. Each wrapper names its operations and
 	/// their parameters; this class writes the envelope, posts it and reads the answer or the fault.
 	/// </summary>
-	public abstract class WebServiceWrap
+	public abstract partial class WebServiceWrap
 	{
 		public const string SoapNamespace = "http://schemas.microsoft.com/sharepoint/soap/";
 		private const string EnvelopeNamespace = "http://schemas.xmlsoap.org/soap/envelope/";

@@ -5,7 +5,7 @@ namespace Brabefen.SharePoint.BrabefenWebServiceWraps
 	/// <summary>
 	/// Webs.asmx of a web: the web itself, its sub-webs, list templates and content types.
 	/// </summary>
-	public class WebsService : WebServiceWrap
+	public partial class WebsService : WebServiceWrap
 	{
 		public WebsService( SiteContext context ) : base( context, "Webs.asmx", SoapNamespace )
 		{

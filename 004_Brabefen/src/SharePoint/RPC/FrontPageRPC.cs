@@ -14,7 +14,7 @@ namespace Brabefen.SharePoint.RPC
 	/// nested &lt;ul&gt;&lt;li&gt; lists; it is given back as XML (html with p, ul and li elements) so that callers
 	/// can select e.g. /html/ul/li.
 	/// </summary>
-	internal static class FrontPageRPC
+	internal static partial class FrontPageRPC
 	{
 		internal const string ServerExtensionsVersion = "12.0.0.000";
 
