@@ -43,6 +43,26 @@ namespace Microsoft.SharePoint
       {
         throw new FileNotFoundException("The Web application at " + requestUrl + " could not be found.");
       }
+      if (UnderMissingSite(Doc, m_requestPath))
+      {
+        throw new FileNotFoundException("The site " + requestUrl + " could not be found in the Web application " + (string)Doc.Root.Attribute("WebApplication") + ".");
+      }
+    }
+
+    /// <summary>Whether path lies where a site collection of a wildcard managed path (such as /sites/name) would be, and site is not that one.</summary>
+    private static bool UnderMissingSite(XDocument site, string path)
+    {
+      XElement webApp = ContentStore.LoadFarm().Root.Elements("WebApplication").FirstOrDefault(w => (string)w.Attribute("Name") == (string)site.Root.Attribute("WebApplication"));
+      foreach (XElement prefix in webApp == null ? new XElement[0] : webApp.Elements("Prefix").Where(p => (string)p.Attribute("Type") == "WildcardInclusion"))
+      {
+        string root = "/" + ((string)prefix.Attribute("Name")).Trim('/') + "/";
+        if (path.Length > root.Length && path.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+        {
+          string sitePath = root + path.Substring(root.Length).Split('/')[0];
+          return !ContentStore.IsUnder((string)site.Root.Attribute("ServerRelativeUrl"), sitePath);
+        }
+      }
+      return false;
     }
 
     internal SPSite(XDocument doc)
@@ -200,9 +220,14 @@ namespace Microsoft.SharePoint
     {
       if (m_properties != null)
       {
+        // the bag's values as read from the store would undo a newer write through AllProperties: only its changes go over
         foreach (DictionaryEntry entry in m_properties)
         {
-          AllProperties[entry.Key] = entry.Value;
+          XElement stored = Node.Elements("Property").FirstOrDefault(p => string.Equals((string)p.Attribute("Key"), (string)entry.Key, StringComparison.OrdinalIgnoreCase));
+          if (stored == null || (string)stored.Attribute("Value") != (string)entry.Value)
+          {
+            AllProperties[entry.Key] = entry.Value;
+          }
         }
       }
       if (m_allProperties != null)
