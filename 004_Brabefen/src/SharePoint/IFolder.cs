@@ -27,6 +27,9 @@ namespace Brabefen.SharePoint
 		string ModerationStatus { get; }
 
 		string ModerationComment { get; }
+
+		/// <summary>Who made and last changed the folder, and when.</summary>
+		RPC.Documents.DocumentEditInfo EditInfo { get; }
 	}
 
 	/// <summary>A folder of a generic list.</summary>

@@ -64,11 +64,11 @@ namespace Brabefen.SharePoint
 				List<SPPropertyValue> values = new List<SPPropertyValue>();
 				foreach ( SPPropertyDescriptor field in m_list.Fields )
 				{
-					values.Add( new SPPropertyValue( field.Name, field.SPField, Raw( field.Name ) ) );
+					values.Add( new SPPropertyValue( this, field.Name, field.SPField, Raw( field.Name ) ) );
 				}
 				foreach ( KeyValuePair<string, string> pair in m_values )
 				{
-					if ( m_list.Fields.ByName( pair.Key ) == null ) values.Add( new SPPropertyValue( pair.Key, null, pair.Value ) );
+					if ( m_list.Fields.ByName( pair.Key ) == null ) values.Add( new SPPropertyValue( this, pair.Key, null, pair.Value ) );
 				}
 				return new SPPropertyValueCollection( values );
 			}

@@ -165,17 +165,19 @@ namespace Brabefen.SharePoint
 
 		public bool IsReadOnly
 		{
-			get { return true; }
+			get { return false; }
 		}
 
 		public bool IsFixedSize
 		{
-			get { return true; }
+			get { return false; }
 		}
 
+		/// <summary>A new item (see AddNew); the value given is not used.</summary>
 		int IList.Add( object value )
 		{
-			throw new NotSupportedException();
+			AddNew();
+			return m_items.Count - 1;
 		}
 
 		void IList.Insert( int index, object value )
@@ -185,12 +187,13 @@ namespace Brabefen.SharePoint
 
 		void IList.Remove( object value )
 		{
-			throw new NotSupportedException();
+			int index = IndexOf( value );
+			if ( index >= 0 ) RemoveAt( index );
 		}
 
 		void IList.RemoveAt( int index )
 		{
-			throw new NotSupportedException();
+			RemoveAt( index );
 		}
 
 		void IList.Clear()

@@ -85,7 +85,7 @@ namespace Brabefen.SharePoint
 
 		public override void SetValue( object component, object value )
 		{
-			throw new NotSupportedException( "Item values are not written back to the server." );
+			( (SPListItem)component ).Properties[m_sfieldName].SetValue( value );
 		}
 
 		public override bool CanResetValue( object component )

@@ -183,6 +183,7 @@ namespace SharePointServer
         new XAttribute("DefaultViewUrl", defaultView == null ? "" : ViewUrl(list, defaultView)), new XAttribute("BaseType", (int)list.BaseType),
         new XAttribute("ServerTemplate", (string)list.Node.Attribute("Template")), new XAttribute("Modified", modified.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture)),
         new XAttribute("ItemCount", items.Count), new XAttribute("Hidden", Flag(list.Node, "Hidden")),
+        new XAttribute("OnQuickLaunch", Flag(list.Node, "OnQuickLaunch")), new XAttribute("WelcomePage", (string)list.Node.Attribute("WelcomePage") ?? ""),
         new XAttribute("EnableVersioning", Flag(list.Node, "EnableVersioning")), new XAttribute("EnableMinorVersion", Flag(list.Node, "EnableMinorVersions")),
         new XAttribute("EnableModeration", Flag(list.Node, "EnableModeration")), new XAttribute("AllowDeletion", "True"),
         new XAttribute("MultipleDataList", Flag(list.Node, "MultipleDataList")), new XAttribute("RootFolder", list.RootUrl),

@@ -180,11 +180,13 @@ namespace SharePointServer
     /// <summary>A FrontPage RPC call: a form post "method=name:version&amp;…", answered as an RPC packet.</summary>
     private static void FrontPage(HttpListenerContext context, Operations operations)
     {
-      string body;
-      using (StreamReader reader = new StreamReader(context.Request.InputStream))
-      {
-        body = reader.ReadToEnd();
-      }
+      MemoryStream posted = new MemoryStream();
+      context.Request.InputStream.CopyTo(posted);
+      byte[] bytes = posted.ToArray();
+      // the form ends at the first line feed; what follows is the document of "put document"
+      int end = Array.IndexOf(bytes, (byte)'\n');
+      string body = Encoding.UTF8.GetString(bytes, 0, end < 0 ? bytes.Length : end);
+      operations.Document = end < 0 ? null : bytes.Skip(end + 1).ToArray();
       Dictionary<string, string> form = new Dictionary<string, string>();
       foreach (string pair in body.Split('&'))
       {
@@ -210,6 +212,7 @@ namespace SharePointServer
       }
       catch (FileNotFoundException)
       {
+        content = Operations.StoredFile(context.Request.Url, path);
       }
       if (content == null)
       {
