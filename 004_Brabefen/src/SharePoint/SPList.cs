@@ -59,7 +59,10 @@ namespace Brabefen.SharePoint
 
 		internal static SPList Create( SPWeb web, XmlNode xmlList )
 		{
-			return xmlList.Attributes["BaseType"].Value == "1" ? new SPLibrary( web, xmlList ) : new SPList( web, xmlList );
+			if ( xmlList.Attributes["BaseType"].Value != "1" ) return new SPList( web, xmlList );
+			string sTemplate = xmlList.Attributes["ServerTemplate"] == null ? null : xmlList.Attributes["ServerTemplate"].Value;
+			if ( sTemplate == ( (int)ServerTemplate.MasterPageCatalog ).ToString() ) return new SPPageLayoutList( web, xmlList );
+			return sTemplate == PagesTemplate ? new SPPagesList( web, xmlList ) : new SPLibrary( web, xmlList );
 		}
 
 		internal string Attribute( string sName )

@@ -112,6 +112,7 @@ namespace Brabefen.SharePoint
 		public string Theme
 		{
 			get { return WebAttribute( "Theme" ) ?? ""; }
+			set { ApplyTheme( value ); }
 		}
 
 		public SPWebMetaData MetaData
@@ -198,7 +199,7 @@ namespace Brabefen.SharePoint
 		{
 			get
 			{
-				if ( m_users == null ) m_users = new SPUserCollection( new UserGroupService( SiteContext ).GetUserCollectionFromWeb().FirstChild );
+				if ( m_users == null ) m_users = new SPUserCollection( new UserGroupService( SiteContext ).GetUserCollectionFromWeb().FirstChild ).Of( this );
 				return m_users;
 			}
 		}
