@@ -199,6 +199,7 @@ namespace Microsoft.SharePoint.StandIn
         rootWeb.SetAttributeValue("UniquePerms", true);
         XElement users = AddList(rootWeb, "User Information List", "_catalogs/users", SPBaseType.GenericList, 112);
         users.SetAttributeValue("Hidden", true);
+        AddList(rootWeb, "Master Page Gallery", "_catalogs/masterpage", SPBaseType.DocumentLibrary, 116);
         foreach (string[] field in new[] { new[] { "Name", "Text" }, new[] { "EMail", "Text" }, new[] { "Notes", "Note" }, new[] { "IsSiteAdmin", "Boolean" },
           new[] { "Sid", "Text" }, new[] { "UserToken", "Text" }, new[] { "Department", "Text" }, new[] { "JobTitle", "Text" }, new[] { "WorkPhone", "Text" },
           new[] { "FirstName", "Text" }, new[] { "LastName", "Text" }, new[] { "UserName", "Text" }, new[] { "IsActive", "Boolean" }, new[] { "Deleted", "Boolean" } })

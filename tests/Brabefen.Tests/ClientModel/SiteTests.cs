@@ -374,7 +374,6 @@ namespace Brabefen.Tests.ClientModel
       foreach (string path in new[] { sourcePath, targetPath })
       {
         XElement root = StoredWeb(path);
-        ContentStore.AddList(root, "Master Page Gallery", "_catalogs/masterpage", Store.SPBaseType.DocumentLibrary, 116);
         ContentStore.AddList(root, "Pages", "Pages", Store.SPBaseType.DocumentLibrary, 850);
         ContentStore.Save(root.Document);
       }
