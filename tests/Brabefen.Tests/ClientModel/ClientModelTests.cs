@@ -26,7 +26,7 @@ namespace Brabefen.Tests.ClientModel
   {
     private const string SitePath = "/sites/clientom";
     private static readonly object s_sync = new object();
-    private static SharePointServer.Server s_server;
+    private static bool s_filled;
 
     private readonly string m_siteUrl;
     private readonly ICredentials m_credentials = new NetworkCredential("alice", "secret", "DOMAIN");
@@ -35,23 +35,13 @@ namespace Brabefen.Tests.ClientModel
     {
       lock (s_sync)
       {
-        if (s_server == null)
+        if (!s_filled)
         {
           FillStore();
-          s_server = new SharePointServer.Server(FreePort());
-          s_server.Start();
+          s_filled = true;
         }
       }
-      m_siteUrl = "http://127.0.0.1:" + s_server.Port + SitePath;
-    }
-
-    private static int FreePort()
-    {
-      TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
-      return port;
+      m_siteUrl = StandInServer.Url + SitePath;
     }
 
     /// <summary>A site collection with a sub-site, a custom list with three items and a view, a document
@@ -96,14 +86,14 @@ namespace Brabefen.Tests.ClientModel
       Assert.Equal("DOMAIN\\alice", context.UserName);
       Assert.Equal("Alice Archer", context.FullUserName);
       Assert.Equal("127.0.0.1", context.Machine);
-      Assert.Equal("http://127.0.0.1:" + s_server.Port, context.HostName);
+      Assert.Equal(StandInServer.Url, context.HostName);
 
-      SiteContext missing = new SiteContext("http://127.0.0.1:" + s_server.Port + "/sites/nosuch", m_credentials);
+      SiteContext missing = new SiteContext(StandInServer.Url + "/sites/nosuch", m_credentials);
       Assert.False(missing.CheckConnection());
       Assert.True(missing.ConnectionChecked && !missing.IsValidConnection);
       Assert.ThrowsAny<WebException>(() => missing.CheckConnection(true));
 
-      SiteContext unreachable = new SiteContext("http://127.0.0.1:" + FreePort() + SitePath, m_credentials);
+      SiteContext unreachable = new SiteContext("http://127.0.0.1:" + StandInServer.FreePort() + SitePath, m_credentials);
       Assert.False(unreachable.CheckConnection());
       WebException failure = Assert.Throws<WebException>(() => unreachable.CheckConnection(true));
       Assert.Equal("Unable to connect to the remote server", failure.Message);
@@ -151,7 +141,7 @@ namespace Brabefen.Tests.ClientModel
     [Fact]
     public void Server_root_lists_its_site_collections_languages_and_web_application()
     {
-      SPServer server = new SPServer(new SiteContext("http://127.0.0.1:" + s_server.Port, m_credentials));
+      SPServer server = new SPServer(new SiteContext(StandInServer.Url, m_credentials));
       server.FetchChildren(false);
       Assert.Equal("Client OM", server.Sites[m_siteUrl].DisplayName);
       Assert.Null(server.Sites[m_siteUrl + "/team"]);

@@ -25,26 +25,12 @@ namespace Brabefen.Tests.ClientModel
   [Collection("SharePoint stand-in")]
   public class SiteTests
   {
-    private static readonly object s_sync = new object();
-    private static SharePointServer.Server s_server;
     private static int s_sites;
 
     private readonly ICredentials m_credentials = new NetworkCredential("alice", "secret", "DOMAIN");
 
     public SiteTests(ServiceHostFixture host)
     {
-      lock (s_sync)
-      {
-        if (s_server == null)
-        {
-          TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-          listener.Start();
-          int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-          listener.Stop();
-          s_server = new SharePointServer.Server(port);
-          s_server.Start();
-        }
-      }
     }
 
     /// <summary>A new site collection of the store (Alice its owner, Bob a user, a group Editors); its server-relative path.</summary>
@@ -63,7 +49,7 @@ namespace Brabefen.Tests.ClientModel
 
     private SPSite Connect(string path)
     {
-      return new SPSite(new SiteContext("http://127.0.0.1:" + s_server.Port + path, m_credentials));
+      return new SPSite(new SiteContext(StandInServer.Url + path, m_credentials));
     }
 
     private static XElement StoredWeb(string path)

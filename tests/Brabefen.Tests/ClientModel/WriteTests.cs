@@ -27,7 +27,7 @@ namespace Brabefen.Tests.ClientModel
   {
     private const string SitePath = "/sites/writes";
     private static readonly object s_sync = new object();
-    private static SharePointServer.Server s_server;
+    private static bool s_filled;
 
     private readonly SPSite m_site;
 
@@ -35,18 +35,13 @@ namespace Brabefen.Tests.ClientModel
     {
       lock (s_sync)
       {
-        if (s_server == null)
+        if (!s_filled)
         {
           FillStore();
-          TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-          listener.Start();
-          int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-          listener.Stop();
-          s_server = new SharePointServer.Server(port);
-          s_server.Start();
+          s_filled = true;
         }
       }
-      m_site = new SPSite(new SiteContext("http://127.0.0.1:" + s_server.Port + SitePath, new NetworkCredential("alice", "secret", "DOMAIN")));
+      m_site = new SPSite(new SiteContext(StandInServer.Url + SitePath, new NetworkCredential("alice", "secret", "DOMAIN")));
     }
 
     /// <summary>A site collection with a versioned list "Source" (three fields of its own) and a versioned library "Docs".</summary>
