@@ -2,7 +2,7 @@ using Brabefen.Data;
 using Brabefen.Explorer;
 using Brabefen.SharePoint;
 using Brabefen.SharePoint.RPC;
-using Brabefen.SharePoint.RPC.Documents;
+using static Brabefen.SharePoint.RPC.Documents;
 using System;
 using System.ComponentModel;
 using System.IO;

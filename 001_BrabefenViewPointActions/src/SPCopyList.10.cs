@@ -15,7 +15,7 @@ using Brabefen.Licensing;
 using System.Web.Services.Protocols;
 using Brabefen.SharePoint.RPC;
 using Brabefen.SharePoint.RPC.ContentTypes;
-using Brabefen.SharePoint.RPC.Documents;
+using static Brabefen.SharePoint.RPC.Documents;
 
 namespace Brabefen.ViewPoint.Actions
 {

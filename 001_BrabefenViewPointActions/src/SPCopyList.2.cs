@@ -110,7 +110,7 @@ namespace Brabefen.ViewPoint.Actions{
 			// Page galleries are copied only when both servers report a version beginning "12".
 			if (((SPCopySiteCollectionOperation)this.m_currentOperation).CopyPagesGallery && sourceWeb.ParentSite.SharePointVersion.StartsWith("12") && spweb.ParentSite.SharePointVersion.StartsWith("12"))
 			{
-				base.CopyPageGallery(sourceWeb.ParentSite, spweb.ParentSite, ((SPCopySiteCollectionOperation)this.m_currentOperation).PagesGallerySettings);
+				this.CopyPageGallery(sourceWeb.ParentSite, spweb.ParentSite, ((SPCopySiteCollectionOperation)this.m_currentOperation).PagesGallerySettings);
 			}
 			this.CopySite(sourceWeb, spweb);
 		}
@@ -444,7 +444,7 @@ namespace Brabefen.ViewPoint.Actions{
 			}
 			// Flushes the view-page table gathered while copying lists and web parts, before
 			// master page and navigation settings are applied.
-			base.FlushViewPageTable();
+			this.FlushViewPageTable();
 			try
 			{
 				if (spcopySiteOperation.ApplyMasterPage && sourceWeb.ParentSite.SharePointVersion.StartsWith("12") && spweb.ParentSite.SharePointVersion.StartsWith("12"))
@@ -782,7 +782,7 @@ namespace Brabefen.ViewPoint.Actions{
 			}
 			SPWebPartPage sourcePage = new SPWebPartPage(sourceWeb);
 			SPWebPartPage targetPage = new SPWebPartPage(targetWeb);
-			base.CopyWebPartsPage(sourcePage, targetPage, operation);
+			this.CopyWebPartsPage(sourcePage, targetPage, operation);
 		}
 	}
 }

@@ -659,7 +659,7 @@ namespace Brabefen.ViewPoint.Actions
 					FireActionStatus(0, 0, "Copying form: " + form.FileRef);
 
 					RPC.UploadedData uploadedData = formsFolder.UploadDocument(new Uri(form.FullFileRef), null, listSrc.SiteContext.Credentials, listSrc.SiteContext, null,
-                                                                   new RPC.Documents.DocumentEditInfo(formsFolder.SiteContext), true, null, ref error, true);
+                                                                   new RPC.Documents.DocumentEditInfo(formsFolder.SiteContext), true, null, out error, true);
 					// An upload error is a warning. The reported file size is still logged.
 					if (error != null)
 					{

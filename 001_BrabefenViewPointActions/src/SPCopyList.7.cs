@@ -13,7 +13,7 @@ using Brabefen.SharePoint;
 using Brabefen.Data;
 using Brabefen.Licensing;
 using Brabefen.SharePoint.RPC;
-using Brabefen.SharePoint.RPC.Documents;
+using static Brabefen.SharePoint.RPC.Documents;
 
 using Attributes = System.ComponentModel.DescriptionAttribute;
 

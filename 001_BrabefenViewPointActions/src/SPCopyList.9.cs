@@ -21,8 +21,10 @@ using Brabefen.SharePoint.Service;
 
 namespace Brabefen.ViewPoint.Actions
 {
+#if SPCOPYLIST9_HEADER // the attribute stands in SPCopyList.cs
 	[LicenseProvider(typeof(MLLicenseProvider))]
-	public class SPCopyList : ViewPointAction
+#endif
+	public partial class SPCopyList : ViewPointAction
 	{
 		/// <summary>
 		/// Copies the item at iDocNum of listItems into listDst. The item is either uploaded as a

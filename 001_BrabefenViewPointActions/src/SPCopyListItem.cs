@@ -30,7 +30,7 @@ namespace Brabefen.ViewPoint.Actions
 
 		public override ActionType Type
 		{
-			get { return ViewPoint.Actions.Action.ActionType.Import; }
+			get { return Brabefen.Action.ActionType.Import; }
 		}
 
 		public override ActionCategory ActionCategory

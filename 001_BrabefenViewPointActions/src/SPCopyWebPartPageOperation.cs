@@ -87,7 +87,7 @@ namespace Brabefen.ViewPoint.Actions
                 {
                     // Runs after the field is updated so the stored defaults hold the newly chosen
                     // action.
-                    Brabefen.UI.WinForms.OperationDefaults.SetDefaults(this);
+                    OperationDefaults.SetDefaults(this);
                 }
                 catch { }
 

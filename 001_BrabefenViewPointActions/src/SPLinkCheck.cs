@@ -124,9 +124,9 @@ namespace Brabefen.ViewPoint.Actions
 
         #region ViewPointAction Members
         
-        public override Brabefen.ViewPoint.Action.ActionType Type
+        public override Brabefen.Action.ActionType Type
         {
-            get{ return Brabefen.ViewPoint.Action.ActionType.ALL; }
+            get{ return Brabefen.Action.ActionType.ALL; }
         }
         
         public override string MenuText

@@ -64,7 +64,7 @@ namespace Brabefen.ViewPoint.Actions
             }
         }
 
-        public override Brabefen.ViewPoint.Actions.Action.ActionType Type
+        public override Brabefen.Action.ActionType Type
         {
             get { return ActionType.UpdateWorkflowStatus; }
         }

@@ -14,7 +14,7 @@ using Brabefen.SharePoint.Widgets;
 using Brabefen.ViewPoint.Actions;
 using Brabefen.ViewPoint.Widgets;
 using Brabefen.Widgets;
-using Action = Brabefen.Actions.Action;
+using Action = Brabefen.Action;
 
 namespace Brabefen.ViewPoint.Widgets
 {

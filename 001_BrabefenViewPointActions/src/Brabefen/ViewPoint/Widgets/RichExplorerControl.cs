@@ -199,7 +199,7 @@ namespace Brabefen.ViewPoint.Widgets
                             return;
                         //User has decided to do it...
                         this.Cursor = System.Windows.Forms.Cursors.WaitCursor;
-                        RPC.Lists.AddList(nTarget.SiteContext, frm.ListName, frm.ListDescription, frm.ListTemplate);
+                        SharePoint.RPC.Lists.AddList(nTarget.SiteContext, frm.ListName, frm.ListDescription, frm.ListTemplate);
                         this.Cursor = System.Windows.Forms.Cursors.Default;
                         ((SPWeb)nTarget).FetchChildren();
                         foreach (SPList list in ((SPWeb)nTarget).Lists)
