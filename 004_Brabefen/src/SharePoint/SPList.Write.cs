@@ -33,6 +33,13 @@ namespace Brabefen.SharePoint
 			set { UpdateSettings( "WelcomePage", value ?? "" ); }
 		}
 
+		/// <summary>Adds a content type of the web, by name, to the list (Lists.asmx ApplyContentTypeToList).</summary>
+		public void ApplyContentType( string sName )
+		{
+			new ListService( SiteContext ).ApplyContentTypeToList( ParentWeb.Address, ParentWeb.ContentTypes[sName].ID, GUID );
+			m_contentTypes = null;
+		}
+
 		/// <summary>Sets list settings (name, value pairs of &lt;List&gt; attributes) and reads the schema again.</summary>
 		private void UpdateSettings( params string[] nameValuePairs )
 		{

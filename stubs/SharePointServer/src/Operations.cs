@@ -210,11 +210,12 @@ namespace SharePointServer
         new XAttribute("Name", t[0]), new XAttribute("ID", t[1]), new XAttribute("Description", ""))));
     }
 
-    /// <summary>The list's content types: the built-in ones of its base type, then those its items use.</summary>
+    /// <summary>The list's content types: the built-in ones of its base type and those applied to it, then those its items use.</summary>
     private XElement ListContentTypes(SPList list)
     {
       string baseType = list.BaseType.ToString();
-      List<string[]> types = s_contentTypes.Where(t => t[2].Split(' ').Contains(baseType) || t[0] == "Folder").ToList();
+      List<string[]> types = s_contentTypes.Where(t => t[2].Split(' ').Contains(baseType) || t[0] == "Folder"
+        || list.Node.Elements("ContentType").Any(e => (string)e.Attribute("Name") == t[0])).ToList();
       foreach (string used in list.AllItems.Select(i => i["ContentType"] as string).Where(n => n != null).Distinct())
       {
         if (!types.Any(t => t[0] == used))

@@ -1,6 +1,6 @@
 // Stand-in for a SharePoint 2007 server: the operations that write lists, fields, views, folders, items,
 // documents, attachments and versions, answered over the stand-in object model (stubs/SharePoint).
-// Lists.asmx (AddList, UpdateList, DeleteList, UpdateListItems, AddAttachment, GetAttachmentCollection,
+// Lists.asmx (AddList, UpdateList, DeleteList, ApplyContentTypeToList, UpdateListItems, AddAttachment, GetAttachmentCollection,
 // GetVersionCollection), Views.asmx (AddView, UpdateView, UpdateViewHtml, DeleteView), Versions.asmx
 // (GetVersions) and the FrontPage RPC methods put document, list documents, move document and
 // setDocsMetaInfo; GET of attachments and of earlier file versions (_vti_history).
@@ -39,6 +39,12 @@ namespace SharePointServer
           result = "";
           break;
         case "lists/UpdateList": result = UpdateList(FindList(Parameter(call, "listName")), call); break;
+        case "lists/ApplyContentTypeToList":
+          SPList typed = FindList(Parameter(call, "listName"));
+          typed.Node.Add(new XElement("ContentType", new XAttribute("Name", s_contentTypes.First(t => t[1] == Parameter(call, "contentTypeId"))[0])));
+          typed.Update();
+          result = "";
+          break;
         case "lists/UpdateListItems": result = UpdateListItems(FindList(Parameter(call, "listName")), Inner(call, "updates")); break;
         case "lists/AddAttachment":
           SPListItem owner = FindList(Parameter(call, "listName")).GetItemById(int.Parse(Parameter(call, "listItemID"), CultureInfo.InvariantCulture));

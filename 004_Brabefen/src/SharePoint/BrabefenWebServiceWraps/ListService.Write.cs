@@ -27,6 +27,11 @@ namespace Brabefen.SharePoint.BrabefenWebServiceWraps
 				"updateFields", updateFields, "deleteFields", deleteFields, "listVersion", listVersion );
 		}
 
+		public void ApplyContentTypeToList( string webUrl, string contentTypeId, string listName )
+		{
+			Invoke( "ApplyContentTypeToList", "webUrl", webUrl, "contentTypeId", contentTypeId, "listName", listName );
+		}
+
 		/// <summary>
 		/// updates: &lt;Batch RootFolder&gt; of &lt;Method ID Cmd="New|Update|Delete"&gt;&lt;Field Name&gt;value&lt;/Field&gt;….
 		/// Gives &lt;Results&gt; with one &lt;Result ID="n,Cmd"&gt; each: ErrorCode (0x00000000 = done), ErrorText, and the item's z:row.
