@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using Brabefen.SharePoint;
+using Brabefen.SharePoint.BrabefenWebServiceWraps;
 using Brabefen.SharePoint.RPC;
 using Brabefen.SharePoint.Service;
 namespace Brabefen.ViewPoint.Actions{
@@ -122,7 +123,8 @@ namespace Brabefen.ViewPoint.Actions{
 		/// Adds the operation's users to the target web: through the extensions service of both
 		/// servers with all their user information (directly into the database when that is allowed
 		/// and the plain add fails), else only with name and e-mail. A user the target already has is
-		/// skipped unless OverwriteExisting. Each user then gets the roles it has on the source web.
+		/// skipped unless OverwriteExisting. Each user then gets the roles it has on the source web and
+		/// joins the target's groups of the names of its source groups.
 		/// </summary>
 		private void CopyUsers(SPWeb sourceWeb, SPWeb targetWeb)
 		{
@@ -182,6 +184,22 @@ namespace Brabefen.ViewPoint.Actions{
 						catch (Exception ex)
 						{
 							base.FireActionStatus(0, 0, "Warning: Could not give the role " + roleMapping.Source.Name + ": " + ex.Message);
+							this.m_iWarnings++;
+						}
+					}
+					foreach (SPGroup group in sourceUser.Groups)
+					{
+						try
+						{
+							SPGroup targetGroup = targetWeb.Groups.MapGroup(group);
+							if (targetGroup == null)
+								throw new Exception("the target has no such group");
+							new UserGroupService(targetWeb.SiteContext).AddUserToGroup(targetGroup.Name, sourceUser.Name, login, sourceUser.Email, "");
+							base.FireActionStatus(0, 0, "Added to the group " + targetGroup.Name);
+						}
+						catch (Exception ex)
+						{
+							base.FireActionStatus(0, 0, "Warning: Could not add the user to the group " + group.Name + ": " + ex.Message);
 							this.m_iWarnings++;
 						}
 					}

@@ -38,6 +38,12 @@ namespace Brabefen.SharePoint
 			m_profile = null;
 		}
 
+		/// <summary>The groups of the site the user is a member of (UserGroup.asmx GetGroupCollectionFromUser).</summary>
+		public SPGroupCollection Groups
+		{
+			get { return new SPGroupCollection( new UserGroupService( m_web.SiteContext ).GetGroupCollectionFromUser( LoginName ).FirstChild ); }
+		}
+
 		internal SPWeb Web
 		{
 			set { m_web = value; }

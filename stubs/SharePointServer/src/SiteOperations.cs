@@ -31,6 +31,10 @@ namespace SharePointServer
         case "usergroup/GetRoleCollectionFromWeb":
           result = new XElement(ns + operation, new XElement(ns + "Roles", s_roles.Select((r, i) => new XElement(ns + "Role",
             new XAttribute("ID", 1073741825 + i), new XAttribute("Name", r), new XAttribute("Description", ""))))); break;
+        case "usergroup/GetGroupCollectionFromUser":
+          result = new XElement(ns + operation, new XElement(ns + "Groups", m_web.Site.Node.Elements("Group").Where(g => g.Elements("Member").Any(m => string.Equals((string)m.Attribute("Login"), Parameter(call, "userLoginName"), StringComparison.OrdinalIgnoreCase)))
+            .Select(g => new XElement(ns + "Group", new XAttribute("ID", (string)g.Attribute("ID")), new XAttribute("Name", (string)g.Attribute("Name")))))); break;
+        case "usergroup/AddUserToGroup": AddUserToGroup(call); result = null; break;
         case "permissions/GetPermissionCollection": result = Permissions(ns, Securable(call)); break;
         case "permissions/AddPermission": AddPermission(Securable(call), Parameter(call, "permissionIdentifier"), Parameter(call, "permissionType"), Parameter(call, "roleName")); result = null; break;
         case "permissions/RemovePermissionCollection": RemovePermissions(Securable(call), Inner(call, "memberIdsXml")); result = null; break;
@@ -155,6 +159,26 @@ namespace SharePointServer
       if (!node.Elements("RoleAssignment").Any(r => string.Equals((string)r.Attribute("Member"), member, StringComparison.OrdinalIgnoreCase) && (string)r.Attribute("Role") == role))
       {
         node.Add(new XElement("RoleAssignment", new XAttribute("Member", member), new XAttribute("Role", role)));
+      }
+      m_web.Site.Save();
+    }
+
+    /// <summary>UserGroup.asmx AddUserToGroup: makes the user (added to the site when it lacks it) a member of the group, kept as &lt;Member Login/&gt;.</summary>
+    private void AddUserToGroup(XElement call)
+    {
+      XElement group = Group(Parameter(call, "groupName"));
+      if (group == null)
+      {
+        throw new InvalidOperationException("Group cannot be found.");
+      }
+      string login = Parameter(call, "userLoginName");
+      if (!Users().Any(u => string.Equals(u.LoginName, login, StringComparison.OrdinalIgnoreCase)))
+      {
+        m_web.SiteUsers.Add(login, Parameter(call, "userEmail") ?? "", Parameter(call, "userName") ?? login, Parameter(call, "userNotes") ?? "");
+      }
+      if (!group.Elements("Member").Any(m => string.Equals((string)m.Attribute("Login"), login, StringComparison.OrdinalIgnoreCase)))
+      {
+        group.Add(new XElement("Member", new XAttribute("Login", login)));
       }
       m_web.Site.Save();
     }

@@ -29,6 +29,18 @@ namespace Brabefen.SharePoint.BrabefenWebServiceWraps
 			return InvokeResult( "GetGroupCollectionFromSite" );
 		}
 
+		/// <summary>&lt;GetGroupCollectionFromUser&gt;&lt;Groups&gt;&lt;Group ID Name/&gt;… of the groups the user is a member of.</summary>
+		public XmlNode GetGroupCollectionFromUser( string userLoginName )
+		{
+			return InvokeResult( "GetGroupCollectionFromUser", "userLoginName", userLoginName );
+		}
+
+		/// <summary>Makes the user a member of the group (adding the user to the site when it lacks it).</summary>
+		public void AddUserToGroup( string groupName, string userName, string userLoginName, string userEmail, string userNotes )
+		{
+			Invoke( "AddUserToGroup", "groupName", groupName, "userName", userName, "userLoginName", userLoginName, "userEmail", userEmail, "userNotes", userNotes );
+		}
+
 		/// <summary>&lt;GetUserInfo&gt;&lt;User ID Name LoginName …/&gt;&lt;/GetUserInfo&gt; of the caller.</summary>
 		public XmlNode GetCurrentUserInfo()
 		{
