@@ -65,6 +65,10 @@ namespace Brabefen
 
         public ActionStatusType Status { get { return m_status; } }
         public object[] Items { get { return m_items; } set { m_items = value; } }
+        /// <summary>The result text of the last run.</summary>
+        public string Message { get { return m_sMessage; } }
+        /// <summary>Where the results of the last run are (e.g. an export folder); "" when none.</summary>
+        public string ResultsLink { get { return m_sResultsLink; } }
 
         /// <summary>The control whose thread receives the events; null in console use.</summary>
         public Control ParentControl { get; set; }
