@@ -80,6 +80,7 @@ namespace Brabefen.Widgets
             this.w_toolBar.Name = "w_toolBar";
             this.w_toolBar.ShowToolTips = true;
             this.w_toolBar.TabIndex = 0;
+            this.w_toolBar.TextAlign = System.Windows.Forms.ToolBarTextAlign.Right;
             this.w_toolBar.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.On_toolBar_ButtonClick);
             // 
             // w_toolBarButton
