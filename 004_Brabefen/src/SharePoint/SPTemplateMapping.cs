@@ -71,7 +71,7 @@ namespace Brabefen.SharePoint
 		}
 
 		/// <summary>The target site's templates in the target language.</summary>
-		private SPTemplate[] TargetTemplates
+		internal SPTemplate[] TargetTemplates
 		{
 			get
 			{

@@ -172,13 +172,22 @@ namespace Brabefen.SharePoint.Widgets
 				w_cmbTarget.Items.Add(NO_TEMPLATE);
 				if (value == null)
 					return;
+				// The choices are the target site's templates in the target language.
+				SPTemplate[] targets = value.TargetTemplates;
+				if (targets != null)
+				{
+					foreach (SPTemplate template in targets)
+					{
+						if (!template.IsHidden)
+							w_cmbTarget.Items.Add(template);
+					}
+				}
 				foreach (SPTemplateMapping mapping in value)
 				{
 					ListViewItem item = new ListViewItem(mapping.Source.ToString());
 					item.Tag = mapping;
 					item.SubItems.Add(mapping.Target == null ? NO_TEMPLATE : mapping.Target.ToString()).Tag = mapping.Target;
 					w_lvMappings.Items.Add(item);
-					// The choices are the target templates the mappings name.
 					if (mapping.Target != null && FindTarget(mapping.Target.Name) == null)
 						w_cmbTarget.Items.Add(mapping.Target);
 				}
