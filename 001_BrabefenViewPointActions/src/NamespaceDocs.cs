@@ -1,488 +1,64 @@
-// Namespaces that the program's files import and that hold none of the types they use.
+// Namespaces that the program's files import and that hold none of the types they use: each
+// gets an empty NamespaceDoc, as Brabefen.Utilities does in Brabefen.dll.
 
-namespace Brabefen.CodePlex.SharePoint.Solutions
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.CodePlex.SharePoint.Solutions.SPItems
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.CodePlex.SharePoint.Solutions.Scanning
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.ComponentModel
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.ContentDatabases
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.ContentDatabases.ApplicationStates
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.ContentDatabases.SharePoint20072010
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.DataMappings.Logical
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.DataStructures
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.DataStructures.Generic
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Events
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Formatters
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Interfaces
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Metabase
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Migration
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Migration.Options
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Migration.SharePoint
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Options
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Passport
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Permissions
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Permissions.SharePoint
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Search
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Search.SharePoint
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Security
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Security.Permissions
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.Adapters
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.Collections
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.Common
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.ConnectionLimits
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.ControlHelpers
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.ControlHelpers.ManagementGroup
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.EnterpriseFarmTypes
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.Events
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.Filters
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.History
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.Migration
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.Mutators
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.RPC.ContentTypes
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.RPC.SOAP
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.RPC.SPDataTransferService
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.RPC.Users
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.RPC.WebServices.Portal
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.RPC.WebServices.UserProfileService
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.RPC.WebServices.WPListView
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.RPC.WebServices.WebPartPages.Faults
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.Tools.Migration
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.User101
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.SharePoint.Wizards
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Transfer
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.UI.WinForms
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.UI.WinForms.ControlPanel.Selection
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.UI.WinForms.Dialogs
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.UI.WinForms.Widgets
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Validations
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.ViewPoint.Actions.Modules
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.ViewPoint.Actions.Options
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.ViewPoint.Actions.Properties
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.ViewPoint.Controls
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.ViewPoint.UserControls.SPUserControls.Modeling
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-
-namespace Brabefen.Web.Services
-{
-	/// <summary>Imported by the actions and dialogs; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
-namespace SP
-{
-	/// <summary>Imported by SPEditListFiltersDialog; none of its types is used.</summary>
-	public static class NamespaceDoc
-	{
-	}
-}
+namespace Brabefen.CodePlex.SharePoint.Solutions { public static class NamespaceDoc { } }
+namespace Brabefen.CodePlex.SharePoint.Solutions.SPItems { public static class NamespaceDoc { } }
+namespace Brabefen.CodePlex.SharePoint.Solutions.Scanning { public static class NamespaceDoc { } }
+namespace Brabefen.ComponentModel { public static class NamespaceDoc { } }
+namespace Brabefen.ContentDatabases { public static class NamespaceDoc { } }
+namespace Brabefen.ContentDatabases.ApplicationStates { public static class NamespaceDoc { } }
+namespace Brabefen.ContentDatabases.SharePoint20072010 { public static class NamespaceDoc { } }
+namespace Brabefen.DataMappings.Logical { public static class NamespaceDoc { } }
+namespace Brabefen.DataStructures { public static class NamespaceDoc { } }
+namespace Brabefen.DataStructures.Generic { public static class NamespaceDoc { } }
+namespace Brabefen.Events { public static class NamespaceDoc { } }
+namespace Brabefen.Formatters { public static class NamespaceDoc { } }
+namespace Brabefen.Interfaces { public static class NamespaceDoc { } }
+namespace Brabefen.Metabase { public static class NamespaceDoc { } }
+namespace Brabefen.Migration { public static class NamespaceDoc { } }
+namespace Brabefen.Migration.Options { public static class NamespaceDoc { } }
+namespace Brabefen.Migration.SharePoint { public static class NamespaceDoc { } }
+namespace Brabefen.Options { public static class NamespaceDoc { } }
+namespace Brabefen.Passport { public static class NamespaceDoc { } }
+namespace Brabefen.Permissions { public static class NamespaceDoc { } }
+namespace Brabefen.Permissions.SharePoint { public static class NamespaceDoc { } }
+namespace Brabefen.Search { public static class NamespaceDoc { } }
+namespace Brabefen.Search.SharePoint { public static class NamespaceDoc { } }
+namespace Brabefen.Security { public static class NamespaceDoc { } }
+namespace Brabefen.Security.Permissions { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.Adapters { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.Collections { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.Common { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.ConnectionLimits { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.ControlHelpers { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.ControlHelpers.ManagementGroup { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.EnterpriseFarmTypes { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.Events { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.Filters { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.History { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.Migration { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.Mutators { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.RPC.ContentTypes { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.RPC.SOAP { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.RPC.SPDataTransferService { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.RPC.Users { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.RPC.WebServices.Portal { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.RPC.WebServices.UserProfileService { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.RPC.WebServices.WPListView { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.RPC.WebServices.WebPartPages.Faults { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.Tools.Migration { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.User101 { public static class NamespaceDoc { } }
+namespace Brabefen.SharePoint.Wizards { public static class NamespaceDoc { } }
+namespace Brabefen.Transfer { public static class NamespaceDoc { } }
+namespace Brabefen.UI.WinForms { public static class NamespaceDoc { } }
+namespace Brabefen.UI.WinForms.ControlPanel.Selection { public static class NamespaceDoc { } }
+namespace Brabefen.UI.WinForms.Dialogs { public static class NamespaceDoc { } }
+namespace Brabefen.UI.WinForms.Widgets { public static class NamespaceDoc { } }
+namespace Brabefen.Validations { public static class NamespaceDoc { } }
+namespace Brabefen.ViewPoint.Actions.Modules { public static class NamespaceDoc { } }
+namespace Brabefen.ViewPoint.Actions.Options { public static class NamespaceDoc { } }
+namespace Brabefen.ViewPoint.Actions.Properties { public static class NamespaceDoc { } }
+namespace Brabefen.ViewPoint.Controls { public static class NamespaceDoc { } }
+namespace Brabefen.ViewPoint.UserControls.SPUserControls.Modeling { public static class NamespaceDoc { } }
+namespace Brabefen.Web.Services { public static class NamespaceDoc { } }
+namespace SP { public static class NamespaceDoc { } }
