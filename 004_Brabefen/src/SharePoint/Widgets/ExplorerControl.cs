@@ -69,7 +69,7 @@ namespace Brabefen.SharePoint.Widgets
 			this.w_treeView.TabIndex = 0;
 			this.w_treeView.BeforeExpand += new System.Windows.Forms.TreeViewCancelEventHandler(this.On_treeView_BeforeExpand);
 			this.w_treeView.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.On_treeView_AfterSelect);
-			this.w_treeView.NodeMouseClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.On_treeView_NodeMouseClick);
+			this.w_treeView.MouseDown += new System.Windows.Forms.MouseEventHandler(this.On_treeView_MouseDown);
 			this.w_treeView.DragOver += new System.Windows.Forms.DragEventHandler(this.On_treeView_DragOver);
 			this.w_treeView.DragDrop += new System.Windows.Forms.DragEventHandler(this.On_treeView_DragDrop);
 			// 
@@ -365,12 +365,13 @@ namespace Brabefen.SharePoint.Widgets
 			}
 		}
 
-		private void On_treeView_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
+		private void On_treeView_MouseDown(object sender, MouseEventArgs e)
 		{
 			// The menu acts on the selected node, so a right click selects the node first.
-			if (e.Button == MouseButtons.Right)
+			TreeNode node = w_treeView.GetNodeAt(e.X, e.Y);
+			if (e.Button == MouseButtons.Right && node != null)
 			{
-				w_treeView.SelectedNode = e.Node;
+				w_treeView.SelectedNode = node;
 			}
 		}
 
