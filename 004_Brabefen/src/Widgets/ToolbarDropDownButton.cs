@@ -47,16 +47,6 @@ namespace Brabefen.Widgets
             set { w_toolBarButton.ToolTipText = value; }
         }
 
-        /// <summary>
-        /// A button with neither text nor image shows its tool tip text, so that it can be seen.
-        /// </summary>
-        protected override void OnLoad(EventArgs e)
-        {
-            base.OnLoad(e);
-            if (String.IsNullOrEmpty(w_toolBarButton.Text) && (w_toolBar.ImageList == null || w_toolBar.ImageList.Images.Count == 0))
-                w_toolBarButton.Text = w_toolBarButton.ToolTipText;
-        }
-
         private void On_toolBar_ButtonClick(object sender, ToolBarButtonClickEventArgs e)
         {
             if (ToolBarContextMenu != null)

@@ -70,8 +70,7 @@ namespace Microsoft.SharePoint.StandIn
         XElement survey = AddList(rootWeb, "Survey", "Lists/Survey", SPBaseType.Survey, 102);
         AddField(survey, "Q1", "Text", false, "What is your favourite colour?");
         AddField(survey, "Q2", "Number", false, "How many sites do you own?");
-        XElement sub = AddWeb(rootWeb, "/subsite", "Sub Site", "STS#0", 1033);
-        AddList(sub, "Shared Documents", "Shared Documents", SPBaseType.DocumentLibrary, 101);
+        AddWeb(rootWeb, "/subsite", "Sub Site", "STS#0", 1033);
         Save(site);
         return Url(webApp, "/");
       }

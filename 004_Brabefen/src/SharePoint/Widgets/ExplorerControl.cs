@@ -167,7 +167,7 @@ namespace Brabefen.SharePoint.Widgets
 		public bool AddSite()
 		{
 			ConnectToSiteDialog dialog = new ConnectToSiteDialog();
-			if (ShowConnectDialog(dialog) != DialogResult.OK)
+			if (dialog.ShowDialog() != DialogResult.OK)
 			{
 				return false;
 			}
@@ -183,8 +183,7 @@ namespace Brabefen.SharePoint.Widgets
 				SiteContext context = new SiteContext(dialog.SiteUrl, credentials);
 				context.CheckConnection(true);
 				SPSite site = new Uri(context.Address + "/").AbsolutePath == "/" ? new SPServer(context) : new SPSite(context);
-				m_siteList.Add(site);
-				w_treeView.Nodes.Add(NewTreeNode(site));
+				AddSite(site);
 				this.Cursor = System.Windows.Forms.Cursors.Default;
 				return true;
 			}
@@ -196,10 +195,11 @@ namespace Brabefen.SharePoint.Widgets
 			}
 		}
 
-		/// <summary>Shows the connect dialog; a test fills the dialog here instead.</summary>
-		protected virtual DialogResult ShowConnectDialog(ConnectToSiteDialog dialog)
+		/// <summary>Adds a connected site to the tree (another pane's site, for example).</summary>
+		public void AddSite(SPSite site)
 		{
-			return dialog.ShowDialog();
+			m_siteList.Add(site);
+			w_treeView.Nodes.Add(NewTreeNode(site));
 		}
 
 		/// <summary>The generic node commands: Refresh reads the node's children again.</summary>

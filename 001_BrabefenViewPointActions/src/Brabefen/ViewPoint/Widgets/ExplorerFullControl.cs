@@ -38,8 +38,6 @@ namespace Brabefen.ViewPoint.Widgets
 		{
 			InitializeComponent();
 			w_batchCopy.CopyOperations = new SPCopyListOperationCollection();
-			// Both panes show the same connected sites.
-			w_explorerSecond.Explorer.Sites = w_explorerPrimary.Explorer.Sites;
 			w_explorerPrimary.Explorer.AddToBatchClicked += new RichExplorerControl.AddToBatchHandler(On_Explorer_AddToBatchClicked);
 			w_explorerSecond.Explorer.AddToBatchClicked += new RichExplorerControl.AddToBatchHandler(On_Explorer_AddToBatchClicked);
 			DetailsShowing = false;
@@ -227,7 +225,11 @@ namespace Brabefen.ViewPoint.Widgets
 		{
 			if (!w_explorerPrimary.Explorer.AddSite())
 				return false;
-			w_explorerSecond.Explorer.RefreshSites();
+			// The new site is the last one; the second pane shows it too.
+			SPSite added = null;
+			foreach (SPSite site in w_explorerPrimary.Explorer.Sites)
+				added = site;
+			w_explorerSecond.Explorer.AddSite(added);
 			return true;
 		}
 
