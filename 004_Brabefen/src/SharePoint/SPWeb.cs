@@ -138,7 +138,7 @@ namespace Brabefen.SharePoint
 			}
 		}
 
-		/// <summary>The lists (Lists.asmx GetListCollection); document libraries are SPLibrary.</summary>
+		/// <summary>The lists (Lists.asmx GetListCollection) but the hidden ones (the user information list); document libraries are SPLibrary.</summary>
 		public SPListCollection Lists
 		{
 			get
@@ -148,7 +148,7 @@ namespace Brabefen.SharePoint
 					List<SPList> lists = new List<SPList>();
 					foreach ( XmlNode list in new ListService( SiteContext ).GetListCollection().ChildNodes )
 					{
-						if ( list is XmlElement ) lists.Add( SPList.Create( this, list ) );
+						if ( list is XmlElement && !String.Equals( list.Attributes["Hidden"].Value, "True", StringComparison.OrdinalIgnoreCase ) ) lists.Add( SPList.Create( this, list ) );
 					}
 					m_lists = new SPListCollection( lists.ToArray() );
 				}

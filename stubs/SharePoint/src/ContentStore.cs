@@ -146,7 +146,8 @@ namespace Microsoft.SharePoint.StandIn
         Template("STS#1", "Blank Site", "A blank site.", false),
         Template("MPS#0", "Basic Meeting Workspace", "A site to plan, organize, and capture the results of a meeting.", false),
         Template("BLOG#0", "Blog", "A site for a person or team to post ideas, observations, and expertise.", false),
-        Template("SPS#0", "SharePoint Portal Server Site", "", true)));
+        Template("SPS#0", "SharePoint Portal Server Site", "", true),
+        Template("SPSPERS#0", "SharePoint Portal Server Personal Space", "A personal site (MySite).", true)));
       string[][] properties =
       {
         new[] { "AccountName", "string" }, new[] { "FirstName", "string" }, new[] { "LastName", "string" },
@@ -172,7 +173,8 @@ namespace Microsoft.SharePoint.StandIn
       Uri uri = new Uri(url);
       XElement webApp = new XElement("WebApplication", new XAttribute("Name", "SharePoint - " + uri.Port), new XAttribute("Url", uri.GetLeftPart(UriPartial.Authority) + "/"),
         new XElement("Prefix", new XAttribute("Name", ""), new XAttribute("Type", "ExplicitInclusion")),
-        new XElement("Prefix", new XAttribute("Name", "sites"), new XAttribute("Type", "WildcardInclusion")));
+        new XElement("Prefix", new XAttribute("Name", "sites"), new XAttribute("Type", "WildcardInclusion")),
+        new XElement("Prefix", new XAttribute("Name", "personal"), new XAttribute("Type", "WildcardInclusion")));
       farm.Root.Add(webApp);
       return webApp;
     }
