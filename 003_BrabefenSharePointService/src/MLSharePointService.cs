@@ -834,7 +834,7 @@ namespace Brabefen.SharePoint.Service
 
         entryRoot = sDomain.Length > 0 ? new DirectoryEntry("LDAP://" + sDomain) : null;
 
-        dirSearch = entryRoot != null ? new DirectorySearcher(entryRoot) : new DirectorySearcher();
+        dirSearch = entryRoot != null ? new DirectorySearcher(entryRoot) : new DirectorySearcher(new DirectoryEntry());
 
         dirSearch.Filter = sLdapRequest;
 
