@@ -164,6 +164,8 @@ namespace Brabefen.SharePoint
 		/// only through TargetServer, so they are given back when it is set.</summary>
 		public SPCreateSiteCollectionSettings( XmlNode xml )
 		{
+			// The operations hand over their own element, which holds the one ToXml wrote.
+			xml = xml.SelectSingleNode( "descendant-or-self::SiteCollectionCreationSettings" ) ?? xml;
 			Func<string, string> value = name => xml.Attributes[name] == null ? null : xml.Attributes[name].Value;
 			Path = value( "Path" );
 			URL = value( "URL" );
