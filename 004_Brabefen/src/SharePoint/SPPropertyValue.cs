@@ -79,6 +79,9 @@ namespace Brabefen.SharePoint
 					return Int32.Parse( m_sRaw, CultureInfo.InvariantCulture );
 				case "Boolean":
 					return m_sRaw == "1" || String.Equals( m_sRaw, "TRUE", StringComparison.OrdinalIgnoreCase );
+				case "Lookup":
+					if ( m_field.ShowField.StartsWith( "Time" ) ) return DateTime.ParseExact( SPListItem.Lookup( m_sRaw ), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture );
+					return SPListItem.Lookup( m_sRaw );
 				case "LookupMulti":
 				case "UserMulti":
 					return String.Join( "; ", Texts() );

@@ -263,6 +263,9 @@ namespace Microsoft.SharePoint.StandIn
           AddField(list, "Modified_x0020_By", "User", true, "Document Modified By");
           AddField(list, "Created_x0020_By", "User", true, "Document Created By");
           AddField(list, "_CheckinComment", "Lookup", true, "Check In Comment");
+          AddField(list, "ServerUrl", "Computed", true, "URL Path");
+          AddField(list, "Created_x0020_Date", "Lookup", true, "Created").SetAttributeValue("ShowField", "TimeCreated");
+          AddField(list, "Last_x0020_Modified", "Lookup", true, "Modified").SetAttributeValue("ShowField", "TimeLastModified");
           break;
         case SPBaseType.DiscussionBoard:
           AddField(list, "Body", "Note", false, "Body");
@@ -279,10 +282,12 @@ namespace Microsoft.SharePoint.StandIn
       return list;
     }
 
-    internal static void AddField(XElement list, string name, string type, bool readOnly, string title)
+    internal static XElement AddField(XElement list, string name, string type, bool readOnly, string title)
     {
-      list.Add(new XElement("Field", new XAttribute("ID", Guid.NewGuid()), new XAttribute("Name", name), new XAttribute("Type", type),
-        new XAttribute("ReadOnly", readOnly), new XAttribute("DisplayName", title)));
+      XElement field = new XElement("Field", new XAttribute("ID", Guid.NewGuid()), new XAttribute("Name", name), new XAttribute("Type", type),
+        new XAttribute("ReadOnly", readOnly), new XAttribute("DisplayName", title));
+      list.Add(field);
+      return field;
     }
 
     internal static void AddUser(XDocument site, string login, string name, string email, string notes, bool siteAdmin)

@@ -319,14 +319,23 @@ namespace SharePointServer
       switch (name)
       {
         case "FileRef": case "FileDirRef": return item.ID + ";#" + text.TrimStart('/');
+        case "Created_x0020_Date": case "Last_x0020_Modified":
         case "FileLeafRef": case "FSObjType": case "UniqueId": return item.ID + ";#" + text;
         default: return text;
       }
     }
 
+    /// <summary>An internal name as an XML name: as it is when it is one (Created_x0020_Date is already encoded), else encoded.</summary>
     private static string XmlName(string name)
     {
-      return System.Xml.XmlConvert.EncodeLocalName(name);
+      try
+      {
+        return System.Xml.XmlConvert.VerifyNCName(name);
+      }
+      catch (System.Xml.XmlException)
+      {
+        return System.Xml.XmlConvert.EncodeLocalName(name);
+      }
     }
 
     // ---- views ----

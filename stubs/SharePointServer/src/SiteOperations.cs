@@ -229,7 +229,7 @@ namespace SharePointServer
 
     // ---- web parts ----
 
-    /// <summary>The stored page of a URL of this web: a Page element, made when the web part page exists (the home page or a file of a library).</summary>
+    /// <summary>The stored page of a URL of this web: a Page element, made when the web part page exists (the home page, a view's page or a file of a library).</summary>
     private XElement Page(string url)
     {
       string path = m_web.ResolvePath(url);
@@ -238,7 +238,8 @@ namespace SharePointServer
       {
         return page;
       }
-      if (!ContentStore.SamePath(path, ContentStore.Combine(m_web.ServerRelativeUrl, "default.aspx")))
+      if (!ContentStore.SamePath(path, ContentStore.Combine(m_web.ServerRelativeUrl, "default.aspx"))
+        && !m_web.AllLists.Any(l => Views(l).Any(v => ContentStore.SamePath(ViewUrl(l, v), path))))
       {
         m_web.GetFile(path);
       }
