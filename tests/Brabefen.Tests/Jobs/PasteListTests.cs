@@ -63,7 +63,7 @@ namespace Brabefen.Tests.Jobs
 
       Store.SPWeb copy = new Store.SPSite(target.Url).RootWeb;
       Store.SPList specsCopy = copy.Lists["Specs"];
-      Assert.Equal(Store.SPBaseType.DocumentLibrary, specsCopy.BaseType);
+      Assert.Equal(101, (int)specsCopy.Node.Attribute("Template"));
       Store.SPFile planCopy = copy.GetFile("Specs/Drafts/plan.txt");
       Assert.Equal("second", Encoding.ASCII.GetString(planCopy.OpenBinary()));
       Assert.Equal(1, planCopy.Versions.Count);
@@ -75,7 +75,8 @@ namespace Brabefen.Tests.Jobs
       Assert.EndsWith("DOMAIN\\bob", (string)planCopy.Item["Editor"]);
 
       Store.SPList tasksCopy = copy.Lists["Tasks"];
-      Assert.True(tasksCopy.Fields.ContainsField("Priority"));
+      Assert.Equal(100, (int)tasksCopy.Node.Attribute("Template"));
+      Assert.Equal("Number", tasksCopy.Fields.GetFieldByInternalName("Priority").TypeAsString);
       Store.SPListItem taskCopy = tasksCopy.Items.Cast<Store.SPListItem>().Single();
       Assert.Equal("Fix the roof", taskCopy["Title"]);
       Assert.Equal(3.0, Convert.ToDouble(taskCopy["Priority"]));
@@ -84,9 +85,41 @@ namespace Brabefen.Tests.Jobs
       Assert.EndsWith("DOMAIN\\alice", (string)taskCopy["Author"]);
       Assert.EndsWith("DOMAIN\\bob", (string)taskCopy["Editor"]);
       Assert.Equal(new[] { "photo.png" }, taskCopy.Attachments.Cast<string>());
+      Assert.Equal(new byte[] { 1, 2, 3 }, Convert.FromBase64String(taskCopy.Node.Element("Attachment").Value));
       XElement urgent = tasksCopy.Node.Elements("View").Single(view => (string)view.Attribute("Title") == "Urgent");
       Assert.Equal(new[] { "Title", "Priority" }, urgent.Element("ViewFields").Elements().Select(field => (string)field.Attribute("Name")));
       Assert.Contains("Priority", (string)urgent.Attribute("Query"));
+    }
+
+    [Fact]
+    public void Into_a_list_of_that_name_an_item_the_target_refuses_is_counted_and_the_copy_goes_on()
+    {
+      Store.SPSite source, target;
+      CopyRun.NewSite("STS#1", out source);
+      ContentStore.AddField(ContentStore.AddList(source.RootWeb.Node, "Tasks", "Lists/Tasks", Store.SPBaseType.GenericList, 100), "Priority", "Text", false, "Priority");
+      ContentStore.Save(source.Doc);
+      foreach (string priority in new[] { "high", "3" })
+      {
+        Store.SPListItem task = source.RootWeb.Lists["Tasks"].Items.Add();
+        task["Title"] = "Task " + priority;
+        task["Priority"] = priority;
+        task.Update();
+      }
+      SPSite targetSite = CopyRun.NewSite("STS#1", out target);
+      ContentStore.AddField(ContentStore.AddList(target.RootWeb.Node, "Tasks", "Lists/Tasks", Store.SPBaseType.GenericList, 100), "Priority", "Number", false, "Priority");
+      ContentStore.Save(target.Doc);
+      targetSite = CopyRun.Connect(new Uri(target.Url).AbsolutePath);
+      SPList tasks = CopyRun.Connect(new Uri(source.Url).AbsolutePath).Lists["Tasks"];
+
+      SPCopyListOperation operation = Paste(tasks, targetSite);
+      operation.CopyListSettings.OverWriteExisting = false;
+      SPCopyList action = CopyRun.Run(operation, "CopyList", tasks, targetSite);
+
+      Assert.Equal(1, CopyRun.Field<int>(action, "m_iFailures"));
+      Assert.Equal(1, CopyRun.Field<int>(action, "m_iSuccesses"));
+      Store.SPListItem copied = new Store.SPSite(target.Url).RootWeb.Lists["Tasks"].Items.Cast<Store.SPListItem>().Single();
+      Assert.Equal("Task 3", copied["Title"]);
+      Assert.Equal(3.0, copied["Priority"]);
     }
 
     /// <summary>The operation as PasteList builds it for a list pasted onto a web, with the options dialog's
