@@ -105,14 +105,14 @@ namespace Brabefen.Tests.Jobs
         task["Priority"] = priority;
         task.Update();
       }
-      SPSite targetSite = CopyRun.NewSite("STS#1", out target);
+      CopyRun.NewSite("STS#1", out target);
       ContentStore.AddField(ContentStore.AddList(target.RootWeb.Node, "Tasks", "Lists/Tasks", Store.SPBaseType.GenericList, 100), "Priority", "Number", false, "Priority");
       ContentStore.Save(target.Doc);
-      targetSite = CopyRun.Connect(new Uri(target.Url).AbsolutePath);
+      SPSite targetSite = CopyRun.Connect(new Uri(target.Url).AbsolutePath);
       SPList tasks = CopyRun.Connect(new Uri(source.Url).AbsolutePath).Lists["Tasks"];
 
       SPCopyListOperation operation = Paste(tasks, targetSite);
-      operation.CopyListSettings.OverWriteExisting = false;
+      operation.CopyListSettings.OverWriteExisting = false; // "Preserve existing lists"
       SPCopyList action = CopyRun.Run(operation, "CopyList", tasks, targetSite);
 
       Assert.Equal(1, CopyRun.Field<int>(action, "m_iFailures"));
@@ -134,7 +134,6 @@ namespace Brabefen.Tests.Jobs
       operation.CopyListSettings.IncludeItems = true;
       operation.CopyListSettings.CopyVersions = true;
       operation.CopyListSettings.ViewOptions.CopyViews = true;
-      operation.CopyListSettings.ShowUI = false;
       return operation;
     }
   }
