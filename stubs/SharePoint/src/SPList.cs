@@ -298,12 +298,14 @@ namespace Microsoft.SharePoint
         switch (fieldName)
         {
           case "ID": return ID;
-          case "FileRef": return FileRef;
+          case "FileRef": case "ServerUrl": return FileRef;
           case "FileLeafRef": return Leaf;
           case "FileDirRef": return Dir;
           case "UniqueId": return UniqueId.ToString("B");
           case "FSObjType": return IsFolder ? 1 : 0;
           case "_UIVersionString": return VersionLabel;
+          case "Created_x0020_Date": return this["Created"];
+          case "Last_x0020_Modified": return this["Modified"];
           default: return null;
         }
       }

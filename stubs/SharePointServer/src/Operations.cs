@@ -294,7 +294,7 @@ namespace SharePointServer
       {
         fields = types.Keys.ToList();
       }
-      foreach (string always in new[] { "ID", "FileRef", "FileLeafRef", "FileDirRef", "FSObjType", "UniqueId" })
+      foreach (string always in new[] { "ID", "FileRef", "FileLeafRef", "FileDirRef", "FSObjType", "UniqueId", "ServerUrl" })
       {
         if (!fields.Contains(always))
         {
@@ -324,9 +324,10 @@ namespace SharePointServer
       }
     }
 
+    /// <summary>The field's name as an attribute name: an internal name such as Created_x0020_Date is one already.</summary>
     private static string XmlName(string name)
     {
-      return System.Xml.XmlConvert.EncodeLocalName(name);
+      return System.Xml.XmlConvert.EncodeLocalName(System.Xml.XmlConvert.DecodeName(name));
     }
 
     // ---- views ----
