@@ -270,6 +270,16 @@ namespace SharePointServer
       definition.SetAttributeValue("ID", ((Guid)part.Attribute("StorageKey")).ToString("B"));
       SetPartProperty(definition, "ZoneID", (string)part.Attribute("ZoneID"));
       SetPartProperty(definition, "PartOrder", (string)part.Attribute("ZoneIndex"));
+      // As SharePoint exports a part: with its title and help links, empty when it has none.
+      bool v2 = definition.Name.LocalName == "WebPart";
+      foreach (string name in v2 ? new[] { "DetailLink", "HelpLink" } : new[] { "TitleUrl", "HelpUrl" })
+      {
+        if (PartProperty(definition, name) == null)
+        {
+          XElement owner = v2 ? definition : definition.Descendants().First(e => e.Name.LocalName == "properties");
+          owner.Add(v2 ? new XElement(definition.Name.Namespace + name) : new XElement(owner.Name.Namespace + "property", new XAttribute("name", name), new XAttribute("type", "string")));
+        }
+      }
       return definition;
     }
 

@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Web.UI.WebControls.WebParts;
+using System.Xml;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
@@ -66,6 +69,71 @@ namespace Brabefen.Tests.Jobs
       Store.SPFileCollection files = new Store.SPSite(targetStore.Url).RootWeb.Lists["Master Page Gallery"].RootFolder.Files;
       Assert.Equal("<%@ Master language=\"C#\" %><html>Brand</html>", Encoding.UTF8.GetString(files["brand.master"].OpenBinary()));
       Assert.Equal("<%@ Page language=\"C#\" %>Welcome", Encoding.UTF8.GetString(files["welcome.aspx"].OpenBinary()));
+      Assert.Equal(0, CopyRun.Field<int>(action, "m_iFailures"));
+    }
+
+    /// <summary>Puts a content editor part on the home page of a web of the store.</summary>
+    private static void AddPart(Store.SPWeb web, string sTitle, string sContent)
+    {
+      Store.WebPartPages.SPLimitedWebPartManager manager = web.GetLimitedWebPartManager("default.aspx", PersonalizationScope.Shared);
+      string error;
+      System.Web.UI.WebControls.WebParts.WebPart part = manager.ImportWebPart(XmlReader.Create(new StringReader("<WebPart xmlns=\"http://schemas.microsoft.com/WebPart/v2\"><Title>" + sTitle
+        + "</Title><ZoneID>Left</ZoneID><PartOrder>1</PartOrder><IsIncluded>true</IsIncluded><TypeName>Microsoft.SharePoint.WebPartPages.ContentEditorWebPart</TypeName>"
+        + "<Content xmlns=\"http://schemas.microsoft.com/WebPart/v2/ContentEditor\">" + sContent + "</Content></WebPart>")), out error);
+      manager.AddWebPart(part, "Left", 1);
+    }
+
+    [Fact]
+    public void Paste_web_parts_replaces_the_home_pages_parts_with_the_sources()
+    {
+      Store.SPSite sourceStore, targetStore;
+      CopyRun.NewSite("STS#1", out sourceStore);
+      AddPart(sourceStore.RootWeb, "Welcome", "Hello from the source");
+      SPSite source = CopyRun.Connect(sourceStore.ServerRelativeUrl);
+      CopyRun.NewSite("STS#1", out targetStore);
+      AddPart(targetStore.RootWeb, "Old news", "Gone");
+      SPSite target = CopyRun.Connect(targetStore.ServerRelativeUrl);
+      SPCopyWebPartPageOperation operation = new SPCopyWebPartPageOperation();
+      operation.SourceNode = source.Location;
+      operation.DestinationContainer = target.Location;
+      operation.CopyListSettings.IncludeItems = false;
+
+      SPCopyList action = CopyRun.Run(operation, "CopyWebPartsPage", source, target, operation);
+      CopyRun.Call(action, "CopyWebPartsInPagesFolder", source, target, operation, "pages");
+
+      XElement part = new Store.SPSite(targetStore.Url).RootWeb.Node.Elements("Page").Single().Elements("WebPart").Single();
+      Assert.Equal("Welcome", (string)part.Attribute("Title"));
+      Assert.Contains("Hello from the source", part.Value);
+      Assert.Equal(0, CopyRun.Field<int>(action, "m_iFailures"));
+    }
+
+    private static XElement NavNode(string sName, string sUrl)
+    {
+      return new XElement("Node", new XAttribute("Name", sName), new XAttribute("Url", sUrl), new XAttribute("Type", "link"));
+    }
+
+    [Fact]
+    public void Paste_navigation_adds_the_top_bar_links_the_target_lacks_and_the_quick_launch_setting()
+    {
+      Store.SPSite sourceStore, targetStore;
+      CopyRun.NewSite("STS#1", out sourceStore);
+      sourceStore.RootWeb.Node.Add(new XElement("TopNavigationBar", NavNode("Partners", "http://partners.example.com/"), NavNode("Wiki", "http://wiki.example.com/")));
+      sourceStore.RootWeb.Node.SetAttributeValue("QuickLaunchEnabled", false);
+      ContentStore.Save(sourceStore.Doc);
+      SPSite source = CopyRun.Connect(sourceStore.ServerRelativeUrl);
+      CopyRun.NewSite("STS#1", out targetStore);
+      targetStore.RootWeb.Node.Add(new XElement("TopNavigationBar", NavNode("Partners", "http://partners.example.com/")));
+      ContentStore.Save(targetStore.Doc);
+      SPSite target = CopyRun.Connect(targetStore.ServerRelativeUrl);
+      SPCopyNavigationOperation operation = new SPCopyNavigationOperation();
+      operation.SourceNode = source.Location;
+      operation.DestinationContainer = target.Location;
+
+      SPCopyList action = CopyRun.Run(operation, "CopyNavigation", source, target);
+
+      XElement web = new Store.SPSite(targetStore.Url).RootWeb.Node;
+      Assert.Equal(new[] { "Partners", "Wiki" }, web.Element("TopNavigationBar").Elements("Node").Select(n => (string)n.Attribute("Name")));
+      Assert.False((bool)web.Attribute("QuickLaunchEnabled"));
       Assert.Equal(0, CopyRun.Field<int>(action, "m_iFailures"));
     }
   }
