@@ -1,8 +1,10 @@
 using System.Collections;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Xml.Linq;
 using Brabefen.SharePoint;
+using Brabefen.SharePoint.Service;
 using Brabefen.Tests.ClientModel;
 using Brabefen.Tests.Service;
 using Brabefen.ViewPoint.Actions;
@@ -55,6 +57,7 @@ namespace Brabefen.Tests.Jobs
       Assert.Equal("carol@example.com", carol.Email);
       Assert.Contains(copied.RootWeb.Node.Elements("RoleAssignment"), r => (string)r.Attribute("Member") == "DOMAIN\\carol" && (string)r.Attribute("Role") == "Contribute");
       Assert.Contains(copied.Doc.Root.Elements("Group").Single(g => (string)g.Attribute("Name") == "Job Members").Elements("Member"), m => (string)m.Attribute("Login") == "DOMAIN\\carol");
+      Assert.Equal(0, CopyRun.Field<int>(action, "m_iFailures"));
     }
 
     [Fact]
@@ -104,6 +107,73 @@ namespace Brabefen.Tests.Jobs
       Assert.Equal("All engineers", copied.AudienceDescription);
       Assert.Equal("Department = Engineering", string.Join(";", copied.AudienceRules.Cast<AudienceRuleComponent>().Select(r => r.LeftContent + " " + r.Operator + " " + r.RightContent)));
       Assert.Equal(count, CopyRun.Field<int>(action, "m_iSuccesses"));
+      Assert.Equal(0, CopyRun.Field<int>(action, "m_iFailures"));
+    }
+
+    /// <summary>Runs the code with the program's extensions service port set to one where no service listens.</summary>
+    private static void WithoutService(System.Action code)
+    {
+      Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+      KeyValueConfigurationElement setting = config.AppSettings.Settings[MLSharePointServiceProxy.PortSetting];
+      string port = setting.Value;
+      setting.Value = StandInServer.FreePort().ToString();
+      config.Save(ConfigurationSaveMode.Modified);
+      try
+      {
+        code();
+      }
+      finally
+      {
+        setting.Value = port;
+        config.Save(ConfigurationSaveMode.Modified);
+      }
+    }
+
+    [Fact]
+    public void Paste_users_of_a_user_the_targets_domain_lookup_cannot_find_adds_the_login_without_name_or_email()
+    {
+      Store.SPSite sourceStore, targetStore;
+      SPSite source = SourceWithCarol(out sourceStore);
+      SPSite target = CopyRun.NewSite("STS#1", out targetStore);
+      SPCopyUsersOperation operation = new SPCopyUsersOperation();
+      operation.UserLoginNames.Add("DOMAIN\\carol");
+      operation.SourceNode = source.Location;
+      operation.DestinationContainer = target.Location;
+      SPCopyList action = new SPCopyList();
+      action.CopyOperations.Add(operation);
+      Assert.True(action.Initialize());
+      CopyRun.Set(action, "m_currentOperation", operation);
+
+      // The source's service is not found, so the target's service adds the user by its login, looking it up in
+      // the domain (which finds no one here, see README).
+      WithoutService(() => source.CheckSPExtensionsService());
+      Assert.True(target.CheckSPExtensionsService());
+      CopyRun.Call(action, "CopyUsers", source, target);
+
+      Store.SPUser carol = new Store.SPSite(targetStore.Url).RootWeb.SiteUsers["DOMAIN\\carol"];
+      Assert.Equal("DOMAIN\\carol", carol.Name);
+      Assert.Equal("", carol.Email);
+      Assert.Equal(1, CopyRun.Field<int>(action, "m_iSuccesses"));
+    }
+
+    [Fact]
+    public void Paste_permissions_without_the_service_on_the_target_goes_on_through_the_web_services()
+    {
+      Store.SPSite sourceStore, targetStore;
+      SPSite source = SourceWithCarol(out sourceStore);
+      SPSite target = CopyRun.NewSite("STS#0", out targetStore);
+      SPCopyRoleMembershipOperation operation = new SPCopyRoleMembershipOperation();
+      operation.SourceNode = source.Location;
+      operation.DestinationContainer = target.Location;
+      SPPartyMappingCollection mapping = new SPPartyMappingCollection(source, target);
+      mapping.BuildMappingFromSource();
+      CopyRun.Set(operation, "m_mappingDictionary", mapping);
+
+      SPCopyList action = null;
+      WithoutService(() => action = CopyRun.Run(operation, "CopyRoleMembership", source, target, operation));
+
+      Assert.False(target.SPExtensionsServiceRunning);
+      Assert.Contains(new Store.SPSite(targetStore.Url).RootWeb.Node.Elements("RoleAssignment"), r => (string)r.Attribute("Member") == "DOMAIN\\carol" && (string)r.Attribute("Role") == "Contribute");
       Assert.Equal(0, CopyRun.Field<int>(action, "m_iFailures"));
     }
   }
