@@ -263,6 +263,8 @@ namespace Microsoft.SharePoint.StandIn
           AddField(list, "Modified_x0020_By", "User", true, "Document Modified By");
           AddField(list, "Created_x0020_By", "User", true, "Document Created By");
           AddField(list, "_CheckinComment", "Lookup", true, "Check In Comment");
+          AddField(list, "Created_x0020_Date", "DateTime", true, "Created Date");
+          AddField(list, "Last_x0020_Modified", "DateTime", true, "Last Modified");
           break;
         case SPBaseType.DiscussionBoard:
           AddField(list, "Body", "Note", false, "Body");

@@ -298,7 +298,9 @@ namespace Microsoft.SharePoint
         switch (fieldName)
         {
           case "ID": return ID;
-          case "FileRef": return FileRef;
+          case "FileRef": case "ServerUrl": return FileRef;
+          case "Created_x0020_Date": return this["Created"];
+          case "Last_x0020_Modified": return this["Modified"];
           case "FileLeafRef": return Leaf;
           case "FileDirRef": return Dir;
           case "UniqueId": return UniqueId.ToString("B");

@@ -294,7 +294,7 @@ namespace SharePointServer
       {
         fields = types.Keys.ToList();
       }
-      foreach (string always in new[] { "ID", "FileRef", "FileLeafRef", "FileDirRef", "FSObjType", "UniqueId" })
+      foreach (string always in new[] { "ID", "FileRef", "FileLeafRef", "FileDirRef", "FSObjType", "UniqueId", "ServerUrl" })
       {
         if (!fields.Contains(always))
         {
@@ -326,6 +326,9 @@ namespace SharePointServer
 
     private static string XmlName(string name)
     {
+      // An internal name is already encoded ("Created_x0020_Date"): sent as it is, as SharePoint does.
+      try { return System.Xml.XmlConvert.VerifyNCName(name); }
+      catch (System.Xml.XmlException) { }
       return System.Xml.XmlConvert.EncodeLocalName(name);
     }
 
