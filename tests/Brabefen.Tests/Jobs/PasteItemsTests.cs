@@ -77,6 +77,65 @@ namespace Brabefen.Tests.Jobs
       Assert.Equal(new byte[] { 1, 2, 3 }, copied.RootFolder.Files["Shared Documents/Reports/2024/plan.txt"].OpenBinary());
     }
 
+    [Fact]
+    public void Copy_all_list_items_pastes_every_document_of_the_library()
+    {
+      CopyRun.NewSite("STS#0", out Store.SPSite sourceStore);
+      CopyRun.NewSite("STS#0", out Store.SPSite targetStore);
+      Store.SPFolder root = sourceStore.RootWeb.Lists["Shared Documents"].RootFolder;
+      root.Files.Add("a.txt", new byte[] { 1 });
+      root.Files.Add("b.txt", new byte[] { 2 });
+      SPList source = CopyRun.Connect(sourceStore.ServerRelativeUrl).Lists["Shared Documents"];
+      SPList target = CopyRun.Connect(targetStore.ServerRelativeUrl).Lists["Shared Documents"];
+
+      SPCopySelectedOperation operation = new SPCopySelectedOperation();
+      operation.SelectedItemIDs = new[] { -1 };
+      operation.SourceNode = source.Location;
+      operation.DestinationContainer = target.Location;
+      operation.CopyListSettings.IncludeItems = true;
+      Assert.True(Accept(operation.Configure));
+      CopyRun.Run(operation, "CopySelected", source, target, operation);
+
+      Store.SPFolder copied = new Store.SPSite(targetStore.Url).RootWeb.Lists["Shared Documents"].RootFolder;
+      Assert.Equal(new byte[] { 1 }, copied.Files["a.txt"].OpenBinary());
+      Assert.Equal(new byte[] { 2 }, copied.Files["b.txt"].OpenBinary());
+    }
+
+    [Fact]
+    public void Copy_all_child_lists_pastes_every_list_of_the_site_with_the_options_chosen_once()
+    {
+      CopyRun.NewSite("STS#0", out Store.SPSite sourceStore);
+      CopyRun.NewSite("STS#0", out Store.SPSite targetStore);
+      ContentStore.AddWeb(sourceStore.RootWeb.Node, sourceStore.ServerRelativeUrl + "/team", "Team", "STS#1", 1033);
+      ContentStore.Save(sourceStore.Doc);
+      Store.SPWeb team = new Store.SPSite(sourceStore.Url + "/team").OpenWeb();
+      ContentStore.AddList(team.Node, "Inventory", "Lists/Inventory", Store.SPBaseType.GenericList, 100);
+      team.Update();
+      Store.SPListItem chair = team.Lists["Inventory"].Items.Add();
+      chair["Title"] = "Chair";
+      chair.Update();
+      team.Lists["Shared Documents"].RootFolder.Files.Add("a.txt", new byte[] { 1 });
+      SPWeb web = CopyRun.Connect(sourceStore.ServerRelativeUrl).SubWebs["team"];
+      SPWeb target = CopyRun.Connect(targetStore.ServerRelativeUrl);
+
+      // As "Paste lists" builds them for several lists: the options asked once, for all.
+      SPCopyListOptions choices = null;
+      foreach (SPList list in web.Lists)
+      {
+        SPCopyListOperation operation = new SPCopyListOperation();
+        operation.SourceNode = list.Location;
+        operation.DestinationContainer = target.Location;
+        operation.CopyListSettings.IncludeItems = true;
+        choices = choices ?? Accept(() => SPCopyListOptions.GetOptions(operation));
+        operation.CopyListSettings = choices;
+        CopyRun.Run(operation, "CopyList", list, target);
+      }
+
+      Store.SPWeb copied = new Store.SPSite(targetStore.Url).RootWeb;
+      Assert.Equal("Chair", copied.Lists["Inventory"].Items.Cast<Store.SPListItem>().Single()["Title"]);
+      Assert.Equal(new byte[] { 1 }, copied.Lists["Shared Documents"].RootFolder.Files["a.txt"].OpenBinary());
+    }
+
     /// <summary>Runs a step while a timer accepts the dialogs it opens, as a user pressing OK would.</summary>
     internal static T Accept<T>(Func<T> step)
     {
