@@ -120,10 +120,10 @@ namespace Brabefen.SharePoint
 			get { return DisplayName; }
 		}
 
-		/// <summary>The list's id, "{GUID}".</summary>
+		/// <summary>The list's id, without braces (callers add them: "{" + GUID + "}").</summary>
 		public string GUID
 		{
-			get { return m_xmlList.Attributes["ID"].Value; }
+			get { return m_xmlList.Attributes["ID"].Value.Trim( '{', '}' ); }
 		}
 
 		public ListType BaseType

@@ -238,7 +238,9 @@ namespace SharePointServer
       {
         return page;
       }
-      if (!ContentStore.SamePath(path, ContentStore.Combine(m_web.ServerRelativeUrl, "default.aspx")))
+      // The home page and the lists' view pages are pages without a file of their own.
+      if (!ContentStore.SamePath(path, ContentStore.Combine(m_web.ServerRelativeUrl, "default.aspx"))
+        && !m_web.Lists.Cast<SPList>().Any(l => Views(l).Any(v => ContentStore.SamePath(ViewUrl(l, v), path))))
       {
         m_web.GetFile(path);
       }

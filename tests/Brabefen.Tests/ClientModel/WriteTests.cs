@@ -94,7 +94,7 @@ namespace Brabefen.Tests.ClientModel
       SPListTemplate tasks = m_site.ListTemplates.First(t => t.ServerTemplate == ServerTemplate.Tasks);
       string id = Lists.AddList(m_site.SiteContext, "Chores", "things to do", tasks).Attributes["ID"].Value;
       Assert.Equal(ServerTemplate.Tasks, List("Chores").ServerTemplate);
-      Assert.Equal(id, List("Chores").GUID);
+      Assert.Equal(id.Trim('{', '}'), List("Chores").GUID);
       SoapException duplicate = Assert.Throws<SoapException>(() => Lists.AddList(m_site.SiteContext, "Chores", "", tasks));
       Assert.StartsWith("A list, survey, discussion board, or document library with the specified title already exists", RPCUtil.GetSoapError(duplicate.Detail));
 
