@@ -86,6 +86,10 @@ namespace Brabefen.ViewPoint.Actions
 				{
 					SPCopyListOperation operation = CreateOperation(node.Attributes["Type"].Value);
 					operation.FromXml(node);
+					// The server finds the stored web application and language again (the dialog sets it otherwise).
+					SPCopySiteCollectionOperation siteCollection = operation as SPCopySiteCollectionOperation;
+					if (siteCollection != null)
+						siteCollection.SiteCollectionCreationSettings.TargetServer = siteCollection.DestinationContainer.Node as Brabefen.SharePoint.SPServer;
 					Add(operation);
 				}
 			}
