@@ -292,7 +292,7 @@ namespace SharePointServer
       List<string> fields = viewFields.Elements().Where(e => e.Name.LocalName == "FieldRef").Select(e => (string)e.Attribute("Name")).ToList();
       if (fields.Count == 0)
       {
-        fields = types.Keys.ToList();
+        fields = types.Keys.Concat(new[] { "EncodedAbsUrl" }).Distinct().ToList();
       }
       foreach (string always in new[] { "ID", "FileRef", "FileLeafRef", "FileDirRef", "FSObjType", "UniqueId" })
       {
@@ -303,7 +303,7 @@ namespace SharePointServer
       }
       return new XElement(SharePointSoap + "listitems", new XAttribute(XNamespace.Xmlns + "rs", Rowset.NamespaceName), new XAttribute(XNamespace.Xmlns + "z", Z.NamespaceName),
         new XElement(Rowset + "data", new XAttribute("ItemCount", sorted.Count), sorted.Select(i => new XElement(Z + "row",
-          fields.Select(f => new { Name = f, Value = Value(i, f, types) }).Where(v => v.Value != null).Select(v => new XAttribute("ows_" + XmlName(v.Name), v.Value))))));
+          fields.Select(f => new { Name = f, Value = f == "EncodedAbsUrl" ? Absolute(Uri.EscapeUriString((string)i["FileRef"])) : Value(i, f, types) }).Where(v => v.Value != null).Select(v => new XAttribute("ows_" + XmlName(v.Name), v.Value))))));
     }
 
     /// <summary>An item's value as GetListItems sends it ("id;#…" for file paths), or null.</summary>
