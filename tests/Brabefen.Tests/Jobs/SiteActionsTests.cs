@@ -57,10 +57,10 @@ namespace Brabefen.Tests.Jobs
     public void Change_navigation_settings_sets_quick_launch_tree_view_and_top_bar_of_the_web()
     {
       Store.SPSite store;
-      SPSite site = CopyRun.NewSite("STS#0", out store);
+      CopyRun.NewSite("STS#0", out store);
       ContentStore.AddWeb(store.RootWeb.Node, store.ServerRelativeUrl + "/team", "Team", "STS#1", 1033);
       ContentStore.Save(store.Doc);
-      site = CopyRun.Connect(store.ServerRelativeUrl);
+      SPSite site = CopyRun.Connect(store.ServerRelativeUrl);
       site.CheckSPExtensionsService();
 
       SPNavSettingsChange action = new SPNavSettingsChange();
@@ -86,7 +86,7 @@ namespace Brabefen.Tests.Jobs
     public void Replace_within_field_changes_the_column_of_the_selected_items_only()
     {
       Store.SPSite store;
-      SPSite site = CopyRun.NewSite("STS#0", out store);
+      CopyRun.NewSite("STS#0", out store);
       foreach (string title in new[] { "Picnic on Friday", "Picnic on Monday" })
       {
         Store.SPListItem item = store.RootWeb.Lists["Announcements"].Items.Add();
@@ -108,7 +108,8 @@ namespace Brabefen.Tests.Jobs
       Assert.True(bConfigured);
       action.RunBatch();
 
-      Assert.Equal(new[] { "Picnic on Friday", "Party on Monday" }, Titles(store.ServerRelativeUrl, "Announcements"));
+      SPList after = CopyRun.Connect(store.ServerRelativeUrl).Lists["Announcements"];
+      Assert.Equal(new[] { "Picnic on Friday", "Party on Monday" }, after.ListItems.Cast<SPListItem>().Select(item => (string)item["Title"]));
     }
 
     [Fact]
@@ -206,12 +207,6 @@ namespace Brabefen.Tests.Jobs
       CopyRun.Call(action, "Finalize_");
       log = File.ReadAllText(CopyRun.Field<ActionLogger>(action, "m_logger").LogFilePath);
       return XDocument.Load(file);
-    }
-
-    private static string[] Titles(string sPath, string sList)
-    {
-      SPList list = CopyRun.Connect(sPath).Lists[sList];
-      return list.ListItems.Cast<SPListItem>().Select(item => (string)item["Title"]).ToArray();
     }
 
     /// <summary>Runs an action while a timer answers the topmost modal dialog it opens: a message box is noted
