@@ -102,24 +102,26 @@ namespace Brabefen.ViewPoint.Actions
             set{ m_listContainsConditions = value; }
         }
 
-        protected void CheckLicense()
+        protected bool CheckLicense()
         {
             if (MLLicenseProvider.LicenseType == "Evaluation")
             {
                 MessageBox.Show("You are using an evaluation license. Recursive option is disabled using an evaluation license.", "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 m_bIsEvaluation = true;
-                return;
+                return true;
             }
             if (MLLicenseProvider.LicenseType == "Partner")
             {
                 MessageBox.Show("This version of Migration Manager is for demo building and presales purposes only. Migrated content cannot be used in a production system and no billable work may be performed with this license.  To obtain a commercial use license contact Brabefen Software at licensing@vendor.example.", "Partner License Info", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                return;
+                return true;
             }
             if (!MLLicenseProvider.Validate())
             {
                 Console.WriteLine("License is invalid");
                 FireBatchFinished();
+                return false;
             }
+            return true;
         }
 
         #region ViewPointAction Members
@@ -219,8 +221,9 @@ namespace Brabefen.ViewPoint.Actions
         public override void RunBatch()
         {   
             // An evaluation license sets m_bIsEvaluation, which Configure reads. An invalid
-            // license only raises BatchFinished here and the run continues.
-            CheckLicense();
+            // license raises BatchFinished and ends the run.
+            if (!CheckLicense())
+                return;
 
             if(!Initialize())
             {

@@ -45,22 +45,23 @@ namespace Brabefen.ViewPoint.Actions
 
         /// <summary>
         /// A partner licence only shows a notice and returns, so it skips validation; an invalid
-        /// licence ends the batch but does not stop the caller from continuing.
+        /// licence ends the batch, and false stops the run.
         /// </summary>
-        protected void CheckLicense()
+        protected bool CheckLicense()
         {
             if (MLLicenseProvider.LicenseType == "Partner")
             {
                 System.Windows.Forms.MessageBox.Show("This version of Migration Manager is for demo building and presales purposes only. Migrated content cannot be used in a production system and no billable work may be performed with this license.  To obtain a commercial use license contact Brabefen Software at licensing@softwarevendor.example.", "Partner License Info", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
-                return;
+                return true;
             }
 
             if (!MLLicenseProvider.Validate())
             {
                 System.Console.WriteLine("License is invalid");
                 this.FireBatchFinished();
-                return;
+                return false;
             }
+            return true;
         }
 
         public SPWeb TargetWeb
@@ -181,7 +182,8 @@ namespace Brabefen.ViewPoint.Actions
         {
             try
             {
-                this.CheckLicense();
+                if (!this.CheckLicense())
+                    return;
 
                 // A failed initialise, such as when no target is set, still raises BatchFinished
                 // so listeners are not left waiting.
