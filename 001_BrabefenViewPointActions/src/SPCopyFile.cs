@@ -205,6 +205,7 @@ namespace Brabefen.ViewPoint.Actions
           if (folder2 is SPList)
             listDest = (SPList) folder2;
           this.CopyDirectory(directory, listDest);
+          listDest.ListItems.CommitChanges();
         }
       }
       else

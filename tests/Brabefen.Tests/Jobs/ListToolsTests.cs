@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Brabefen.SharePoint;
+using Brabefen.SharePoint.Widgets;
 using Brabefen.Tests.Service;
 using Brabefen.ViewPoint.Actions;
+using Brabefen.ViewPoint.Widgets;
 using Microsoft.SharePoint.StandIn;
 using Store = Microsoft.SharePoint;
 using Xunit;
@@ -73,6 +78,86 @@ namespace Brabefen.Tests.Jobs
       Assert.EndsWith(";#DOMAIN\\bob", stored["Owner"].ToString());
     }
 
+    [Fact]
+    public void A_folder_dropped_on_a_site_becomes_a_new_library_with_its_folders_and_source_paths()
+    {
+      Store.SPSite store;
+      SPSite site = CopyRun.NewSite("STS#1", out store);
+      string dropped = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Reports");
+      Directory.CreateDirectory(Path.Combine(dropped, "2024"));
+      File.WriteAllText(Path.Combine(dropped, "summary.txt"), "all well");
+      File.WriteAllText(Path.Combine(dropped, "2024", "march.txt"), "march");
+
+      // The explorer's drop: a new library named after the folder, then the file options.
+      Drop(site, site, dropped, form =>
+      {
+        if (form is EditListForm)
+          return "w_buttonOK";
+        CopyRun.Field<CheckBox>(form, "w_cbPreserveFolders").Checked = true;
+        CopyRun.Field<CheckBox>(form, "w_cbAddMetadata").Checked = true;
+        return "w_btnOK";
+      });
+
+      Store.SPList library = new Store.SPSite(store.Url).RootWeb.Lists["Reports"];
+      Assert.Equal(Store.SPBaseType.DocumentLibrary, library.BaseType);
+      Store.SPFolder top = library.RootFolder.SubFolders.Cast<Store.SPFolder>().Single(f => f.Name == "Reports");
+      Store.SPFile march = top.SubFolders.Cast<Store.SPFolder>().Single(f => f.Name == "2024").Files.Cast<Store.SPFile>().Single();
+      Assert.Equal("march", Encoding.UTF8.GetString(march.OpenBinary()));
+      Store.SPListItem summary = top.Files.Cast<Store.SPFile>().Single(f => f.Name == "summary.txt").Item;
+      Assert.Equal(Path.Combine(dropped, "summary.txt"), summary["ViewPointSourceFile"]);
+    }
+
+    [Fact]
+    public void Files_dropped_on_a_list_without_metadata_or_attachments_are_refused_as_empty_items()
+    {
+      Store.SPSite store;
+      SPSite site = CopyRun.NewSite("STS#1", out store);
+      ContentStore.AddList(store.RootWeb.Node, "Notes", "Lists/Notes", Store.SPBaseType.GenericList, 100);
+      ContentStore.Save(store.Doc);
+      site = CopyRun.Connect(new Uri(store.Url).AbsolutePath);
+      string file = Path.GetTempFileName();
+      List<string> shown = new List<string>();
+
+      Drop(site, site.Lists["Notes"], file, form =>
+      {
+        if (form.GetType().Name.Contains("MessageBox"))
+        {
+          shown.Add(form.Text);
+          return null;
+        }
+        CopyRun.Field<CheckBox>(form, "w_cbAddMetadata").Checked = false;
+        CopyRun.Field<CheckBox>(form, "w_cbAttachments").Checked = false;
+        return shown.Count == 0 ? "w_btnOK" : "w_btnCancel";
+      });
+
+      Assert.Equal(new[] { "Invalid Options" }, shown);
+      Assert.Equal(0, new Store.SPSite(store.Url).RootWeb.Lists["Notes"].Items.Count);
+    }
+
+    /// <summary>Drops a local path on the node of a site's tree in an explorer, answers the dialogs and
+    /// waits for the upload to end.</summary>
+    private static void Drop(SPSite site, SPNode target, string sPath, Func<Form, string> reply)
+    {
+      using (Form form = new Form())
+      {
+        RichExplorerControl explorer = new RichExplorerControl();
+        explorer.Dock = DockStyle.Fill;
+        form.Controls.Add(explorer);
+        form.Show();
+        explorer.AddSite(site);
+        TreeView tree = CopyRun.Field<TreeView>(explorer, "w_treeView");
+        TreeNode node = tree.Nodes[0];
+        node.Expand();
+        if (target != site)
+          node = node.Nodes.Cast<TreeNode>().Single(n => ((SPTreeNode)n).SPNode.Name == target.Name);
+        Point at = explorer.PointToScreen(new Point(node.Bounds.X + 2, node.Bounds.Y + 2));
+        DataObject data = new DataObject(DataFormats.FileDrop, new[] { sPath });
+        Answer(() => CopyRun.Call(explorer, "On_treeView_DragDrop", tree, new DragEventArgs(data, 0, at.X, at.Y, DragDropEffects.Copy, DragDropEffects.Copy)), reply);
+        while (Brabefen.Action.HasRunningProcesses)
+          Application.DoEvents();
+      }
+    }
+
     /// <summary>Runs the action while a timer answers its modal dialogs: the reply gets the top dialog
     /// and names the button to click (clicked once the timer's turn is over).</summary>
     private static void Answer(System.Action action, Func<Form, string> reply)
@@ -86,7 +171,8 @@ namespace Brabefen.Tests.Jobs
           if (top == null || top.Tag != null)
             return;
           top.Tag = "answered";
-          Button button = CopyRun.Field<Button>(top, reply(top));
+          string name = reply(top);
+          Button button = name == null ? (Button)top.AcceptButton : CopyRun.Field<Button>(top, name);
           top.BeginInvoke((MethodInvoker)delegate { button.PerformClick(); top.Tag = null; });
         };
         timer.Start();
