@@ -55,6 +55,7 @@ namespace Brabefen.SharePoint
 		private void ApplyFilters()
 		{
 			m_items = m_fetched.FindAll( item => m_filters.TrueForAll( filter => filter.Evaluate( item ) ) );
+			SortAndReset();
 		}
 
 		public bool IsFiltered
@@ -85,6 +86,7 @@ namespace Brabefen.SharePoint
 
 		public void ClearFilterSort()
 		{
+			m_sortProperty = null;
 			ClearFilters( false );
 		}
 

@@ -134,6 +134,59 @@ namespace Brabefen.Tests.Jobs
       Assert.Equal(0, new Store.SPSite(store.Url).RootWeb.Lists["Notes"].Items.Count);
     }
 
+    [Fact]
+    public void The_items_view_deletes_the_selected_items_once_confirmed_sorts_and_filters_by_selection()
+    {
+      Store.SPSite store;
+      CopyRun.NewSite("STS#1", out store);
+      ContentStore.AddList(store.RootWeb.Node, "Parts", "Lists/Parts", Store.SPBaseType.GenericList, 100);
+      ContentStore.Save(store.Doc);
+      foreach (string title in new[] { "washer", "bolt", "nut", "bolt cap" })
+      {
+        Store.SPListItem part = store.RootWeb.Lists["Parts"].Items.Add();
+        part["Title"] = title;
+        part.Update();
+      }
+      using (Form form = new Form())
+      {
+        ExplorerControlWithDetails pane = new ExplorerControlWithDetails();
+        form.Controls.Add(pane);
+        form.Show();
+        pane.Explorer.AddSite(CopyRun.Connect(new Uri(store.Url).AbsolutePath));
+        TreeView tree = CopyRun.Field<TreeView>(pane.Explorer, "w_treeView");
+        tree.Nodes[0].Expand();
+        tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(node => node.Text == "Parts");
+        CopyRun.Field<TabControl>(pane, "w_tabControl").SelectedTab = CopyRun.Field<TabPage>(pane, "w_tabPageListView");
+        PagedGridView view = CopyRun.Field<PagedGridView>(pane, "w_listView");
+        Brabefen.Widgets.DataGridControl grid = CopyRun.Field<Brabefen.Widgets.DataGridControl>(view, "w_grid");
+        Brabefen.Widgets.DataGrid cells = CopyRun.Field<Brabefen.Widgets.DataGrid>(grid, "w_dataGrid");
+        int title = cells.TableStyles[0].GridColumnStyles.IndexOf(cells.TableStyles[0].GridColumnStyles["Title"]);
+
+        // Delete key on the selected "bolt" row (no cell editor open), the confirmation answered OK.
+        grid.SelectedIndices = new[] { 1 };
+        cells.ActiveControl = null;
+        Answer(() => cells.GetType().GetMethod("ProcessCmdKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+          .Invoke(cells, new object[] { new Message(), Keys.Delete }), answer => null);
+        Assert.Equal(new[] { "washer", "nut", "bolt cap" }, new Store.SPSite(store.Url).RootWeb.Lists["Parts"].Items.Cast<Store.SPListItem>().Select(i => (string)i["Title"]));
+        Assert.Equal(new[] { "washer", "nut", "bolt cap" }, Titles(view));
+
+        // Sort Ascending on the title column, then Filter by Selection of "bolt" in the first row's title.
+        grid.Sort(title, System.ComponentModel.ListSortDirection.Ascending);
+        Assert.Equal(new[] { "bolt cap", "nut", "washer" }, Titles(view));
+        cells.CurrentCell = new DataGridCell(0, title);
+        cells.ActiveControl.TextBox.Select(0, 4);
+        CopyRun.Field<ToolStripMenuItem>(grid, "w_menuItemFilterBySelection").PerformClick();
+        Assert.Equal(new[] { "bolt cap" }, Titles(view));
+        CopyRun.Field<ToolStripMenuItem>(grid, "w_menuItemRemoveFilterSort").PerformClick();
+        Assert.Equal(new[] { "washer", "nut", "bolt cap" }, Titles(view));
+      }
+    }
+
+    private static string[] Titles(PagedGridView view)
+    {
+      return view.DataSource.Cast<SPListItem>().Select(item => (string)item["Title"]).ToArray();
+    }
+
     /// <summary>Drops a local path on the node of a site's tree in an explorer, answers the dialogs and
     /// waits for the upload to end.</summary>
     private static void Drop(SPSite site, SPNode target, string sPath, Func<Form, string> reply)
@@ -172,8 +225,14 @@ namespace Brabefen.Tests.Jobs
             return;
           top.Tag = "answered";
           string name = reply(top);
-          Button button = name == null ? (Button)top.AcceptButton : CopyRun.Field<Button>(top, name);
-          top.BeginInvoke((MethodInvoker)delegate { button.PerformClick(); top.Tag = null; });
+          top.BeginInvoke((MethodInvoker)delegate
+          {
+            if (name == null)
+              top.DialogResult = DialogResult.OK;
+            else
+              CopyRun.Field<Button>(top, name).PerformClick();
+            top.Tag = null;
+          });
         };
         timer.Start();
         action();
