@@ -182,6 +182,45 @@ namespace Brabefen.Tests.Jobs
       }
     }
 
+    [Fact]
+    public void Help_menu_opens_the_help_file_beside_the_program_and_shows_the_about_box()
+    {
+      // The help file beside the program, under the name the handler gives (read from its code), is a
+      // script here, which "opening" runs: it notes that it ran.
+      byte[] il = typeof(HelpMenu).GetMethod("On_mnuHelp_Click", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetMethodBody().GetILAsByteArray();
+      string name = Enumerable.Range(0, il.Length - 4).Where(i => il[i] == 0x72 && il[i + 4] == 0x70)
+        .Select(i => typeof(HelpMenu).Module.ResolveString(BitConverter.ToInt32(il, i + 1))).Single(text => text.EndsWith(".chm"));
+      string file = Path.Combine(Path.GetDirectoryName(typeof(HelpMenu).Assembly.Location), name);
+      string opened = Path.GetTempFileName();
+      File.WriteAllText(file, "#!/bin/sh\necho opened > " + opened + "\n");
+      System.Diagnostics.Process.Start("chmod", "+x \"" + file + "\"").WaitForExit();
+      List<string> shown = new List<string>();
+      try
+      {
+        using (HelpMenu help = new HelpMenu())
+        {
+          Answer(() => CopyRun.Field<MenuItem>(help, "w_mnuHelp").PerformClick(), box =>
+          {
+            shown.Add(box.Text);
+            return null;
+          });
+          Answer(() => CopyRun.Field<MenuItem>(help, "w_mnuHelpAbout").PerformClick(), about =>
+          {
+            shown.Add(about.GetType().Name);
+            return "w_btnOK";
+          });
+        }
+        for (int i = 0; i < 50 && new FileInfo(opened).Length == 0; i++)
+          System.Threading.Thread.Sleep(100);
+        Assert.Equal("opened", File.ReadAllText(opened).Trim());
+        Assert.Equal(new[] { "ViewPointAboutDialog" }, shown);
+      }
+      finally
+      {
+        File.Delete(file);
+      }
+    }
+
     private static string[] Titles(PagedGridView view)
     {
       return view.DataSource.Cast<SPListItem>().Select(item => (string)item["Title"]).ToArray();

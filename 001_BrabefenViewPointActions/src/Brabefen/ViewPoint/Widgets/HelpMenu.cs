@@ -95,7 +95,7 @@ namespace Brabefen.ViewPoint.Widgets
 				string location = System.Reflection.Assembly.GetExecutingAssembly().Location;
 				DirectoryInfo di = Directory.GetParent(location);
 				System.Diagnostics.Process helpOpener = new System.Diagnostics.Process();
-				helpOpener.StartInfo.FileName = di.FullName + @"\SharePoint Site Migration Manager Documentation.chm";
+				helpOpener.StartInfo.FileName = Path.Combine(di.FullName, "SharePoint Site Migration Manager Documentation.chm");
 				// Shell execute opens the .chm with its registered viewer. A missing file throws
 				// and is shown as an error message.
 				helpOpener.StartInfo.UseShellExecute = true;
