@@ -98,7 +98,7 @@ namespace Brabefen.ViewPoint.Actions
 
 			Cursor.Current = Cursors.WaitCursor;
 			object sourceItem = Items[0];
-			PropertyMapper.SetSource(sourceItem);
+			PropertyMapper.SetSource(((SPListItem)sourceItem).ParentList);
 			PropertyMapper.SetDestination(DestinationList);
 			Cursor.Current = Cursors.Default;
 
@@ -156,14 +156,20 @@ namespace Brabefen.ViewPoint.Actions
         }
 
 		/// <summary>
-		/// This only raises started and finished events for the item. No copy work is done in this
-		/// method.
+		/// Adds a new item to DestinationList with the item's values of the mapped properties.
 		/// </summary>
 		public override void RunAction(int iCurrent)
 		{
 			object currentItem = Items[iCurrent];
 			string descr = "Exporting: " + iCurrent;
 			FireActionStarted(currentItem, descr, iCurrent, Items.Length);
+			SPListItem copy = (SPListItem)DestinationList.ListItems.AddNew();
+			foreach (PropertyMapping map in PropertyMapper.MappedProperties)
+			{
+				if (map.DestProperty != null)
+					map.DestProperty.SetValue(copy, map.SourceProperty.GetValue(currentItem));
+			}
+			copy.CommitChanges();
 			FireActionFinished(currentItem, descr, iCurrent, Items.Length);
 		}
 		#endregion

@@ -58,7 +58,7 @@ namespace Brabefen.SharePoint
 	public abstract partial class SPNode
 	{
 		/// <summary>
-		/// Compares this node with a copy of it, one report line each: a web's title, lists (by name) and, with
+		/// Compares this node with a copy of it, one report line (ending in CR LF, as SPCompare splits them) each: a web's title, lists (by name) and, with
 		/// Recurse, sub-webs (by URL name); a list's title, fields (by name) and item count.
 		/// </summary>
 		public SPNodeCompareResults CompareTo( SPNode target, SPNodeCompareOptions options, StringWriter writer )
@@ -103,14 +103,14 @@ namespace Brabefen.SharePoint
 			else results.Different++;
 			if ( !bSame || options.LoggingOptions == SPNodeCompareLogOptions.All )
 			{
-				writer.WriteLine( sWhat + ": " + sSource + " | " + sTarget + ( bSame ? " : Same" : " : Different" ) );
+				writer.Write( sWhat + ": " + sSource + " | " + sTarget + ( bSame ? " [Same]" : " [Different]" ) + "\r\n" );
 			}
 		}
 
 		private static void Missing( string sWhat, SPNodeCompareResults results, StringWriter writer )
 		{
 			results.Missing++;
-			writer.WriteLine( sWhat + ": missing on the target" );
+			writer.Write( sWhat + ": missing on the target\r\n" );
 		}
 	}
 }

@@ -31,8 +31,9 @@ namespace Brabefen.Tests.Jobs
       Store.SPSite store;
       SPSite site = CopyRun.NewSite("STS#1", out store);
       ContentStore.AddUser(store.Doc, "DOMAIN\\bob", "Bob Baker", "bob@example.com", "", false);
-      ContentStore.AddField(ContentStore.AddList(store.RootWeb.Node, "Tasks", "Lists/Tasks", Store.SPBaseType.GenericList, 100), "Dept", "Text", false, "Dept");
-      ContentStore.AddField(store.RootWeb.Node.Elements("List").Single(l => (string)l.Attribute("Title") == "Tasks"), "Owner", "Text", false, "Owner");
+      System.Xml.Linq.XElement list = ContentStore.AddList(store.RootWeb.Node, "Tasks", "Lists/Tasks", Store.SPBaseType.GenericList, 100);
+      ContentStore.AddField(list, "Dept", "Text", false, "Dept");
+      ContentStore.AddField(list, "Owner", "Text", false, "Owner");
       ContentStore.AddList(store.RootWeb.Node, "Departments", "Departments", Store.SPBaseType.DocumentLibrary, 101);
       ContentStore.Save(store.Doc);
       foreach (string dept in new[] { "Sales", "Legal" })
@@ -218,6 +219,89 @@ namespace Brabefen.Tests.Jobs
       finally
       {
         File.Delete(file);
+      }
+    }
+
+    [Fact]
+    public void Compare_saves_what_is_same_and_missing_on_a_copy_then_reports_what_became_different()
+    {
+      Store.SPSite sourceStore, targetStore;
+      SPSite source = CopyRun.NewSite("STS#1", out sourceStore);
+      SPSite target = CopyRun.NewSite("STS#1", out targetStore);
+      ContentStore.AddList(sourceStore.RootWeb.Node, "Parts", "Lists/Parts", Store.SPBaseType.GenericList, 100);
+      ContentStore.Save(sourceStore.Doc);
+      AddItems(sourceStore.Url, "Parts", "washer", "bolt");
+      source.FetchChildren();
+      SPList parts = source.Lists["Parts"];
+
+      // The list copied to the other site, then a column added to the source only.
+      SPCopyListOperation operation = new SPCopyListOperation();
+      operation.SourceNode = parts.Location;
+      operation.DestinationContainer = target.Location;
+      CopyRun.Run(operation, "CopyList", parts, target);
+      Store.SPSite changed = new Store.SPSite(sourceStore.Url);
+      ContentStore.AddField(changed.RootWeb.Lists["Parts"].Node, "Extra", "Text", false, "Extra");
+      ContentStore.Save(changed.Doc);
+      SPCopyListOperationCollection batch = new SPCopyListOperationCollection();
+      batch.Add(operation);
+      string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bcp");
+      batch.SaveAs(file);
+
+      new SPCompare(file, null, true, false).RunBatch();
+      string standard = File.ReadAllText(file.Replace(".bcp", "_Results.txt"), Encoding.Unicode);
+      Assert.Contains("Items of Parts: 2 | 2 [Same]", standard);
+      Assert.Contains("Field Extra of Parts: missing on the target", standard);
+
+      // One more item on the copy, the target read again.
+      AddItems(targetStore.Url, "Parts", "nut");
+      target.FetchChildren();
+      new SPCompare(file, null, false, false).RunBatch();
+      string report = File.ReadAllText(file.Replace(".bcp", "_Report.txt"), Encoding.Unicode);
+      Assert.Contains("Expected result: Items of Parts: 2 | 2 [Same]", report);
+      Assert.Contains("Compared result: Items of Parts: 2 | 3 [Different]", report);
+    }
+
+    [Fact]
+    public void Copying_list_items_adds_them_to_another_list_with_their_values_and_metadata()
+    {
+      Store.SPSite store;
+      CopyRun.NewSite("STS#1", out store);
+      ContentStore.AddUser(store.Doc, "DOMAIN\\bob", "Bob Baker", "bob@example.com", "", false);
+      foreach (string name in new[] { "Parts", "Orders" })
+        ContentStore.AddField(ContentStore.AddList(store.RootWeb.Node, name, "Lists/" + name, Store.SPBaseType.GenericList, 100), "Amount", "Number", false, "Amount");
+      ContentStore.Save(store.Doc);
+      Store.SPWeb web = new Store.SPSite(store.Url).RootWeb;
+      Store.SPListItem part = web.Lists["Parts"].Items.Add();
+      part["Title"] = "washer";
+      part["Amount"] = 12.5;
+      part["Created"] = new DateTime(2019, 3, 4, 5, 6, 7);
+      part["Author"] = part["Editor"] = web.SiteUsers.Cast<Store.SPUser>().Single(user => user.LoginName == "DOMAIN\\bob");
+      part.Update();
+
+      // A caller's copy of the selected items, the mappings dialog answered OK.
+      SPSite site = CopyRun.Connect(new Uri(store.Url).AbsolutePath);
+      SPList parts = site.Lists["Parts"];
+      parts.FetchChildren();
+      SPCopyListItem action = new SPCopyListItem();
+      action.Items = parts.ListItems.Cast<object>().ToArray();
+      action.DestinationList = site.Lists["Orders"];
+      Answer(() => Assert.True(action.Configure()), dialog => "w_btnOK");
+      action.RunBatch();
+
+      Store.SPListItem order = new Store.SPSite(store.Url).RootWeb.Lists["Orders"].Items.Cast<Store.SPListItem>().Single();
+      Assert.Equal("washer", order["Title"]);
+      Assert.Equal(12.5, Convert.ToDouble(order["Amount"]));
+      Assert.Equal(new DateTime(2019, 3, 4, 5, 6, 7), order["Created"]);
+      Assert.Contains("bob", order["Author"].ToString());
+    }
+
+    private static void AddItems(string sSiteUrl, string sList, params string[] titles)
+    {
+      foreach (string title in titles)
+      {
+        Store.SPListItem item = new Store.SPSite(sSiteUrl).RootWeb.Lists[sList].Items.Add();
+        item["Title"] = title;
+        item.Update();
       }
     }
 
