@@ -272,13 +272,17 @@ namespace SharePointServer
       }
     }
 
-    /// <summary>A user of the site by "ID;#login", login or ID.</summary>
+    /// <summary>A user of the site by "ID;#login", login or ID; the system account as on SharePoint.</summary>
     private SPUser FindUser(string value)
     {
       int separator = value.IndexOf(";#", StringComparison.Ordinal);
       string login = separator >= 0 ? value.Substring(separator + 2) : value;
       SPUser user = Users().FirstOrDefault(u => string.Equals(u.LoginName, login, StringComparison.OrdinalIgnoreCase))
         ?? Users().FirstOrDefault(u => u.ID.ToString(CultureInfo.InvariantCulture) == (separator >= 0 ? value.Substring(0, separator) : value));
+      if (user == null && string.Equals(login, SPUserCollection.SystemLogin, StringComparison.OrdinalIgnoreCase))
+      {
+        user = m_web.SiteUsers.SystemAccount;
+      }
       if (user == null)
       {
         throw new InvalidOperationException("The user does not exist or is not unique: " + value);

@@ -275,7 +275,7 @@ namespace Brabefen.Tests.Jobs
       part["Title"] = "washer";
       part["Amount"] = 12.5;
       part["Created"] = new DateTime(2019, 3, 4, 5, 6, 7);
-      part["Author"] = part["Editor"] = web.SiteUsers.Cast<Store.SPUser>().Single(user => user.LoginName == "DOMAIN\\bob");
+      part["Author"] = web.SiteUsers.Cast<Store.SPUser>().Single(user => user.LoginName == "DOMAIN\\bob");
       part.Update();
 
       // A caller's copy of the selected items, the mappings dialog answered OK.
