@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Brabefen.SharePoint.Widgets;
 using Brabefen.Tests.ClientModel;
 using Brabefen.Tests.Service;
+using Brabefen.Tests.ViewPoint;
 using Brabefen.ViewPoint.Actions;
 using Brabefen.ViewPoint.Widgets;
 using Store = Microsoft.SharePoint;
@@ -20,9 +19,7 @@ namespace Brabefen.Tests.Jobs
   [Collection("SharePoint stand-in")]
   public class BatchPaneTests
   {
-    private readonly List<string> m_messages = new List<string>();
-    private string m_sAnswer;
-    private DialogResult m_messageAnswer = DialogResult.Yes;
+    private readonly WindowUser m_user = new WindowUser();
 
     public BatchPaneTests(ServiceHostFixture host)
     {
@@ -41,26 +38,26 @@ namespace Brabefen.Tests.Jobs
         full.Dock = DockStyle.Fill;
         form.Controls.Add(full);
         form.Show();
-        Answer(StandInServer.Url + sourceStore.ServerRelativeUrl, () => full.AddSite());
-        Answer(StandInServer.Url + targetStore.ServerRelativeUrl, () => full.AddSite());
+        m_user.Answer(StandInServer.Url + sourceStore.ServerRelativeUrl, () => full.AddSite());
+        m_user.Answer(StandInServer.Url + targetStore.ServerRelativeUrl, () => full.AddSite());
         RichExplorerControl tree = CopyRun.Field<ExplorerControlWithDetails>(full, "w_explorerPrimary").Explorer;
         TreeNode[] roots = CopyRun.Field<TreeView>(tree, "w_treeView").Nodes.Cast<TreeNode>().ToArray();
         BatchCopyControl pane = CopyRun.Field<BatchCopyControl>(full, "w_batchCopy");
         ListView list = CopyRun.Field<ListView>(pane, "w_listView");
 
         // The "in batch" paste entries add one operation each.
-        Click(tree, Node(roots[0], "Announcements"), "Copy all list items");
-        Click(tree, Node(roots[1], "Announcements"), "Paste items in batch...");
-        Click(tree, Node(roots[0], "Announcements"), "Copy all list views");
-        Click(tree, Node(roots[1], "Announcements"), "Paste views in batch...");
-        Click(tree, Node(roots[0], "Shared Documents", "Reports"), "Copy folder");
-        Click(tree, Node(roots[1], "Shared Documents"), "Paste folder in batch...");
+        m_user.Click(tree, Node(roots[0], "Announcements"), "Copy all list items");
+        m_user.Click(tree, Node(roots[1], "Announcements"), "Paste items in batch...");
+        m_user.Click(tree, Node(roots[0], "Announcements"), "Copy all list views");
+        m_user.Click(tree, Node(roots[1], "Announcements"), "Paste views in batch...");
+        m_user.Click(tree, Node(roots[0], "Shared Documents", "Reports"), "Copy folder");
+        m_user.Click(tree, Node(roots[1], "Shared Documents"), "Paste folder in batch...");
         Assert.Equal(new[] { "CopySelected", "CopyViews", "CopyList" }, Kinds(pane));
         Assert.Equal(3, list.Items.Count);
         Assert.EndsWith("/Lists/Announcements", list.Items[0].Text);
         Assert.EndsWith("/Shared Documents", list.Items[2].SubItems[1].Text);
 
-        Answer(file, () => Button(pane, "w_tbSaveAs"));
+        m_user.Answer(file, () => Button(pane, "w_tbSaveAs"));
         Assert.Equal(file, CopyRun.Field<TextBox>(pane, "w_txtFile").Text);
         Select(list, 2);
         Button(pane, "w_tbUp");
@@ -69,7 +66,7 @@ namespace Brabefen.Tests.Jobs
         Button(pane, "w_tbDn");
         Assert.Equal(new[] { "CopySelected", "CopyViews", "CopyList" }, Kinds(pane));
         Select(list, 0);
-        Answer(null, () => Button(pane, "w_tbDelete"));
+        m_user.Answer(null, () => Button(pane, "w_tbDelete"));
         Assert.Equal(new[] { "CopyViews", "CopyList" }, Kinds(pane));
         Button(pane, "w_tbSave");
         Assert.Equal(file, CopyRun.Field<TextBox>(pane, "w_txtFile").Text);
@@ -79,15 +76,15 @@ namespace Brabefen.Tests.Jobs
         Assert.Equal(2, list.SelectedItems.Count);
         Assert.DoesNotContain("Change Configurations...", Popup(pane).Select(item => item.Text));
         Select(list, 1);
-        Answer(null, () => Popup(pane).Single(item => item.Text == "Change Configuration...").PerformClick());
+        m_user.Answer(null, () => Popup(pane).Single(item => item.Text == "Change Configuration...").PerformClick());
         Assert.True(pane.CopyOperations.Dirty);
 
         // New asks whether to save the changes (No), Open brings the saved batch back.
-        m_messageAnswer = DialogResult.No;
-        Answer(null, () => Button(pane, "w_tbNew"));
+        m_user.MessageAnswer = DialogResult.No;
+        m_user.Answer(null, () => Button(pane, "w_tbNew"));
         Assert.Equal(0, list.Items.Count);
         Assert.Equal("[Untitled]", CopyRun.Field<TextBox>(pane, "w_txtFile").Text);
-        Answer(file, () => Button(pane, "w_tbOpen"));
+        m_user.Answer(file, () => Button(pane, "w_tbOpen"));
         Assert.Equal(new[] { "CopyViews", "CopyList" }, Kinds(pane));
 
         // Operations whose logs exist offer them.
@@ -98,7 +95,7 @@ namespace Brabefen.Tests.Jobs
         Button(pane, "w_tbSelectAll");
         Assert.Contains("View Logs", Popup(pane).Select(item => item.Text));
         Select(list, 0);
-        Answer(null, () => Popup(pane).Single(item => item.Text == "View Log").PerformClick());
+        m_user.Answer(null, () => Popup(pane).Single(item => item.Text == "View Log").PerformClick());
 
         // Run stops at the licence check: no operation starts, every status stays as it was.
         Button(pane, "w_tbSelectAll");
@@ -113,7 +110,7 @@ namespace Brabefen.Tests.Jobs
         Assert.Equal(before, list.Items.Cast<ListViewItem>().Select(Row).ToArray());
         Assert.All(pane.CopyOperations.Cast<SPCopyListOperation>(), operation => Assert.Equal(SPCopyListOperation.OperationStatus.None, operation.Status));
         Assert.True(CopyRun.Field<ToolBarButton>(pane, "w_tbRun").Enabled);
-        Assert.Equal(new[] { "Delete?", "Save?" }, m_messages.Take(2));
+        Assert.Equal(new[] { "Delete?", "Save?" }, m_user.Messages.Take(2));
       }
       foreach (string written in new[] { file, file + "0.txt", file + "1.txt" })
         File.Delete(written);
@@ -154,58 +151,6 @@ namespace Brabefen.Tests.Jobs
         node = node.Nodes.Cast<TreeNode>().Single(child => child.Text == sText);
       }
       return node;
-    }
-
-    /// <summary>Right-clicks the node and clicks the entry of its menu (or of a submenu) with that text.</summary>
-    private void Click(ExplorerControl explorer, TreeNode node, string sEntry)
-    {
-      CopyRun.Field<TreeView>(explorer, "w_treeView").SelectedNode = node;
-      typeof(ExplorerControl).GetMethod("On_contextMenuStripRightClick_Opening", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(explorer, new object[] { null, new CancelEventArgs() });
-      IEnumerable<ToolStripItem> items = CopyRun.Field<ContextMenuStrip>(explorer, "w_contextMenuStripRightClick").Items.Cast<ToolStripItem>();
-      items = items.Concat(items.OfType<ToolStripMenuItem>().SelectMany(item => item.DropDownItems.Cast<ToolStripItem>()));
-      Answer(null, () => items.Single(item => item.Text == sEntry).PerformClick());
-    }
-
-    /// <summary>Runs a step while a timer answers the modal dialogs it opens: the connect dialog and the file
-    /// dialogs get sAnswer, message boxes m_messageAnswer, any other dialog is accepted.</summary>
-    private void Answer(string sAnswer, System.Action step)
-    {
-      m_sAnswer = sAnswer;
-      using (Timer timer = new Timer())
-      {
-        timer.Interval = 100;
-        timer.Tick += delegate
-        {
-          foreach (Form open in Application.OpenForms.Cast<Form>().Where(form => form.Modal && form.Visible).ToArray())
-          {
-            ConnectToSiteDialog connect = open as ConnectToSiteDialog;
-            ComboBox fileName = open.Controls.OfType<ComboBox>().FirstOrDefault(combo => combo.GetType() == typeof(ComboBox) && combo.DropDownStyle == ComboBoxStyle.DropDown);
-            if (connect != null)
-            {
-              connect.SiteUrl = m_sAnswer;
-              connect.UserName = "DOMAIN\\alice";
-              connect.Password = "secret";
-              connect.DialogResult = DialogResult.OK;
-            }
-            else if (open.GetType().Name.Contains("MessageBox"))
-            {
-              m_messages.Add(open.Text);
-              open.DialogResult = m_messageAnswer;
-            }
-            else if (fileName != null)
-            {
-              fileName.Text = m_sAnswer;
-              open.AcceptButton.PerformClick();
-            }
-            else if (open.AcceptButton != null)
-              open.AcceptButton.PerformClick();
-            else
-              open.DialogResult = DialogResult.OK;
-          }
-        };
-        timer.Start();
-        step();
-      }
     }
   }
 }

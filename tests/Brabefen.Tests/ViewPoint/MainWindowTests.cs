@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Brabefen.SharePoint.Widgets;
 using Brabefen.Tests.ClientModel;
+using Brabefen.Tests.Jobs;
 using Brabefen.Tests.Service;
 using Brabefen.ViewPoint.Actions;
 using Brabefen.ViewPoint.Widgets;
@@ -21,8 +20,7 @@ namespace Brabefen.Tests.ViewPoint
   [Collection("SharePoint stand-in")]
   public class MainWindowTests
   {
-    private readonly List<string> m_messages = new List<string>();
-    private string m_sConnectUrl;
+    private readonly WindowUser m_user = new WindowUser { MessageAnswer = DialogResult.OK };
 
     public MainWindowTests(ServiceHostFixture host)
     {
@@ -50,9 +48,9 @@ namespace Brabefen.Tests.ViewPoint
         form.Show();
 
         Assert.True(Connect(full, StandInServer.Url + path));
-        RichExplorerControl primary = Field<ExplorerControlWithDetails>(full, "w_explorerPrimary").Explorer;
-        RichExplorerControl second = Field<ExplorerControlWithDetails>(full, "w_explorerSecond").Explorer;
-        TreeNode root = Field<TreeView>(primary, "w_treeView").Nodes.Cast<TreeNode>().Single();
+        RichExplorerControl primary = CopyRun.Field<ExplorerControlWithDetails>(full, "w_explorerPrimary").Explorer;
+        RichExplorerControl second = CopyRun.Field<ExplorerControlWithDetails>(full, "w_explorerSecond").Explorer;
+        TreeNode root = CopyRun.Field<TreeView>(primary, "w_treeView").Nodes.Cast<TreeNode>().Single();
         root.Expand();
         Assert.Contains("Team", Texts(root.Nodes));
         TreeNode library = root.Nodes.Cast<TreeNode>().Single(node => node.Text == "Shared Documents");
@@ -60,28 +58,28 @@ namespace Brabefen.Tests.ViewPoint
         Assert.Equal(new[] { "Reports" }, Texts(library.Nodes));
 
         // The items view shows the list's items from the store.
-        ExplorerControlWithDetails details = Field<ExplorerControlWithDetails>(full, "w_explorerPrimary");
+        ExplorerControlWithDetails details = CopyRun.Field<ExplorerControlWithDetails>(full, "w_explorerPrimary");
         TreeNode announcements = root.Nodes.Cast<TreeNode>().Single(node => node.Text == "Announcements");
-        Field<TreeView>(primary, "w_treeView").SelectedNode = announcements;
-        TabControl tabs = Field<TabControl>(details, "w_tabControl");
-        tabs.SelectedTab = Field<TabPage>(details, "w_tabPageListView");
-        PagedGridView grid = Field<PagedGridView>(details, "w_listView");
+        CopyRun.Field<TreeView>(primary, "w_treeView").SelectedNode = announcements;
+        TabControl tabs = CopyRun.Field<TabControl>(details, "w_tabControl");
+        tabs.SelectedTab = CopyRun.Field<TabPage>(details, "w_tabPageListView");
+        PagedGridView grid = CopyRun.Field<PagedGridView>(details, "w_listView");
         Assert.Contains(((System.Collections.IList)grid.DataSource).Cast<Brabefen.SharePoint.SPListItem>(), listItem => (string)listItem["Title"] == "Picnic on Friday");
 
         // Copy the list in the first pane, paste it in batch onto the sub-site in the second.
-        Assert.Contains("Copy list", Menu(primary, announcements).Select(menuItem => menuItem.Text));
-        Menu(primary, announcements).First(menuItem => menuItem.Text == "Copy list").PerformClick();
-        TreeNode secondRoot = Field<TreeView>(second, "w_treeView").Nodes.Cast<TreeNode>().Single();
+        Assert.Contains("Copy list", WindowUser.Menu(primary, announcements).Select(menuItem => menuItem.Text));
+        WindowUser.Menu(primary, announcements).First(menuItem => menuItem.Text == "Copy list").PerformClick();
+        TreeNode secondRoot = CopyRun.Field<TreeView>(second, "w_treeView").Nodes.Cast<TreeNode>().Single();
         secondRoot.Expand();
         TreeNode team = secondRoot.Nodes.Cast<TreeNode>().Single(node => node.Text == "Team");
-        List<ToolStripItem> paste = Menu(second, team);
+        List<ToolStripItem> paste = WindowUser.Menu(second, team);
         Assert.Contains("Paste list...", paste.Select(menuItem => menuItem.Text));
-        Answer(() => paste.First(menuItem => menuItem.Text == "Paste list in batch...").PerformClick());
+        m_user.Answer(null, () => paste.First(menuItem => menuItem.Text == "Paste list in batch...").PerformClick());
 
-        BatchCopyControl pane = Field<BatchCopyControl>(full, "w_batchCopy");
+        BatchCopyControl pane = CopyRun.Field<BatchCopyControl>(full, "w_batchCopy");
         SPCopyListOperationCollection batch = pane.CopyOperations;
         Assert.Equal(1, batch.Count);
-        Assert.Equal(1, Field<ListView>(pane, "w_listView").Items.Count);
+        Assert.Equal(1, CopyRun.Field<ListView>(pane, "w_listView").Items.Count);
         Assert.Equal("Announcements", batch[0].SourceNode.Node.Name);
         Assert.EndsWith(path + "/team", batch[0].DestinationContainer.Node.Address);
         Assert.True(full.BatchCopyViewShowing);
@@ -100,78 +98,21 @@ namespace Brabefen.Tests.ViewPoint
 
         Assert.False(Connect(full, "http://127.0.0.1:" + StandInServer.FreePort() + "/"));
         Assert.Equal(0, full.Sites.Count);
-        Assert.Single(m_messages);
+        Assert.Single(m_user.Messages);
       }
     }
 
     /// <summary>Runs the window's own "Connect to site" path; the timer fills in the connect dialog.</summary>
     private bool Connect(ExplorerFullControl full, string sUrl)
     {
-      m_sConnectUrl = sUrl;
       bool bAdded = false;
-      Answer(() => bAdded = full.AddSite());
+      m_user.Answer(sUrl, () => bAdded = full.AddSite());
       return bAdded;
-    }
-
-    /// <summary>Runs an action while a timer answers the modal dialogs it opens: the connect dialog gets
-    /// the address and an account, a message box is noted and closed, any other dialog is accepted.</summary>
-    private void Answer(System.Action action)
-    {
-      using (Timer timer = new Timer())
-      {
-        timer.Interval = 100;
-        timer.Tick += delegate
-        {
-          foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
-          {
-            if (!open.Modal || !open.Visible)
-              continue;
-            ConnectToSiteDialog connect = open as ConnectToSiteDialog;
-            if (connect != null)
-            {
-              connect.SiteUrl = m_sConnectUrl;
-              connect.UserName = "DOMAIN\\alice";
-              connect.Password = "secret";
-              connect.DialogResult = DialogResult.OK;
-            }
-            else if (open.GetType().Name.Contains("MessageBox"))
-            {
-              m_messages.Add(open.Text);
-              open.DialogResult = DialogResult.OK;
-            }
-            else if (open.AcceptButton != null)
-              open.AcceptButton.PerformClick();
-            else
-              open.DialogResult = DialogResult.OK;
-          }
-        };
-        timer.Start();
-        action();
-      }
-    }
-
-    /// <summary>The tree's right-click menu of a node, built as right-clicking it builds it.</summary>
-    private static List<ToolStripItem> Menu(ExplorerControl explorer, TreeNode node)
-    {
-      Field<TreeView>(explorer, "w_treeView").SelectedNode = node;
-      typeof(ExplorerControl).GetMethod("On_contextMenuStripRightClick_Opening", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(explorer, new object[] { null, new CancelEventArgs() });
-      return Field<ContextMenuStrip>(explorer, "w_contextMenuStripRightClick").Items.Cast<ToolStripItem>().ToList();
     }
 
     private static string[] Texts(TreeNodeCollection nodes)
     {
       return nodes.Cast<TreeNode>().Select(node => node.Text).ToArray();
-    }
-
-    private static T Field<T>(object owner, string sName)
-    {
-      for (Type type = owner.GetType(); type != null; type = type.BaseType)
-      {
-        FieldInfo field = type.GetField(sName, BindingFlags.Instance | BindingFlags.NonPublic);
-        if (field != null)
-          return (T)field.GetValue(owner);
-      }
-      throw new MissingFieldException(owner.GetType().Name, sName);
     }
   }
 }
