@@ -55,6 +55,8 @@ namespace Brabefen.ViewPoint.Actions
 
 		public override bool Configure()
 		{
+			// Set again, as SPCopySiteCollectionOperation.Configure does: imported defaults carry no server.
+			this.SiteCollectionCreationSettings.TargetServer = (SPServer)this.DestinationContainer.Node;
 			SPCopyMySitesDialog dialog = new SPCopyMySitesDialog(this);
 
 			dialog.Languages = this.TargetServer.Languages;

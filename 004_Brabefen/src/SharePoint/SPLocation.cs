@@ -56,6 +56,12 @@ namespace Brabefen.SharePoint
 			}
 		}
 
+		/// <summary>The node's address.</summary>
+		public override string ToString()
+		{
+			return m_sUrl;
+		}
+
 		public void FromXml( XmlNode node )
 		{
 			m_sUrl = node.Attributes["URL"].Value;

@@ -47,9 +47,10 @@ namespace Brabefen.SharePoint
 			get { return m_field.DisplayName; }
 		}
 
+		/// <summary>The field type: link checks pick columns by it, mapping trees group by it.</summary>
 		public override string Category
 		{
-			get { return m_field.Group ?? base.Category; }
+			get { return m_field.SPType; }
 		}
 
 		public SPField SPField

@@ -257,6 +257,7 @@ namespace Brabefen.Tests.Jobs
       target.FetchChildren();
       new SPCompare(file, null, false, false).RunBatch();
       string report = File.ReadAllText(file.Replace(".bcp", "_Report.txt"), Encoding.Unicode);
+      Assert.Contains("Comparing SPCopyListOperation: " + parts.Address + " to " + target.Address, report);
       Assert.Contains("Expected result: Items of Parts: 2 | 2 [Same]", report);
       Assert.Contains("Compared result: Items of Parts: 2 | 3 [Different]", report);
     }

@@ -1,6 +1,10 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Windows.Forms;
+using Brabefen.SharePoint.Widgets;
+using Brabefen.Tests.ViewPoint;
+using Brabefen.ViewPoint.Widgets;
 using Brabefen.SharePoint;
 using Brabefen.Tests.ClientModel;
 using Brabefen.Tests.Service;
@@ -86,23 +90,30 @@ namespace Brabefen.Tests.Jobs
       AppDomain.CurrentDomain.SetData("System.DirectoryServices.DefaultLdapPort", m_domain.Split(':')[1]);
       try
       {
-        SPServer server = Server(new NetworkCredential("alice", "secret"));
-
-        // As "Paste MySites" builds it, its dialog answered with the first language, web application and path.
-        SPCopyMySitesOperation operation = new SPCopyMySitesOperation();
-        operation.CopyListSettings.OverWriteExisting = false;
-        operation.CopyListSettings.CopyVersions = false;
-        operation.CopyListSettings.ViewOptions.CopyViews = false;
-        operation.CopyListSettings.AlertOptions.CopyAlerts = false;
-        operation.CopyListContent = true;
-        operation.SiteCollectionCreationSettings.TargetServer = server;
-        operation.SourceNode = server.Location;
-        operation.DestinationContainer = server.Location;
-        operation.Language = server.Languages[0];
-        operation.WebApplication = server.WebApplications[0];
-        operation.Path = "sites";
-        operation.Template = operation.Language.Templates["SPSPERS#0"];
-        CopyRun.Run(operation, "CopyMySites", server, server);
+        // "Copy MySites" on the server in one pane, "Paste MySites in batch..." twice on a second connection to it (the
+        // second paste reads the defaults the first saved), each dialog answered with its first language,
+        // web application and path.
+        using (Form form = new Form())
+        {
+          ExplorerFullControl full = new ExplorerFullControl();
+          form.Controls.Add(full);
+          form.Show();
+          // An account with no domain, as the server's own directory (the fixture) knows it.
+          WindowUser user = new WindowUser { UserName = "alice" };
+          user.Answer(StandInServer.Url + "/", () => full.AddSite());
+          user.Answer(StandInServer.Url + "/", () => full.AddSite());
+          RichExplorerControl primary = CopyRun.Field<ExplorerControlWithDetails>(full, "w_explorerPrimary").Explorer;
+          RichExplorerControl second = CopyRun.Field<ExplorerControlWithDetails>(full, "w_explorerSecond").Explorer;
+          user.Click(primary, CopyRun.Field<TreeView>(primary, "w_treeView").Nodes[0], "Copy MySites");
+          TreeNode target = CopyRun.Field<TreeView>(second, "w_treeView").Nodes[1];
+          user.Click(second, target, "Paste MySites in batch...");
+          user.Click(second, target, "Paste MySites in batch...");
+          Assert.Empty(user.Messages);
+          SPCopyListOperationCollection batch = CopyRun.Field<BatchCopyControl>(full, "w_batchCopy").CopyOperations;
+          Assert.Equal(2, batch.Count);
+          SPServer server = (SPServer)((SPTreeNode)target).SPNode;
+          CopyRun.Run(batch[1], "CopyMySites", server, server);
+        }
       }
       finally
       {

@@ -51,6 +51,24 @@ namespace Brabefen.Tests.Jobs
         Assert.Equal(docs + "gone.txt", (string)failures.Element("Item").Attribute("TargetUrl"));
         Assert.Equal("1", (string)result.Root.Element("Summary").Element("Successes").Attribute("Total"));
       }
+
+      // A hyperlink column's links: one to a document there, one to a document gone, one to a host that does not answer.
+      XElement links = ContentStore.AddList(store.RootWeb.Node, "Links", "Lists/Links", Store.SPBaseType.GenericList, 100);
+      ContentStore.AddField(links, "Ref", "URL", false, "Reference");
+      ContentStore.Save(store.Doc);
+      string nowhere = "http://127.0.0.1:" + StandInServer.FreePort() + "/x.txt";
+      foreach (string link in new[] { docs + "plan.txt", docs + "lost.txt", nowhere })
+      {
+        Store.SPListItem item = store.RootWeb.Lists["Links"].Items.Add();
+        item["Ref"] = link + ", a link";
+        item.Update();
+      }
+
+      site = CopyRun.Connect(store.ServerRelativeUrl);
+      string linkLog;
+      XDocument linkResult = CheckLinks(site.Lists["Links"], out linkLog);
+      Assert.Contains("1 succeeded, 2 failed", linkLog);
+      Assert.Equal(new[] { docs + "lost.txt", nowhere }.OrderBy(u => u), linkResult.Root.Element("Summary").Element("Failures").Elements("Item").Select(i => (string)i.Attribute("TargetUrl")).OrderBy(u => u));
     }
 
     [Fact]

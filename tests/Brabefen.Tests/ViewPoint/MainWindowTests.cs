@@ -61,6 +61,10 @@ namespace Brabefen.Tests.ViewPoint
         ExplorerControlWithDetails details = CopyRun.Field<ExplorerControlWithDetails>(full, "w_explorerPrimary");
         TreeNode announcements = root.Nodes.Cast<TreeNode>().Single(node => node.Text == "Announcements");
         CopyRun.Field<TreeView>(primary, "w_treeView").SelectedNode = announcements;
+        string address = ((SPTreeNode)announcements).SPNode.Address;
+        Assert.EndsWith("...", CopyRun.Field<ToolStripButton>(details, "w_toolStripButtonURL").Text);
+        CopyRun.Call(details, "On_toolStripMenuItemCopy_Click", null, EventArgs.Empty);
+        Assert.Equal(address, Clipboard.GetText());
         TabControl tabs = CopyRun.Field<TabControl>(details, "w_tabControl");
         tabs.SelectedTab = CopyRun.Field<TabPage>(details, "w_tabPageListView");
         PagedGridView grid = CopyRun.Field<PagedGridView>(details, "w_listView");
@@ -84,6 +88,50 @@ namespace Brabefen.Tests.ViewPoint
         Assert.EndsWith(path + "/team", batch[0].DestinationContainer.Node.Address);
         Assert.True(full.BatchCopyViewShowing);
         Assert.True(full.BatchFileDirty);
+      }
+    }
+
+    [Fact]
+    public void Paste_special_pastes_a_list_with_another_template_of_its_base_type_after_a_paste_saved_the_defaults()
+    {
+      string path = "/sites/special" + Guid.NewGuid().ToString("N").Substring(0, 8);
+      Admin.SPWebApplication application = Admin.SPFarm.Local.Services.GetValue<Admin.SPWebService>("").WebApplications.Cast<Admin.SPWebApplication>().First();
+      Store.SPSite store = application.Sites.Add(path, "Special", "", 1033, "STS#1", "DOMAIN\\alice", "Alice Archer", "alice@example.com");
+      ContentStore.AddWeb(store.RootWeb.Node, path + "/team", "Team", "STS#1", 1033);
+      ContentStore.AddList(store.RootWeb.Node, "Parts", "Lists/Parts", Store.SPBaseType.GenericList, 100);
+      ContentStore.Save(store.Doc);
+      Store.SPListItem item = new Store.SPSite(store.Url).RootWeb.Lists["Parts"].Items.Add();
+      item["Title"] = "washer";
+      item.Update();
+
+      using (Form form = new Form())
+      {
+        ExplorerFullControl full = new ExplorerFullControl();
+        form.Controls.Add(full);
+        form.Show();
+        Assert.True(Connect(full, StandInServer.Url + path));
+        RichExplorerControl primary = CopyRun.Field<ExplorerControlWithDetails>(full, "w_explorerPrimary").Explorer;
+        RichExplorerControl second = CopyRun.Field<ExplorerControlWithDetails>(full, "w_explorerSecond").Explorer;
+        TreeNode root = CopyRun.Field<TreeView>(primary, "w_treeView").Nodes.Cast<TreeNode>().Single();
+        root.Expand();
+        SPTreeNode parts = (SPTreeNode)root.Nodes.Cast<TreeNode>().Single(node => node.Text == "Parts");
+        m_user.Click(primary, parts, "Copy list");
+        TreeNode secondRoot = CopyRun.Field<TreeView>(second, "w_treeView").Nodes.Cast<TreeNode>().Single();
+        secondRoot.Expand();
+        SPTreeNode team = (SPTreeNode)secondRoot.Nodes.Cast<TreeNode>().Single(node => node.Text == "Team");
+        m_user.Click(second, team, "Paste list in batch...");
+
+        ToolStripMenuItem special = (ToolStripMenuItem)WindowUser.Menu(second, team).Single(entry => entry.Text == "Paste special...");
+        ToolStripMenuItem templates = (ToolStripMenuItem)special.DropDownItems.Cast<ToolStripItem>().Single();
+        Assert.Equal("Paste list using different template", templates.Text);
+        m_user.Answer(null, () => templates.DropDownItems.Cast<ToolStripItem>().Single(entry => entry.Text == "Announcements").PerformClick());
+
+        SPCopyListOperationCollection batch = CopyRun.Field<BatchCopyControl>(full, "w_batchCopy").CopyOperations;
+        Assert.Equal(2, batch.Count);
+        CopyRun.Run(batch[1], "CopyList", parts.SPNode, team.SPNode);
+        Store.SPList copy = new Store.SPSite(store.Url + "/team").OpenWeb().Lists["Parts"];
+        Assert.Equal(104, (int)copy.Node.Attribute("Template"));
+        Assert.Equal(new[] { "washer" }, copy.Items.Cast<Store.SPListItem>().Select(listItem => (string)listItem["Title"]));
       }
     }
 

@@ -16,6 +16,8 @@ namespace Brabefen.Tests.ViewPoint
     internal readonly List<string> Messages = new List<string>();
     /// <summary>How message boxes are answered.</summary>
     internal DialogResult MessageAnswer = DialogResult.Yes;
+    /// <summary>The account the connect dialog is given.</summary>
+    internal string UserName = "DOMAIN\\alice";
     private string m_sAnswer;
 
     /// <summary>The tree's right-click menu of a node (with its submenus' entries), built as right-clicking
@@ -52,7 +54,7 @@ namespace Brabefen.Tests.ViewPoint
             if (connect != null)
             {
               connect.SiteUrl = m_sAnswer;
-              connect.UserName = "DOMAIN\\alice";
+              connect.UserName = UserName;
               connect.Password = "secret";
               connect.DialogResult = DialogResult.OK;
             }

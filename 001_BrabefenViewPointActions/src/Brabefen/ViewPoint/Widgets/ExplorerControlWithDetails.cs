@@ -494,9 +494,8 @@ namespace Brabefen.ViewPoint.Widgets
         /// </summary>
         private void On_toolStripMenuItemCopy_Click(object sender, System.EventArgs e)
         {
-            // This copies the displayed text, which may end in "..." after AdjustLink. Opening the
-            // link uses the node address instead.
-            Clipboard.SetData(DataFormats.Text, w_toolStripButtonURL.Text);
+            // The node's address, as Open uses it: the displayed text may be cut by AdjustLink.
+            Clipboard.SetData(DataFormats.Text, w_explorerControl.SelectedNode.SPNode.Address);
         }
 
         /// <summary>

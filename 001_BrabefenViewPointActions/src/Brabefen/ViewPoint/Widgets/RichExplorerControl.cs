@@ -581,7 +581,7 @@ namespace Brabefen.ViewPoint.Widgets
                     }
                     if (mnu_UseDifferentTemplate.DropDownItems.Count > 0)
                         mnu_PasteSpecial.DropDownItems.Add(mnu_UseDifferentTemplate);
-                    if (mnu_PasteSpecial.DropDownItems.Count < 0)
+                    if (mnu_PasteSpecial.DropDownItems.Count > 0)
                         w_contextMenuStripRightClick.Items.Add(mnu_PasteSpecial);
 
                 }
@@ -1031,6 +1031,12 @@ namespace Brabefen.ViewPoint.Widgets
 						}
 						catch
 						{
+						}
+						// A template chosen from the menu, and its items, hold over the saved defaults.
+						if (spListTemplate != null)
+						{
+							spCopyListOperation.CopyListSettings.IncludeItems = bIncludeItems;
+							spCopyListOperation.CopyListSettings.ListTemplate = spListTemplate;
 						}
 						if (BufferedNode.Length == 1)
 						{
