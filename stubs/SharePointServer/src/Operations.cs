@@ -294,7 +294,9 @@ namespace SharePointServer
       {
         fields = types.Keys.Concat(new[] { "EncodedAbsUrl" }).Distinct().ToList();
       }
-      foreach (string always in new[] { "ID", "FileRef", "FileLeafRef", "FileDirRef", "FSObjType", "UniqueId", "ServerUrl" })
+      // As on SharePoint, a library's rows carry their file's dates whatever the view fields.
+      string[] dates = list.BaseType == SPBaseType.DocumentLibrary ? new[] { "Created_x0020_Date", "Last_x0020_Modified" } : new string[0];
+      foreach (string always in new[] { "ID", "FileRef", "FileLeafRef", "FileDirRef", "FSObjType", "UniqueId", "ServerUrl" }.Concat(dates))
       {
         if (!fields.Contains(always))
         {

@@ -63,9 +63,12 @@ namespace Brabefen.Tests.Jobs
       Store.SPSite sourceStore;
       SPSite source = NewSourceSite(out sourceStore);
       string name = "copy" + Guid.NewGuid().ToString("N").Substring(0, 8);
+      new Store.SPSite(sourceStore.Url).RootWeb.GetFolder("_catalogs/masterpage").Files.Add("brand.master", System.Text.Encoding.UTF8.GetBytes("<%@ Master %>"));
       SPCopySiteCollectionOperation operation = SiteCollectionOperation(source, name);
-      CopyRun.Run(operation, "CopySiteCollection", source, operation.TargetServer);
+      SPCopyList action = CopyRun.Run(operation, "CopySiteCollection", source, operation.TargetServer);
 
+      Assert.Equal(0, CopyRun.Field<int>(action, "m_iFailures"));
+      Assert.Single(new Store.SPSite("http://localhost/sites/" + name).RootWeb.Lists["Master Page Gallery"].Items.Cast<Store.SPListItem>(), item => item.File != null && item.File.Name == "brand.master");
       SPSite copy = CopyRun.Connect("/sites/" + name);
       Assert.Equal("Source", copy.Name);
       Assert.Equal("STS#0", copy.SiteTemplate.Name);
