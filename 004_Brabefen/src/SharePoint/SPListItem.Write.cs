@@ -17,7 +17,7 @@ namespace Brabefen.SharePoint
 	/// Lists.asmx UpdateListItems and AddAttachment; a new item gets its ID then. Its versions, attachments
 	/// and its forms as XML and FrontPage meta-info.
 	/// </summary>
-	public partial class SPListItem
+	public partial class SPListItem : System.ComponentModel.IEditableObject
 	{
 		private bool m_bNew;
 		private List<string> m_changed = new List<string>();
@@ -68,6 +68,21 @@ namespace Brabefen.SharePoint
 				m_versions = null;
 			}
 			if ( m_attachments != null ) m_attachments.Upload();
+		}
+
+		/// <summary>The items grid ends the edit of a row when another row is chosen: what was typed into it
+		/// is sent then. Copies set values and call CommitChanges themselves.</summary>
+		void System.ComponentModel.IEditableObject.EndEdit()
+		{
+			if ( HasChanges ) CommitChanges();
+		}
+
+		void System.ComponentModel.IEditableObject.BeginEdit()
+		{
+		}
+
+		void System.ComponentModel.IEditableObject.CancelEdit()
+		{
 		}
 
 		/// <summary>The item's attachments: those on the server, then those added since.</summary>

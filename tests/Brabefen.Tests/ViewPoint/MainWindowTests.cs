@@ -36,9 +36,12 @@ namespace Brabefen.Tests.ViewPoint
       ContentStore.Save(store.Doc);
       Store.SPList docs = store.RootWeb.Lists["Shared Documents"];
       docs.Items.Add(docs.RootFolder.ServerRelativeUrl, Store.SPFileSystemObjectType.Folder, "Reports").Update();
-      Store.SPListItem item = store.RootWeb.Lists["Announcements"].Items.Add();
-      item["Title"] = "Picnic on Friday";
-      item.Update();
+      foreach (string title in new[] { "Picnic on Friday", "Party on Monday" })
+      {
+        Store.SPListItem item = new Store.SPSite(store.Url).RootWeb.Lists["Announcements"].Items.Add();
+        item["Title"] = title;
+        item.Update();
+      }
 
       using (Form form = new Form())
       {
@@ -68,7 +71,18 @@ namespace Brabefen.Tests.ViewPoint
         TabControl tabs = CopyRun.Field<TabControl>(details, "w_tabControl");
         tabs.SelectedTab = CopyRun.Field<TabPage>(details, "w_tabPageListView");
         PagedGridView grid = CopyRun.Field<PagedGridView>(details, "w_listView");
-        Assert.Contains(((System.Collections.IList)grid.DataSource).Cast<Brabefen.SharePoint.SPListItem>(), listItem => (string)listItem["Title"] == "Picnic on Friday");
+        System.Collections.IList rows = (System.Collections.IList)grid.DataSource;
+        int picnic = rows.Cast<Brabefen.SharePoint.SPListItem>().ToList().FindIndex(listItem => (string)listItem["Title"] == "Picnic on Friday");
+        Assert.True(picnic >= 0);
+
+        // A title typed into its cell is saved when another row is chosen.
+        Brabefen.Widgets.DataGrid cells = CopyRun.Field<Brabefen.Widgets.DataGrid>(CopyRun.Field<Brabefen.Widgets.DataGridControlCopier>(grid, "w_grid"), "w_dataGrid");
+        DataGridColumnStyle titleColumn = cells.TableStyles[0].GridColumnStyles["Title"];
+        cells.CurrentCell = new DataGridCell(picnic, cells.TableStyles[0].GridColumnStyles.IndexOf(titleColumn));
+        cells.BeginEdit(titleColumn, picnic);
+        ((DataGridTextBoxColumn)titleColumn).TextBox.Text = "Picnic on Saturday";
+        cells.CurrentCell = new DataGridCell(1 - picnic, cells.CurrentCell.ColumnNumber);
+        Assert.Equal(new[] { "Party on Monday", "Picnic on Saturday" }, CopyRun.Connect(path).Lists["Announcements"].ListItems.Cast<Brabefen.SharePoint.SPListItem>().Select(listItem => (string)listItem["Title"]).OrderBy(title => title));
 
         // Copy the list in the first pane, paste it in batch onto the sub-site in the second.
         Assert.Contains("Copy list", WindowUser.Menu(primary, announcements).Select(menuItem => menuItem.Text));
