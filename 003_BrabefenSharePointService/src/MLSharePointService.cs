@@ -1010,7 +1010,9 @@ namespace Brabefen.SharePoint.Service
     {
       try
       {
-        Console.WriteLine("Brabefen SharePoint Extensions " + type + ": " + sMessage);
+        System.Diagnostics.EventLog eventLog = new System.Diagnostics.EventLog();
+        eventLog.Source = "Brabefen SharePoint Extensions";
+        eventLog.WriteEntry(sMessage, type);
       }
       catch
       { }
@@ -1025,14 +1027,14 @@ namespace Brabefen.SharePoint.Service
           try
           {
             s_bFullLoggingChecked = true;
-            System.Collections.Specialized.NameValueCollection key = System.Configuration.ConfigurationManager.AppSettings;
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Brabefen\\Service");
             if (key == null)
             {
               s_bFullLogging = false;
             }
             else
             {
-              object value = key["FullLogging"];
+              object value = key.GetValue("FullLogging");
               if (value == null)
               {
                 s_bFullLogging = false;

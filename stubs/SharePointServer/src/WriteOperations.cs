@@ -162,7 +162,9 @@ namespace SharePointServer
           }
           else if (kind == "deleteFields")
           {
+            // As on SharePoint, the items' values of the field go with it.
             stored.Remove();
+            list.Node.Descendants("V").Where(v => (string)v.Attribute("N") == name).Remove();
           }
           else
           {

@@ -47,6 +47,11 @@ namespace Brabefen.Tests.Jobs
       task["Dept"] = "Legal";
       task["Owner"] = "DOMAIN\\bob";
       task.Update();
+      // A department with no title in the library: its lookup comes out empty.
+      Store.SPListItem unmapped = new Store.SPSite(store.Url).RootWeb.Lists["Tasks"].Items.Add();
+      unmapped["Title"] = "Launch";
+      unmapped["Dept"] = "Marketing";
+      unmapped.Update();
 
       // "Modify Columns..." on the list: Dept to a lookup of the library's titles, Owner to a people column.
       site = CopyRun.Connect(new Uri(store.Url).AbsolutePath);
@@ -77,6 +82,7 @@ namespace Brabefen.Tests.Jobs
       Store.SPListItem stored = new Store.SPSite(store.Url).RootWeb.Lists["Tasks"].GetItemById(1);
       Assert.Equal("2;#Legal", stored["Dept"].ToString());
       Assert.EndsWith(";#DOMAIN\\bob", stored["Owner"].ToString());
+      Assert.Null(new Store.SPSite(store.Url).RootWeb.Lists["Tasks"].GetItemById(2)["Dept"]);
     }
 
     [Fact]
