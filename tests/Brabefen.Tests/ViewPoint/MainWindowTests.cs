@@ -29,10 +29,8 @@ namespace Brabefen.Tests.ViewPoint
     [Fact]
     public void Connecting_fills_the_tree_and_a_list_copied_in_one_pane_pastes_in_batch_in_the_other()
     {
-      string path = "/sites/window" + Guid.NewGuid().ToString("N").Substring(0, 8);
-      Admin.SPWebApplication application = Admin.SPFarm.Local.Services.GetValue<Admin.SPWebService>("").WebApplications.Cast<Admin.SPWebApplication>().First();
-      Store.SPSite store = application.Sites.Add(path, "Window", "", 1033, "STS#0", "DOMAIN\\alice", "Alice Archer", "alice@example.com");
-      ContentStore.AddWeb(store.RootWeb.Node, path + "/team", "Team", "STS#1", 1033);
+      string path;
+      Store.SPSite store = NewSite("window", "STS#0", out path);
       ContentStore.Save(store.Doc);
       Store.SPList docs = store.RootWeb.Lists["Shared Documents"];
       docs.Items.Add(docs.RootFolder.ServerRelativeUrl, Store.SPFileSystemObjectType.Folder, "Reports").Update();
@@ -108,10 +106,8 @@ namespace Brabefen.Tests.ViewPoint
     [Fact]
     public void Paste_special_pastes_a_list_with_another_template_of_its_base_type_after_a_paste_saved_the_defaults()
     {
-      string path = "/sites/special" + Guid.NewGuid().ToString("N").Substring(0, 8);
-      Admin.SPWebApplication application = Admin.SPFarm.Local.Services.GetValue<Admin.SPWebService>("").WebApplications.Cast<Admin.SPWebApplication>().First();
-      Store.SPSite store = application.Sites.Add(path, "Special", "", 1033, "STS#1", "DOMAIN\\alice", "Alice Archer", "alice@example.com");
-      ContentStore.AddWeb(store.RootWeb.Node, path + "/team", "Team", "STS#1", 1033);
+      string path;
+      Store.SPSite store = NewSite("special", "STS#1", out path);
       ContentStore.AddList(store.RootWeb.Node, "Parts", "Lists/Parts", Store.SPBaseType.GenericList, 100);
       ContentStore.Save(store.Doc);
       Store.SPListItem item = new Store.SPSite(store.Url).RootWeb.Lists["Parts"].Items.Add();
@@ -162,6 +158,16 @@ namespace Brabefen.Tests.ViewPoint
         Assert.Equal(0, full.Sites.Count);
         Assert.Single(m_user.Messages);
       }
+    }
+
+    /// <summary>A new site collection under /sites/ with a sub-site Team.</summary>
+    private static Store.SPSite NewSite(string sName, string sTemplate, out string path)
+    {
+      path = "/sites/" + sName + Guid.NewGuid().ToString("N").Substring(0, 8);
+      Admin.SPWebApplication application = Admin.SPFarm.Local.Services.GetValue<Admin.SPWebService>("").WebApplications.Cast<Admin.SPWebApplication>().First();
+      Store.SPSite store = application.Sites.Add(path, sName, "", 1033, sTemplate, "DOMAIN\\alice", "Alice Archer", "alice@example.com");
+      ContentStore.AddWeb(store.RootWeb.Node, path + "/team", "Team", "STS#1", 1033);
+      return store;
     }
 
     /// <summary>Runs the window's own "Connect to site" path; the timer fills in the connect dialog.</summary>
