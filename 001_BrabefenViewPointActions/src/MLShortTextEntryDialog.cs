@@ -111,6 +111,19 @@ namespace Brabefen.ViewPoint.Actions
 		}
 
 		/// <summary>
+		/// The rows' labels and text boxes, in order
+		/// </summary>
+		protected List<Label> Labels
+		{
+			get { return m_labels; }
+		}
+
+		protected List<TextBox> TextBoxes
+		{
+			get { return m_textBoxes; }
+		}
+
+		/// <summary>
 		/// The texts entered, by the label of their row
 		/// </summary>
 		public Dictionary<string, object> ReturnDictionary

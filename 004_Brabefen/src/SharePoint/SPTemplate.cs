@@ -109,15 +109,15 @@ namespace Brabefen.SharePoint
 
 		public bool Hidden { get; private set; }
 
+		/// <summary>Writes the template as attributes of the element its caller has opened (&lt;ListTemplate&gt;),
+		/// which is the node the XML constructor is given back.</summary>
 		public void ToXml( XmlWriter writer )
 		{
-			writer.WriteStartElement( "ListTemplate" );
 			writer.WriteAttributeString( "Name", Name );
 			writer.WriteAttributeString( "DisplayName", DisplayName );
 			writer.WriteAttributeString( "Type", ( (int)ServerTemplate ).ToString( CultureInfo.InvariantCulture ) );
 			writer.WriteAttributeString( "BaseType", ( (int)BaseType ).ToString( CultureInfo.InvariantCulture ) );
 			writer.WriteAttributeString( "Hidden", Hidden ? "TRUE" : "FALSE" );
-			writer.WriteEndElement();
 		}
 
 		public override string ToString()

@@ -41,6 +41,7 @@ namespace Brabefen.Tests.ViewPoint
       copyList.DestinationContainer = team.Location;
       copyList.CopyListSettings.IncludeItems = false;
       copyList.CopyListSettings.PreserveIDs = false;
+      copyList.CopyListSettings.ListTemplate = team.ListTemplates.First(template => (int)template.ServerTemplate == 104);
       SPCopySiteOperation copySite = new SPCopySiteOperation();
       copySite.CopyListSettings.OverWriteExisting = false;
       copySite.SelectedTemplate = team.SiteTemplate;
@@ -72,6 +73,7 @@ namespace Brabefen.Tests.ViewPoint
         Assert.Equal(site.Address, opened[1].DestinationContainer.Node.Address);
         Assert.False(opened[0].CopyListSettings.IncludeItems);
         Assert.False(opened[0].CopyListSettings.PreserveIDs);
+        Assert.Equal(104, (int)opened[0].CopyListSettings.ListTemplate.ServerTemplate);
         Assert.False(openedSite.CopyListSettings.OverWriteExisting);
         Assert.True(openedSite.CopyListContent);
         Assert.Equal(team.SiteTemplate.Name, openedSite.SelectedTemplate.Name);

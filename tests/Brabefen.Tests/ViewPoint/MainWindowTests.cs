@@ -136,8 +136,11 @@ namespace Brabefen.Tests.ViewPoint
         Assert.Equal("Paste list using different template", templates.Text);
         m_user.Answer(null, () => templates.DropDownItems.Cast<ToolStripItem>().Single(entry => entry.Text == "Announcements").PerformClick());
 
+        // A plain paste after it takes the list's own template again, not the one the defaults now hold.
+        m_user.Click(second, team, "Paste list in batch...");
         SPCopyListOperationCollection batch = CopyRun.Field<BatchCopyControl>(full, "w_batchCopy").CopyOperations;
-        Assert.Equal(2, batch.Count);
+        Assert.Equal(3, batch.Count);
+        Assert.Null(batch[2].CopyListSettings.ListTemplate);
         CopyRun.Run(batch[1], "CopyList", parts.SPNode, team.SPNode);
         Store.SPList copy = new Store.SPSite(store.Url + "/team").OpenWeb().Lists["Parts"];
         Assert.Equal(104, (int)copy.Node.Attribute("Template"));

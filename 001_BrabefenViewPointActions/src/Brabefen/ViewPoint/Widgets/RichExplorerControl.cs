@@ -1032,12 +1032,11 @@ namespace Brabefen.ViewPoint.Widgets
 						catch
 						{
 						}
-						// A template chosen from the menu, and its items, hold over the saved defaults.
+						// The template is the menu's choice for this paste alone, whatever the saved defaults hold
+						// (PasteToBatch does the same); a template chosen there also brings its items.
+						spCopyListOperation.CopyListSettings.ListTemplate = spListTemplate;
 						if (spListTemplate != null)
-						{
 							spCopyListOperation.CopyListSettings.IncludeItems = bIncludeItems;
-							spCopyListOperation.CopyListSettings.ListTemplate = spListTemplate;
-						}
 						if (BufferedNode.Length == 1)
 						{
 							if (!spCopyListOperation.Configure())
@@ -1408,6 +1407,8 @@ namespace Brabefen.ViewPoint.Widgets
 						catch
 						{
 						}
+						// A template is chosen for one paste (Paste special), whatever the saved defaults hold.
+						spCopyListOperation.CopyListSettings.ListTemplate = null;
 						if (BufferedNode.Length == 1)
 						{
 							if (!spCopyListOperation.Configure())
