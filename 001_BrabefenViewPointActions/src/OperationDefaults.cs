@@ -69,15 +69,16 @@ namespace Brabefen.ViewPoint.Actions
 		{
 			get
 			{
-				// Loads the stored switch lazily on first read. The setter does not load first, so
-				// assigning Enabled before any read is overwritten by the stored value on the next
-				// read.
+				// Loads the stored switch lazily on first read. The setter loads it first as well,
+				// so an assigned value is not overwritten by the stored one.
 				if (!settingsRetrieved)
 					RetrieveSettings();
 				return m_bEnabled;
 			}
 			set
 			{
+				if (!settingsRetrieved)
+					RetrieveSettings();
 				m_bEnabled = value;
 				SaveSettings();
 			}
