@@ -333,7 +333,7 @@ namespace Brabefen.ViewPoint.Actions
                             bool bAbortConversion = false;
                             // A single failing item stops the whole column. Items already
                             // committed are discarded with the new column during the abort.
-                            foreach (SPListItem item in fieldChanges.SourceList.ListItems)
+                            foreach (SPListItem item in GetAllItems(fieldChanges.SourceList))
                             {
                                 try
                                 {
@@ -451,6 +451,15 @@ namespace Brabefen.ViewPoint.Actions
                 process.StartInfo.UseShellExecute       = true;
                 process.Start();
             }			
+        }
+        private List<SPListItem> GetAllItems(SPList list)
+        {
+            List<SPListItem> items = new List<SPListItem>();
+            foreach (SPListItem item in list.ListItems)
+                items.Add(item);
+            foreach (IFolder folder in list.SubFolders)
+                items.AddRange(GetAllItems((SPList)folder));
+            return items;
         }
         private SPPropertyDescriptor BackupColumn(SPList list, SPPropertyDescriptor column)
         {
