@@ -231,7 +231,7 @@ namespace Brabefen.ViewPoint.Actions
                 ns.AddNamespace("z", "#RowsetSchema");
                 XmlNodeList nodelist = items.SelectNodes("//z:row", ns);
 
-                if (this.FieldChange == null)
+                if (this.FieldChange == null || this.FieldChange.Count == 0)
                     this.FieldChange = new SPFieldChangesCollection(this.m_lookUpList, "Lookup", m_sColumnToChange, this.SourceList);
 
                 this.TargetColumn = w_columnLookup.SelectedItems[0].Text;
