@@ -214,7 +214,7 @@ namespace Brabefen.ViewPoint.Actions
                 ListViewItem.ListViewSubItemCollection oSubItems = oSourceItem.SubItems;
 
                 string sSourceItemLC = oSubItems[0].Text.ToLower();
-                string sSourceUserNameLC = oSubItems[1].Text.ToLower();
+                string sSourceUserNameLC = null;
 
                 if (bHasMoreData)
                 {
