@@ -177,16 +177,13 @@ namespace Brabefen.ViewPoint.Actions
         {
             if (sBatchFileName != null)
             {
-                // A name not ending in ".bcp" leaves the batch array null, and RunBatch would then
-                // fail when it reads its Length.
-                if (sBatchFileName.EndsWith(".bcp"))
-                    m_sBatchFileNames = new string[]{sBatchFileName};
+                // Any batch name is accepted; one that cannot be opened fails when the batch runs.
+                m_sBatchFileNames = new string[]{sBatchFileName};
             }
             else
                 throw new Exception("Batch file cannot be null");
 
-            // A result name that is neither null nor ends in ".txt" leaves the result array null.
-            if (sResultFileName != null && sResultFileName.EndsWith(".txt"))
+            if (sResultFileName != null)
                 m_sResultFileNames = new string[]{sResultFileName};
 
             if (sResultFileName == null)
@@ -520,7 +517,8 @@ namespace Brabefen.ViewPoint.Actions
             {
                 // The difference report is written next to the batch file with a "_Report.txt"
                 // suffix, separate from the reference results file.
-                string fileName = file.Substring(0, file.LastIndexOf('.')) + "_Report.txt"; //Because we are testing, it's how it currently is
+                string reportBase = file ?? resultsFile;
+                string fileName = reportBase.Substring(0, reportBase.LastIndexOf('.')) + "_Report.txt"; //Because we are testing, it's how it currently is
                
 				byte[] byteBuffer;
 				UnicodeEncoding encoding = new UnicodeEncoding();
