@@ -153,6 +153,7 @@ namespace Brabefen.ViewPoint.Actions
                 this.FireActionFinished((object) info, caption, 0, 1);
               }
             }
+            this.m_spListDest.ListItems.FetchData();
           }
           // Every exit after Initialize, including abort and error, calls Finalize_ before
           // FireBatchFinished. This commits the edit batch opened in Initialize.
