@@ -82,6 +82,8 @@ namespace Brabefen.ViewPoint.Actions
 								if (sName == pm.SourceProperty.Name)
 								{
 									bMatched = true;
+									if (xmlNode.ParentNode == null)
+										continue;
 									string sValue = "";
 									string sMappedValue = "";
 									if (xmlNode.FirstChild is XmlCDataSection)
@@ -145,9 +147,9 @@ namespace Brabefen.ViewPoint.Actions
 						{
 							if (GetRPCEncodedKey(pm.SourceProperty.Name) == saSrcMetaInfo[i])
 							{
-								// Hashtable.Add throws when a key is repeated. This happens if the
-								// same source index is mapped by two PropertyMappings.
-								htFPsToUpdate.Add(i, GetRPCEncodedKey(pm.DestProperty.Name));
+								// If the same source index is mapped by two PropertyMappings, the
+								// later mapping replaces the earlier one.
+								htFPsToUpdate[i] = GetRPCEncodedKey(pm.DestProperty.Name);
 							}
 						}
 
@@ -160,7 +162,7 @@ namespace Brabefen.ViewPoint.Actions
 							{
 								foreach (XmlNode xmlNode in lst)
 								{
-									if (xmlNode.FirstChild is XmlCDataSection)
+									if (xmlNode.FirstChild is XmlCDataSection && xmlNode.ParentNode != null)
 									{
 										XmlNode clone = xmlNode.Clone();
 										clone.Attributes["Name"].Value = pm.DestProperty.Name;
