@@ -219,8 +219,8 @@ namespace Brabefen.ViewPoint.Actions
 				if (!ignoreWebPartTypes.Contains(webPart.Type) && webPart.IsIncluded && webPart.ZoneId != "MeetingSummary" && webPart.ZoneId != "MeetingNavigator" && !webPart.IsViewWebPart)
 				{
 					string sourceZoneId = webPart.ZoneId;
-					// A part with no zone is grouped under "Left". The copy loop, however, looks
-					// up copiedPartOrders by the original ZoneId, and a null key throws there.
+					// A part with no zone is grouped under "Left", in this pass and in the copy
+					// loop alike.
 					if (sourceZoneId == null)
 						sourceZoneId = "Left";
 					string bestZoneId = null;
@@ -292,8 +292,9 @@ namespace Brabefen.ViewPoint.Actions
 
 						//determine zone mapping
 						string newZoneId = null;
+						string sourceZoneId = webPart.ZoneId == null ? "Left" : webPart.ZoneId;
 						if (null != targetPage.Zones)
-							newZoneId = mapping.DetermineBestZone(webPart.ZoneId, targetPage.Zones);
+							newZoneId = mapping.DetermineBestZone(sourceZoneId, targetPage.Zones);
 						else
 							newZoneId = "Left";
 
@@ -308,8 +309,8 @@ namespace Brabefen.ViewPoint.Actions
 						// with A ordered before B. The part with order 3 in A gets 0 + (1 + 1) =
 						// 2, and the part in B gets 1 + (0 + 1) = 2. The resulting orders can
 						// therefore coincide.
-						int currentZoneIndex = copiedZoneOrder[newZoneId].IndexOf(webPart.ZoneId);
-						int currentPartIndex = copiedPartOrders[webPart.ZoneId].IndexOf(webPart.PartOrder);
+						int currentZoneIndex = copiedZoneOrder[newZoneId].IndexOf(sourceZoneId);
+						int currentPartIndex = copiedPartOrders[sourceZoneId].IndexOf(webPart.PartOrder);
 						// If either lookup fails, the source PartOrder is kept unchanged.
 						if(currentZoneIndex >=0 && currentPartIndex >=0)
 							webPart.PartOrder = currentZoneIndex + (currentPartIndex+1);
