@@ -380,6 +380,11 @@ namespace Brabefen.ViewPoint.Actions
                         throw e;
                     }
 
+                    if (trgWebPartPage.UsesChangeControl)
+                    {
+                        trgWebPartPage.Publish("Checked in by SharePoint Site Migration Manager during portal listing copying");
+                    }
+
                     #endregion
 
                     m_iSuccesses += areaListings.Length;
@@ -405,7 +410,7 @@ namespace Brabefen.ViewPoint.Actions
                     Guid targetId = new Guid(targetWeb.GUID);
                     Guid targetAreaId = Guid.Empty;
                     // check target area
-                    sourceAreaService.GetAreaData(targetId);
+                    targetAreaService.GetAreaData(targetId);
                     // A target with an empty GUID gets a new area created under the source area's
                     // name before any listings are added.
                     if (targetId == Guid.Empty)
