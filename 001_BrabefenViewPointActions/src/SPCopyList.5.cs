@@ -112,15 +112,15 @@ namespace Brabefen.ViewPoint.Actions
 				int iCounter2 = 0;
 				foreach( XmlNode tmpAlertNode in oAlertNodeList )
 				{
-					if( tmpAlertNode.Attributes[ "AlertType" ].Value == "Item" )
+					if( tmpAlertNode.Attributes[ "AlertType" ].Value == "Item" && tmpAlertNode.Attributes[ "ListID" ].Value.Contains( sourceList.GUID.ToLower() )
+						&& ( !bSourceIsMatchingDestList || ( tmpAlertNode.Attributes[ "LinkFilename" ] != null && tmpAlertNode.Attributes[ "LinkFilename" ].Value != string.Empty ) ) )
 						iCounter2++;
 				}
 
 				// Item alerts are joined into one nested Or per pair, so n item alerts need n-1
 				// opening Or tags. For example, 3 item alerts give "<Or><Or>", and the second and
-				// third Eq each close one Or. The count includes item alerts for other lists and,
-				// for libraries, ones with no file name, so the opening and closing tags can
-				// differ in number.
+				// third Eq each close one Or. The count covers only the item alerts that add an
+				// Eq term below, so the opening and closing tags match in number.
 				for( int i = 0; i < iCounter2 - 1; i++ )
 				{
 					strCamlQuery += "<Or>";
@@ -313,6 +313,7 @@ namespace Brabefen.ViewPoint.Actions
 					{
 						SPView sourceView = sourceList.Views[ alertNode.SelectSingleNode( ".//ViewName" ).InnerXml ];
 						XmlNode viewQueryNode = null;
+						if( sourceView != null )
 						foreach( XmlNode node in sourceView.GetXml().ChildNodes )
 						{
 							if( node.Name == "Query" )
@@ -345,7 +346,7 @@ namespace Brabefen.ViewPoint.Actions
 								break;
 							}
 
-							if( tempNode != null && tempNode.InnerXml == viewQueryNode.InnerXml )
+							if( tempNode != null && viewQueryNode != null && tempNode.InnerXml == viewQueryNode.InnerXml )
 							{
 								// The view ID is cut from character 1 for 36 characters. This
 								// takes a braced GUID such as "{...}" down to its bare
