@@ -173,6 +173,12 @@ namespace Brabefen.ViewPoint.Actions
 
 				// The source subfolder's name is used to look up the matching target subfolder.
 				Brabefen.SharePoint.IFolder destFolder = targetList.SubFolders[sf.Name];
+				if (destFolder == null)
+				{
+					FireActionStatus(0, 0, "Warning: Could not find target folder: '" + sf.Name + "' in list: " + targetList.Address);
+					m_iWarnings++;
+					continue;
+				}
 
 				this.CopyPageGalleryFolder((Brabefen.SharePoint.SPList)sf.Node, (Brabefen.SharePoint.SPList)destFolder.Node, operation);
 			}
