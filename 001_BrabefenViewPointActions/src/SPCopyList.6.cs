@@ -386,7 +386,7 @@ namespace Brabefen.ViewPoint.Actions
 				{
 					foreach (PropertyMapping m in m_currentOperation.CopyListSettings.PropertyMapper.MappedProperties)
 					{
-						if (m.DestProperty.Name == "V3Comments" || m.SourceProperty.Name == "Comment")
+						if ((m.DestProperty != null && m.DestProperty.Name == "V3Comments") || m.SourceProperty.Name == "Comment")
 						{
 							mapFields = false;
 							break;

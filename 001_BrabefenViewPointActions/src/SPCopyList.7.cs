@@ -334,9 +334,9 @@ namespace Brabefen.ViewPoint.Actions
 				{
 					foreach (PropertyMapping mapping in this.m_currentOperation.CopyListSettings.PropertyMapper.MappedProperties)
 					{
-						// This dereferences DestProperty, so a mapping whose destination is still
-						// null would throw here.
-						if (mapping.DestProperty.Name == "V3Comments" || mapping.SourceProperty.Name == "Comment")
+						// A mapping whose destination is still null is matched on its source
+						// property only.
+						if ((mapping.DestProperty != null && mapping.DestProperty.Name == "V3Comments") || mapping.SourceProperty.Name == "Comment")
 						{
 							shouldMap = false;
 							break;
