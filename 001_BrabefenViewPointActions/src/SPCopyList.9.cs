@@ -499,7 +499,7 @@ namespace Brabefen.ViewPoint.Actions
 							((SPNode)listSrc).SiteContext.UpdateFormsAuthCookie();
 						}
 
-						byte[] fileData = Brabefen.Web.InternetExplorer.WebClient.DownloadURLToByteArray(((SPNode)listSrc).SiteContext.Credentials, strUrl, ((SPNode)listDst).SiteContext.FormsAuthCookie);
+						byte[] fileData = Brabefen.Web.InternetExplorer.WebClient.DownloadURLToByteArray(((SPNode)listSrc).SiteContext.Credentials, strUrl, ((SPNode)listSrc).SiteContext.FormsAuthCookie);
 
 						string sourceRelativeUrl = m_currentOperation.SourceNode.URL.Contains("%") ? m_currentOperation.SourceNode.URL : Uri.EscapeUriString(m_currentOperation.SourceNode.URL);
 						string targetRelativeUrl = this.GetTargetURLForLinkCorrection();
@@ -573,7 +573,7 @@ namespace Brabefen.ViewPoint.Actions
 						}
 
 
-						UploadedData uploadData = SharePoint.RPC.Documents.PutDocument(listDst.SiteContext, ((SPWeb)listDst.ParentWeb).ID, null, listDst.RelativeAddress, ref fileName, strRelFileOnlyUrl, (ICredentials)null, "", fileData, spFormat, true, strXml);
+						UploadedData uploadData = SharePoint.RPC.Documents.PutDocument(listDst.SiteContext, ((SPWeb)listDst.ParentWeb).ID, null, listDst.RelativeAddress, ref fileName2, strRelFileOnlyUrl, (ICredentials)null, "", fileData, spFormat, true, strXml);
 						if (uploadData.ExtensionException != null)
 							FireActionStatus(0, 0, "WARNING: MLSPService could not upload document: " + uploadData.ExtensionException.Message + " (Frontpage RPC was used instead)");
 						LogBytesUploaded(uploadData.FileSize);
@@ -798,8 +798,8 @@ namespace Brabefen.ViewPoint.Actions
 						
 						if (m_currentOperation.CopyListSettings.Publish && listDst.ParentSite.SPExtensionsServiceRunning)
 						{
-							String docURL = ((SPList)listDst).Address + "/" + fileName;
-							FireActionStatus(0, 0, "Publishing " + fileName);
+							String docURL = ((SPList)listDst).Address + "/" + name;
+							FireActionStatus(0, 0, "Publishing " + name);
 							SPUpdateWorkflowAction.UpdateDocumentWorkflow(docURL, listDst, m_currentOperation.CopyListSettings.WorkflowSettings);
 						}
 					}
