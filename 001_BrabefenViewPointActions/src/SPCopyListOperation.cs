@@ -436,7 +436,7 @@ namespace Brabefen.ViewPoint.Actions
 		{
 			XmlDocument xmldoc = new XmlDocument();
 			xmldoc.LoadXml(sXml);
-			FromXml(xmldoc);
+			FromXml(xmldoc.DocumentElement);
 		}
 
 		/// <summary>
