@@ -639,9 +639,9 @@ namespace Brabefen.ViewPoint.Actions
 
             m_bInitializing = true;
             if (m_options.OverWriteExisting)
-                w_radioButtonOverwrite.Select();
+                w_radioButtonOverwrite.Checked = true;
             else
-                w_radioButtonPreserve.Select();
+                w_radioButtonPreserve.Checked = true;
             w_cbCopyItems.Checked = m_options.IncludeItems;
 
             if ((m_sourceList != null) && (m_destinationContainer != null))
