@@ -94,8 +94,8 @@ namespace Brabefen.ViewPoint.Actions
 			xmlWriter.WriteStartElement("CopyOperation");
 			xmlWriter.WriteAttributeString("Type", "CopyNavigation");
 
-			// The flags are written here as attributes, but FromXml reads child elements, so they
-			// are only restored if a child element is present. Otherwise the defaults stay.
+			// The flags are written here as attributes; FromXml reads them from either attributes
+			// or child elements.
 			xmlWriter.WriteAttributeString("CopyTopNavbar", CopyTopNavBar.ToString());
 			xmlWriter.WriteAttributeString("CopyQuickLaunch", CopyQuickLaunch.ToString());
 			xmlWriter.WriteAttributeString("CopySubSiteNavigation", CopySubSiteNavigation.ToString());
@@ -110,13 +110,13 @@ namespace Brabefen.ViewPoint.Actions
 			base.FromXml(node);
 
 			XmlNode n;
-			n = node.SelectSingleNode("./CopyTopNavbar");
+			n = node.SelectSingleNode("./CopyTopNavbar | ./@CopyTopNavbar");
 			if (n != null)
 				m_bCopyTopNavBar = Boolean.Parse(n.InnerText);
-			n = node.SelectSingleNode("./CopyQuickLaunch");
+			n = node.SelectSingleNode("./CopyQuickLaunch | ./@CopyQuickLaunch");
 			if (n != null)
 				m_bCopyQuickLaunch = Boolean.Parse(n.InnerText);
-			n = node.SelectSingleNode("./CopySubSiteNavigation");
+			n = node.SelectSingleNode("./CopySubSiteNavigation | ./@CopySubSiteNavigation");
 			if (n != null)
 				m_bCopySubSiteNavigation = Boolean.Parse(n.InnerText);
 
