@@ -1304,9 +1304,8 @@ namespace Brabefen.ViewPoint.Actions
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
                 xmlDoc.LoadXml(sXml);
-                // Passes the whole document, so the FilterType lookup is made on the document node
-                // and not on its root element.
-                this.FromXml(xmlDoc);
+                // Passes the root element, so the FilterType lookup is made on the filter element.
+                this.FromXml(xmlDoc.DocumentElement);
             }
             public virtual void ToXml(XmlWriter xmlWriter)
             {
