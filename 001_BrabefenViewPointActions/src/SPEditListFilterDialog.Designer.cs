@@ -186,6 +186,7 @@ namespace Brabefen.ViewPoint.Actions
 			if (w_pEditPanel.Height - this.originalPanelHeight < (this.m_comboBoxes.Count - 1) * 24)
 			{
 				this.w_sbScrollBar.Visible = true;
+				this.w_sbScrollBar.Maximum = (this.m_comboBoxes.Count - 1) * 24 - (w_pEditPanel.Height - this.originalPanelHeight) + this.w_sbScrollBar.LargeChange - 1;
 				foreach (Control dataControl in this.m_dataEntryControls)
 				{
 					dataControl.Width = this.originalTextBoxWidth - this.w_sbScrollBar.Width;
