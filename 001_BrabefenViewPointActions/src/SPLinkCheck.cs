@@ -584,13 +584,13 @@ namespace Brabefen.ViewPoint.Actions
                     if (value.StartsWith("/") && value.Contains(","))
                     {
                         value = value.Substring(0, value.IndexOf(","));
-                        value = ((SPNode)item.ParentList).Address + value;
+                        value = new Uri(((SPNode)item.ParentList).Address).GetLeftPart(UriPartial.Authority) + value;
                     }
 
                     // Spaces are escaped so the link pattern keeps a URL with spaces as one match.
                     // WikiField and HTML values are left alone because spaces there separate
                     // markup.
-                    if(fieldname != "WikiField" && fieldname != "HTML")
+                    if(fieldname != "WikiField" && fieldname != "HTML" && !IsHtmlField(items, fieldname))
                         value = value.Replace(" ", "%20");
 
                     //Extract links
@@ -680,6 +680,20 @@ namespace Brabefen.ViewPoint.Actions
             }
         }
         
+        /// <summary>
+        /// Check whether the named column of the items is an HTML-type field.
+        /// </summary>
+        private bool IsHtmlField(SPListItemCollection items, string fieldname)
+        {
+            for (int i = 0; i < items.Properties.Count; i++)
+            {
+                SPPropertyDescriptor s = (SPPropertyDescriptor)items.Properties[i];
+                if (s != null && s.Name == fieldname)
+                    return s.SPType == "HTML";
+            }
+            return false;
+        }
+
         /// <summary>
         /// Check links in web parts fields.
         /// </summary>
@@ -926,6 +940,7 @@ namespace Brabefen.ViewPoint.Actions
             }
             catch (WebException e)
             {
+                res = e.Response as HttpWebResponse;
                 //Most Succeeded protocol returned with an exception, still considered as successfully reachable.
                 if (e.Status == WebExceptionStatus.ProtocolError && ((HttpWebResponse)e.Response).StatusCode.ToString() != "NotFound")
                 {

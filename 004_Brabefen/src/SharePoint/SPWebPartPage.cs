@@ -217,8 +217,9 @@ namespace Brabefen.SharePoint
 							m_sPageString = reader.ReadToEnd();
 						}
 					}
-					catch ( WebException )
+					catch ( WebException ex )
 					{
+						if ( ex.Response != null ) ex.Response.Close();
 						m_sPageString = "";
 					}
 				}
