@@ -217,11 +217,11 @@ namespace Brabefen.ViewPoint.Actions
             
             string extraInfo = "<UpdateWorkflow>";
 
-            // Comments are inserted without XML escaping, so a "<" or "&" in a comment changes the
+            // Comments are XML-escaped before they are inserted into the
             // instruction document.
-            extraInfo += (settings.CheckIn) ? "<Checkin>" + settings.CheckInComment + "</Checkin>" : "";
-            extraInfo += (settings.Publish) ? "<Publish>" + settings.PublishComment + "</Publish>" : "";
-            extraInfo += (settings.Approve) ? "<Approve>" + settings.ApproveComment + "</Approve>" : "";
+            extraInfo += (settings.CheckIn) ? "<Checkin>" + System.Security.SecurityElement.Escape(settings.CheckInComment) + "</Checkin>" : "";
+            extraInfo += (settings.Publish) ? "<Publish>" + System.Security.SecurityElement.Escape(settings.PublishComment) + "</Publish>" : "";
+            extraInfo += (settings.Approve) ? "<Approve>" + System.Security.SecurityElement.Escape(settings.ApproveComment) + "</Approve>" : "";
 
             extraInfo += "</UpdateWorkflow>";
 
