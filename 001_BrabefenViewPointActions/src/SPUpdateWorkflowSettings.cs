@@ -103,33 +103,31 @@ namespace Brabefen.ViewPoint.Actions
         /// </summary>
         public void FromXml(XmlNode node)
         {
-            // The lookup uses "//", so it searches the whole document from its root, not just
-            // below the given node; the first UpdateWorkflowSettings element anywhere wins.
-            XmlNode UpdateWorkflowSettingsNode = node.SelectSingleNode("//" + XmlNames.UpdateWorkflowSettingsName);
+            // The lookup searches the given node and its descendants only; the first
+            // UpdateWorkflowSettings element found there wins.
+            XmlNode UpdateWorkflowSettingsNode = node.SelectSingleNode("descendant-or-self::" + XmlNames.UpdateWorkflowSettingsName);
             if (UpdateWorkflowSettingsNode == null)
                 return;
 
-            // These "//" queries also search the whole document, so a CheckIn or similar element
-            // elsewhere in the document, appearing earlier, would be read instead of this block's
-            // child.
-            XmlNode checkIn = UpdateWorkflowSettingsNode.SelectSingleNode("//" + XmlNames.CheckIn);
+            // These queries read only the direct children of this settings block.
+            XmlNode checkIn = UpdateWorkflowSettingsNode.SelectSingleNode("./" + XmlNames.CheckIn);
             if (checkIn != null)
                 CheckIn = Boolean.Parse(checkIn.InnerText);
-            XmlNode checkInComment = UpdateWorkflowSettingsNode.SelectSingleNode("//" + XmlNames.CheckInComment);
+            XmlNode checkInComment = UpdateWorkflowSettingsNode.SelectSingleNode("./" + XmlNames.CheckInComment);
             if (checkInComment != null)
                 CheckInComment = checkInComment.InnerText;
 
-            XmlNode publishNode = UpdateWorkflowSettingsNode.SelectSingleNode("//" + XmlNames.Publish);
+            XmlNode publishNode = UpdateWorkflowSettingsNode.SelectSingleNode("./" + XmlNames.Publish);
             if (publishNode != null)
                 Publish = Boolean.Parse(publishNode.InnerText);
-            XmlNode commentNode = UpdateWorkflowSettingsNode.SelectSingleNode("//" + XmlNames.PublishComment);
+            XmlNode commentNode = UpdateWorkflowSettingsNode.SelectSingleNode("./" + XmlNames.PublishComment);
             if (commentNode != null)
                 PublishComment = commentNode.InnerText;
 
-            XmlNode approveNode = UpdateWorkflowSettingsNode.SelectSingleNode("//" + XmlNames.Approve);
+            XmlNode approveNode = UpdateWorkflowSettingsNode.SelectSingleNode("./" + XmlNames.Approve);
             if (approveNode != null)
                 Approve = Boolean.Parse(approveNode.InnerText);
-            XmlNode approveCommentNode = UpdateWorkflowSettingsNode.SelectSingleNode("//" + XmlNames.ApproveComment);
+            XmlNode approveCommentNode = UpdateWorkflowSettingsNode.SelectSingleNode("./" + XmlNames.ApproveComment);
             if (approveCommentNode != null)
                 ApproveComment = approveCommentNode.InnerText;
         }
