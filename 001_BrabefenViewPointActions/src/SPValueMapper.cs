@@ -194,8 +194,8 @@ namespace Brabefen.ViewPoint.Actions
                 }
             }
 
-            // The first call from a lookup searches the parent site. Site and web searches only
-            // follow the first subweb because of the return inside the loop.
+            // The first call from a lookup searches the parent site. Site and web searches follow
+            // each subweb in turn until values have been found.
             if (searchSite)
                 GetValues(ref values, web.ParentSite as SharePoint.SPSite, lookupListId, fieldName);
             else if (web.SubWebs != null)
@@ -203,7 +203,8 @@ namespace Brabefen.ViewPoint.Actions
                 foreach (SharePoint.SPWeb web2 in web.SubWebs)
                 {
                     GetValues(ref values, web2, lookupListId, fieldName);
-                    return;
+                    if (values.Count > 0)
+                        return;
                 }
             }
         }
@@ -232,7 +233,8 @@ namespace Brabefen.ViewPoint.Actions
                 foreach (SharePoint.SPWeb web in site.SubWebs)
                 {
                     GetValues(ref values, web, lookupListId, fieldName);
-                    return;
+                    if (values.Count > 0)
+                        return;
                 }
             }
         }
