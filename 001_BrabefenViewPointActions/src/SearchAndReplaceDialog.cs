@@ -308,15 +308,15 @@ namespace Brabefen.ViewPoint.Actions
 				this.w_txtFindValue.Text = string.Empty;
 				this.w_txtReplaceValue.Text = string.Empty;
 				this.w_checkBoxMatchCase.Checked = true;
-				this.w_comboField.Items.Clear();
-				this.w_comboOperand.Items.Clear();
+				this.w_comboField.SelectedIndex = -1;
+				this.w_comboOperand.SelectedItem = FilterOperand.Contains;
 			}
 			else
 			{
 				this.w_txtFindValue.Text = this.m_expr.Value;
 				this.w_txtReplaceValue.Text = this.m_expr.ReplaceValue;
 				this.w_checkBoxMatchCase.Checked = this.m_expr.IsCaseSensitive;
-				this.w_comboField.SelectedItem = ( this.m_expr.Property != null ) ? this.m_expr.Property.Name : null;
+				this.w_comboField.SelectedItem = ( this.m_expr.Property == null ) ? null : ( this.m_expr.Property is SPPropertyDescriptor ) ? ((SPPropertyDescriptor)this.m_expr.Property).DisplayName + " (" + this.m_expr.Property.Name + ")" : this.m_expr.Property.Name;
 				this.w_comboOperand.SelectedItem = this.m_expr.Operand;
 			}
 		}
