@@ -103,6 +103,10 @@ namespace Brabefen.SharePoint.Service
                 LogEvent(sMessage, EventLogEntryType.Error);
                 throw new Exception(sMessage);
             }
+            finally
+            {
+                if (ctx != null) ctx.Close();
+            }
         }
 
         public string GetRequestAccessSettings(string sSourceUrl)
@@ -132,6 +136,10 @@ namespace Brabefen.SharePoint.Service
                     return null;
                 }
             }
+            finally
+            {
+                if (ctx != null) ctx.Close();
+            }
         }
 
         public void SetRequestAccessSettings(string sSourceUrl, string email)
@@ -154,6 +162,10 @@ namespace Brabefen.SharePoint.Service
                     string sMessage = "MLSPServiceMethods.SetFormLibraryTemplate() Failed\n" + "Source Site: " + sSourceUrl + " Message: " + x.Message + ", " + x.StackTrace;
                     LogEvent(sMessage, EventLogEntryType.Error);
                 }
+            }
+            finally
+            {
+                if (ctx != null) ctx.Close();
             }
         }
 
@@ -181,10 +193,9 @@ namespace Brabefen.SharePoint.Service
                     try
                     {
 
-                        string tempDisLU = null;
-                        string tempModif = null;
-                        // The 'Z' is removed for the same reason as in CastStringToFieldType; the
-                        // value must end in 'Z', or the temporary string stays null.
+                        string tempDisLU = ndDisLU.InnerText;
+                        string tempModif = ndModif.InnerText;
+                        // The 'Z' is removed for the same reason as in CastStringToFieldType.
                         if (ndDisLU.InnerText.EndsWith("Z"))
                             tempDisLU = ndDisLU.InnerText.Substring(0, ndDisLU.InnerText.Length - 1);
                         if (ndModif.InnerText.EndsWith("Z"))
@@ -201,6 +212,13 @@ namespace Brabefen.SharePoint.Service
             }
             catch (Exception x1)
             {
+                string sMessage = "MLSPServiceMethods.UpdateDiscussionLastUpdated() Failed\n" + "Site: " + sSiteUrl + " Message: " + x1.Message + ", " + x1.StackTrace;
+                LogEvent(sMessage, EventLogEntryType.Error);
+                throw new Exception(sMessage);
+            }
+            finally
+            {
+                if (ctx != null) ctx.Close();
             }
         }
 
@@ -241,10 +259,15 @@ namespace Brabefen.SharePoint.Service
                 list.EnableVersioning = false;
                 list.Update();
 
-                SetModerationStatus(file.Item, status, comments);
-
-                list.EnableVersioning = bVersioning;
-                list.Update();
+                try
+                {
+                    SetModerationStatus(file.Item, status, comments);
+                }
+                finally
+                {
+                    list.EnableVersioning = bVersioning;
+                    list.Update();
+                }
 
                 if (FullLogging)
                 {
@@ -488,7 +511,7 @@ namespace Brabefen.SharePoint.Service
 
             bool bIsValid = GetUserInformation(sDomain2, sUserID2, out sUserLogin, out sEmail, out sName, bCanBeDomainGroup);
 
-            string sRet = "<UserValidation IsValid=\"" + bIsValid + "\" FullName=\"" + sName + "\" />";
+            string sRet = "<UserValidation IsValid=\"" + bIsValid + "\" FullName=\"" + System.Security.SecurityElement.Escape(sName) + "\" />";
 
             return sRet;
         }
@@ -1178,6 +1201,8 @@ namespace Brabefen.SharePoint.Service
         public string SqlGetUser(string sSiteURL, string sWebID, string sLoginName)
         {
             SiteContext ctx = new SiteContext(sSiteURL, sWebID);
+            try
+            {
 
             SPUser oUser = ctx.Web.SiteUsers[sLoginName];
 
@@ -1198,6 +1223,11 @@ namespace Brabefen.SharePoint.Service
             xw.WriteEndElement();
             xw.Flush();
             return sb.ToString();
+            }
+            finally
+            {
+                ctx.Close();
+            }
 
 
         }
