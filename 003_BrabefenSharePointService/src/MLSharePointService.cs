@@ -138,6 +138,10 @@ namespace Brabefen.SharePoint.Service
         LogEvent(sMsg, System.Diagnostics.EventLogEntryType.Error);
         throw new Exception(sMsg);
       }
+      finally
+      {
+        if (ctx != null) { ctx.Close(); }
+      }
     }
 
     public string GetRequestAccessSettings(string sSourceUrl)
@@ -161,6 +165,10 @@ namespace Brabefen.SharePoint.Service
         LogEvent(sMsg, System.Diagnostics.EventLogEntryType.Error);
         return null;
       }
+      finally
+      {
+        if (ctx != null) { ctx.Close(); }
+      }
     }
 
     public void SetRequestAccessSettings(string sSourceUrl, string email)
@@ -183,6 +191,10 @@ namespace Brabefen.SharePoint.Service
           string sMsg = "MLSPServiceMethods.SetFormLibraryTemplate() Failed\n" + "Source Site: " + sSourceUrl + " Message: " + ex.Message + ", " + ex.StackTrace;
           LogEvent(sMsg, System.Diagnostics.EventLogEntryType.Error);
         }
+      }
+      finally
+      {
+        if (ctx != null) { ctx.Close(); }
       }
     }
 
@@ -218,8 +230,8 @@ namespace Brabefen.SharePoint.Service
         {
           try
           {
-            string sDLU = null;
-            string sMod = null;
+            string sDLU = disLastUpdatedNode.InnerText;
+            string sMod = modifiedNode.InnerText;
 
             if (disLastUpdatedNode.InnerText.EndsWith("Z"))
             {
@@ -246,6 +258,10 @@ namespace Brabefen.SharePoint.Service
       catch (Exception)
       {
         //trap... we can't do anything here.
+      }
+      finally
+      {
+        if (ctx != null) { ctx.Close(); }
       }// ---  end of UpdateDiscussionLastUpdated()
     }
 
@@ -283,10 +299,16 @@ namespace Brabefen.SharePoint.Service
         oDocLib.EnableMinorVersions = false;
         oDocLib.EnableVersioning = false;
         oDocLib.Update();
-        SetModerationStatus(spFile.Item, mod, comment);
-        oDocLib.EnableMinorVersions = bEnableMinorVersions;
-        oDocLib.EnableVersioning = bEnableVersioning;
-        oDocLib.Update();
+        try
+        {
+          SetModerationStatus(spFile.Item, mod, comment);
+        }
+        finally
+        {
+          oDocLib.EnableMinorVersions = bEnableMinorVersions;
+          oDocLib.EnableVersioning = bEnableVersioning;
+          oDocLib.Update();
+        }
 
         if (FullLogging)
         {
@@ -801,7 +823,7 @@ namespace Brabefen.SharePoint.Service
 
       bool bValid = GetUserInformation(sDomainName, sUserLogin, out sUserLogin, out sEmail, out sName, bCanBeDomainGroup);
 
-      string sRetVal = "<UserValidation IsValid=\"" + bValid.ToString() + "\" FullName=\"" + sName + "\" />";
+      string sRetVal = "<UserValidation IsValid=\"" + bValid.ToString() + "\" FullName=\"" + System.Security.SecurityElement.Escape(sName) + "\" />";
       return sRetVal;
     }
 
@@ -1754,7 +1776,8 @@ namespace Brabefen.SharePoint.Service
       XmlTextWriter writer = new XmlTextWriter(new StringWriter(sb));
 
       SiteContext ctx = new SiteContext(sSiteURL, sWebID);
-
+      try
+      {
       SPUser user = ctx.Web.SiteUsers[sLoginName];
 
       writer.WriteStartElement("User");
@@ -1803,6 +1826,11 @@ namespace Brabefen.SharePoint.Service
       writer.WriteEndElement();
       writer.Flush();
       return sb.ToString();
+      }
+      finally
+      {
+        ctx.Close();
+      }
     } // --- end of SqlGetUser
 
 
@@ -1816,7 +1844,6 @@ namespace Brabefen.SharePoint.Service
       sErrors = null;
       try
       {
-        ctx = new SiteContext(sSiteURL, sWebID);
 
         ctx = new SiteContext(sSiteURL, sWebID);
         UserProfileManager profileManager = new UserProfileManager(Microsoft.Office.Server.ServerContext.GetContext(ctx.Site));
