@@ -797,6 +797,9 @@ namespace Brabefen.Widgets
                 if ( DataSource is Brabefen.Data.IDataboundList )
                     ((Brabefen.Data.IDataboundList)DataSource).BeginEdit();
 
+                try
+                {
+
                 // A data-bound list gets the selected objects in one call, bracketed by its
                 // BeginEdit and EndEdit.
                 if ( DataSource is Brabefen.Data.IDataboundList )
@@ -823,8 +826,12 @@ namespace Brabefen.Widgets
                 if ( DataSource is Brabefen.Data.ISelectableList )
                     ((Brabefen.Data.ISelectableList)DataSource).SelectedIndices = new int[0];    
                 
+                }
+                finally
+                {
                 if ( DataSource is Brabefen.Data.IDataboundList )
                     ((Brabefen.Data.IDataboundList)DataSource).EndEdit();
+                }
 
                 // After EndEdit the current row, if still in range, becomes the list's only
                 // selection.
