@@ -672,9 +672,9 @@ namespace Brabefen.Widgets
 
 			ColumnListViewItem item = (ColumnListViewItem)this.w_listViewSource.SelectedItems[0];
 
-			// The names already taken are the display names of every listed destination plus the
-			// names of pending new columns. The dialog is given this list along with the source's
-			// display name.
+			// The names already taken are the display names of every listed or mapped destination
+			// plus the names of pending new columns. The dialog is given this list along with the
+			// source's display name.
 			List<string> existing = new List<string>();
 			foreach(ColumnListViewItem item2 in this.w_listViewDest.Items)
 			{
@@ -685,6 +685,10 @@ namespace Brabefen.Widgets
 				if(cm.CreateDestination)
 				{
 					existing.Add(cm.NewDestName);
+				}
+				else if(cm.DestProperty != null && !existing.Contains(cm.DestProperty.DisplayName))
+				{
+					existing.Add(cm.DestProperty.DisplayName);
 				}
 			}
 
