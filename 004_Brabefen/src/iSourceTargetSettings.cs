@@ -133,14 +133,14 @@ namespace Brabefen
         /// <param name="node">The source XmlNode.</param>
         public virtual void FromXml( XmlNode node )
 		{
-			// The leading "//" searches the whole owning document, not just the children of node.
-			// If the document has no MappingCollection element, mapCollNode is null and the next
+			// The search covers node and its descendants only, not the whole owning document.
+			// If node holds no MappingCollection element, mapCollNode is null and the next
 			// line throws.
-			XmlNode mapCollNode = node.SelectSingleNode( "//MappingCollection" );
-			// "//Mapping" is also document-wide, so every Mapping element in the document is
-			// added, including ones outside this collection. Loading twice adds the entries again,
+			XmlNode mapCollNode = node.SelectSingleNode( "descendant-or-self::MappingCollection" );
+			// ".//Mapping" is relative, so only Mapping elements inside this collection are
+			// added. Loading twice adds the entries again,
 			// and no MappingsChanged event is raised here.
-			foreach ( XmlNode mapping in mapCollNode.SelectNodes( "//Mapping" ) )
+			foreach ( XmlNode mapping in mapCollNode.SelectNodes( ".//Mapping" ) )
 			{
 				// Each Mapping element must carry both SourceName and TargetName. A missing
 				// attribute makes the indexer return null, and .Value then throws.
