@@ -52,6 +52,12 @@ namespace Brabefen.Tests.Jobs
       unmapped["Title"] = "Launch";
       unmapped["Dept"] = "Marketing";
       unmapped.Update();
+      // An item in a folder of the list keeps its value too.
+      Store.SPList tasksStore = new Store.SPSite(store.Url).RootWeb.Lists["Tasks"];
+      Store.SPListItem filed = tasksStore.Items.Add(tasksStore.RootFolder.SubFolders.Add("Q1").ServerRelativeUrl, Store.SPFileSystemObjectType.File);
+      filed["Title"] = "Review";
+      filed["Dept"] = "Sales";
+      filed.Update();
 
       // "Modify Columns..." on the list: Dept to a lookup of the library's titles, Owner to a people column.
       site = CopyRun.Connect(new Uri(store.Url).AbsolutePath);
@@ -83,6 +89,7 @@ namespace Brabefen.Tests.Jobs
       Assert.Equal("2;#Legal", stored["Dept"].ToString());
       Assert.EndsWith(";#DOMAIN\\bob", stored["Owner"].ToString());
       Assert.Null(new Store.SPSite(store.Url).RootWeb.Lists["Tasks"].GetItemById(2)["Dept"]);
+      Assert.Equal("1;#Sales", new Store.SPSite(store.Url).RootWeb.Lists["Tasks"].Items.Cast<Store.SPListItem>().Single(i => (string)i["Title"] == "Review")["Dept"].ToString());
     }
 
     [Fact]

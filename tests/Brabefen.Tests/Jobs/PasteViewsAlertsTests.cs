@@ -48,6 +48,12 @@ namespace Brabefen.Tests.Jobs
       CopyRun.NewSite("STS#0", out Store.SPSite sourceStore);
       CopyRun.NewSite("STS#0", out Store.SPSite targetStore);
       AddAlert(sourceStore.RootWeb, "Announcements", "Announcements: Changes");
+      // An item alert of the list, and one of another list of the web, which the query for the target's items leaves out.
+      AddAlert(sourceStore.RootWeb, "Announcements", "Announcements: Launch", "Launch");
+      AddAlert(sourceStore.RootWeb, "Team Discussion", "Team Discussion: Launch", "Launch");
+      Store.SPListItem launch = targetStore.RootWeb.Lists["Announcements"].Items.Add();
+      launch["Title"] = "Launch";
+      launch.Update();
       SPList source = CopyRun.Connect(sourceStore.ServerRelativeUrl).Lists["Announcements"];
       SPList target = CopyRun.Connect(targetStore.ServerRelativeUrl).Lists["Announcements"];
 
@@ -59,7 +65,7 @@ namespace Brabefen.Tests.Jobs
       // The list path asks to confirm that users will be notified.
       PasteItemsTests.Accept(() => CopyRun.Run(operation, "CopyAlerts", source, target, true));
 
-      Assert.Equal(new[] { "Announcements: Changes" }, Alerts(targetStore));
+      Assert.Equal(new[] { "Announcements: Changes", "Announcements: Launch" }, Alerts(targetStore));
     }
 
     [Fact]
@@ -82,13 +88,20 @@ namespace Brabefen.Tests.Jobs
       Assert.Equal(new[] { "Announcements: Changes", "Shared Documents: New files" }, Alerts(targetStore).OrderBy(t => t).ToArray());
     }
 
-    private static void AddAlert(Store.SPWeb web, string sList, string sTitle)
+    private static void AddAlert(Store.SPWeb web, string sList, string sTitle, string sItemTitle = null)
     {
       Store.SPAlert alert = web.Alerts.Add();
       alert.Title = sTitle;
       alert.User = web.SiteUsers["DOMAIN\\alice"];
       alert.List = web.Lists[sList];
-      alert.AlertType = Store.SPAlertType.List;
+      alert.AlertType = sItemTitle == null ? Store.SPAlertType.List : Store.SPAlertType.Item;
+      if (sItemTitle != null)
+      {
+        Store.SPListItem item = web.Lists[sList].Items.Add();
+        item["Title"] = sItemTitle;
+        item.Update();
+        alert.Item = item;
+      }
       alert.Update();
     }
 

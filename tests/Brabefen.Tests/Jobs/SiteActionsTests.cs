@@ -52,12 +52,13 @@ namespace Brabefen.Tests.Jobs
         Assert.Equal("1", (string)result.Root.Element("Summary").Element("Successes").Attribute("Total"));
       }
 
-      // A hyperlink column's links: one to a document there, one to a document gone, one to a host that does not answer.
+      // A hyperlink column's links: one to a document there, one to a document gone, one to a host that does not answer,
+      // and one to the document there given from the server's root.
       XElement links = ContentStore.AddList(store.RootWeb.Node, "Links", "Lists/Links", Store.SPBaseType.GenericList, 100);
       ContentStore.AddField(links, "Ref", "URL", false, "Reference");
       ContentStore.Save(store.Doc);
       string nowhere = "http://127.0.0.1:" + StandInServer.FreePort() + "/x.txt";
-      foreach (string link in new[] { docs + "plan.txt", docs + "lost.txt", nowhere })
+      foreach (string link in new[] { docs + "plan.txt", docs + "lost.txt", nowhere, store.ServerRelativeUrl + "/Shared Documents/plan.txt" })
       {
         Store.SPListItem item = store.RootWeb.Lists["Links"].Items.Add();
         item["Ref"] = link + ", a link";
@@ -67,7 +68,7 @@ namespace Brabefen.Tests.Jobs
       site = CopyRun.Connect(store.ServerRelativeUrl);
       string linkLog;
       XDocument linkResult = CheckLinks(site.Lists["Links"], out linkLog);
-      Assert.Contains("1 succeeded, 2 failed", linkLog);
+      Assert.Contains("2 succeeded, 2 failed", linkLog);
       Assert.Equal(new[] { docs + "lost.txt", nowhere }.OrderBy(u => u), linkResult.Root.Element("Summary").Element("Failures").Elements("Item").Select(i => (string)i.Attribute("TargetUrl")).OrderBy(u => u));
     }
 
@@ -166,12 +167,15 @@ namespace Brabefen.Tests.Jobs
       docs.RootFolder.Files.Add("plan.txt", Encoding.UTF8.GetBytes("plan")).CheckOut();
 
       SPUpdateWorkflowAction action = new SPUpdateWorkflowAction(CopyRun.Connect(store.ServerRelativeUrl).Lists["Shared Documents"]);
+      // The approval comment that the dialog holds, with characters that XML escapes.
+      ((SPUpdateWorkflowDialog)CopyRun.Call(action, "get_ConfigDialog")).Settings.ApproveComment = "R&D <ok>";
       action.RunBatch();
 
       Store.SPFile file = new Store.SPSite(store.Url).RootWeb.GetFile("Shared Documents/plan.txt");
       Assert.Equal(Store.SPFile.SPCheckOutStatus.None, file.CheckOutStatus);
       Assert.Equal("1.0", file.UIVersionLabel);
       Assert.Equal(0, file.Item["_ModerationStatus"]);
+      Assert.Equal("R&D <ok>", file.Item["_ModerationComments"]);
     }
 
     [Fact]

@@ -202,6 +202,10 @@ namespace Brabefen.Tests.Service
       topic = Web().Lists["Team Discussion"].GetItemById(1);
       Assert.Equal(new DateTime(2020, 6, 1, 12, 0, 0), topic["DiscussionLastUpdated"]);
       Assert.Equal(new DateTime(2020, 6, 2, 12, 0, 0), topic["Modified"]);
+      // Dates without the trailing Z are taken as they are.
+      m_service.UpdateDiscussionLastUpdated(m_host.SiteUrl, WebId, board, "<Discussion><Method><Field Name=\"ID\">1</Field>" +
+        "<Field Name=\"DiscussionLastUpdated\">2020-07-01T09:00:00</Field><Field Name=\"Modified\">2020-07-02T09:00:00</Field></Method></Discussion>");
+      Assert.Equal(new DateTime(2020, 7, 1, 9, 0, 0), Web().Lists["Team Discussion"].GetItemById(1)["DiscussionLastUpdated"]);
     }
 
     [Fact]

@@ -50,9 +50,17 @@ namespace Brabefen.Tests.ViewPoint
       copySite.SourceNode = team.Location;
       copySite.DestinationContainer = site.Location;
 
+      SPCopyNavigationOperation copyNavigation = new SPCopyNavigationOperation();
+      System.Xml.XmlDocument flags = new System.Xml.XmlDocument();
+      flags.LoadXml("<CopyOperation><CopyQuickLaunch>False</CopyQuickLaunch><CopySubSiteNavigation>True</CopySubSiteNavigation></CopyOperation>");
+      copyNavigation.ImportSettings(flags.DocumentElement);
+      copyNavigation.SourceNode = team.Location;
+      copyNavigation.DestinationContainer = site.Location;
+
       SPCopyListOperationCollection batch = new SPCopyListOperationCollection();
       batch.Add(copyList);
       batch.Add(copySite);
+      batch.Add(copyNavigation);
       Assert.True(batch.Dirty);
       string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bcp");
       try
@@ -64,7 +72,7 @@ namespace Brabefen.Tests.ViewPoint
         SPCopyListOperationCollection opened = new SPCopyListOperationCollection();
         opened.Open(file);
         Assert.False(opened.Dirty);
-        Assert.Equal(2, opened.Count);
+        Assert.Equal(3, opened.Count);
         Assert.IsType<SPCopyListOperation>(opened[0]);
         SPCopySiteOperation openedSite = Assert.IsType<SPCopySiteOperation>(opened[1]);
         Assert.Equal(list.Address, Assert.IsAssignableFrom<SPList>(opened[0].SourceNode.Node).Address);
@@ -74,6 +82,10 @@ namespace Brabefen.Tests.ViewPoint
         Assert.False(opened[0].CopyListSettings.IncludeItems);
         Assert.False(opened[0].CopyListSettings.PreserveIDs);
         Assert.Equal(104, (int)opened[0].CopyListSettings.ListTemplate.ServerTemplate);
+        // The navigation job keeps the parts of the navigation it copies.
+        SPCopyNavigationOperation openedNavigation = Assert.IsType<SPCopyNavigationOperation>(opened[2]);
+        Assert.False(openedNavigation.CopyQuickLaunch);
+        Assert.True(openedNavigation.CopySubSiteNavigation);
         Assert.False(openedSite.CopyListSettings.OverWriteExisting);
         Assert.True(openedSite.CopyListContent);
         Assert.Equal(team.SiteTemplate.Name, openedSite.SelectedTemplate.Name);
