@@ -5,7 +5,7 @@ using System.Xml;
 
 namespace Brabefen.SharePoint.RPC
 {
-	/// <summary>Helpers shared by the server-access calls (issue #7 part; #8 adds its own members in another file).</summary>
+	/// <summary>Helpers shared by the server-access calls (RPCUtil.Site.cs holds those for a web's groups and navigation).</summary>
 	public static partial class RPCUtil
 	{
 		/// <summary>
