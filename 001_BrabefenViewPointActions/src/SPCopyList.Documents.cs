@@ -21,7 +21,7 @@ using Brabefen.SharePoint.Service;
 
 namespace Brabefen.ViewPoint.Actions
 {
-#if SPCOPYLIST9_HEADER // the attribute stands in SPCopyList.cs
+#if SPCOPYLIST_REPEATED // the attribute stands in SPCopyList.cs
 	[LicenseProvider(typeof(MLLicenseProvider))]
 #endif
 	public partial class SPCopyList : ViewPointAction

@@ -26,12 +26,12 @@ namespace Brabefen.ViewPoint.Actions
 	/// <summary>
 	/// Performs a list copy operation to the target SharePoint Server
 	/// </summary>
-#if SPCOPYLIST5_HEADER // the attribute stands in SPCopyList.cs
+#if SPCOPYLIST_REPEATED // the attribute stands in SPCopyList.cs
 	[LicenseProvider(typeof(Brabefen.Licensing.MLLicenseProvider))]
 #endif
 	public partial class SPCopyList : ViewPointAction
 	{
-#if SPCOPYLIST5_HEADER // these fields and properties stand in SPCopyList.cs, with their initializers
+#if SPCOPYLIST_REPEATED // these fields and properties stand in SPCopyList.cs, with their initializers
 		private int m_iViewsCopied;
 		private int m_iTotalSuccesses;
 		private int m_iTotalFailures;
