@@ -200,7 +200,7 @@ namespace Brabefen.ViewPoint.Actions
             // Each operation gets its own per-operation counters, which are reset here, while the
             // batch-wide counters such as m_iListsCopied keep accumulating across the loop for the
             // final summary.
-            for (int index1 = 0; index1 < this.CopyOperations.Count; ++index1)
+            for (int iOperation = 0; iOperation < this.CopyOperations.Count; ++iOperation)
             {
                 try
                 {
@@ -212,26 +212,26 @@ namespace Brabefen.ViewPoint.Actions
                     // One log file is kept per operation. The logger is closed at the start of
                     // every operation after the first, so the next block opens a fresh log named
                     // after the new source.
-                    if (this.m_logger.IsOpen && index1 != 0)
+                    if (this.m_logger.IsOpen && iOperation != 0)
                     {
                         this.m_logger.Close();
                     }
-                    this.m_currentOperation = this.CopyOperations[index1];
+                    this.m_currentOperation = this.CopyOperations[iOperation];
                     if (!this.m_logger.IsOpen)
                     {
-                        string str = this.m_currentOperation.SourceNode.Node.Name;
-                        string property = str.Replace("/", " ");
+                        string sName = this.m_currentOperation.SourceNode.Node.Name;
+                        string sLogName = sName.Replace("/", " ");
                         // For lists and views the log name is prefixed with the parent site name,
                         // so that lists with the same name in different sites get separate logs.
                         // Slashes are turned into spaces so the name cannot add extra path
                         // segments.
                         if (this.m_currentOperation.SourceNode.Node.Type == SPNodeType.List || this.m_currentOperation.SourceNode.Node.Type == SPNodeType.ListView)
                         {
-                            str = this.m_currentOperation.SourceNode.Node.ParentNode.Name;
-                            str = str.Replace("/", " ");
-                            property = str + "/" + property;
+                            sName = this.m_currentOperation.SourceNode.Node.ParentNode.Name;
+                            sName = sName.Replace("/", " ");
+                            sLogName = sName + "/" + sLogName;
                         }
-                        this.m_logger.Open(property);
+                        this.m_logger.Open(sLogName);
                     }
                     this.m_currentOperation.Status = SPCopyListOperation.OperationStatus.Running;
                     this.m_currentOperation.TimeStarted = DateTime.Now;
@@ -251,25 +251,25 @@ namespace Brabefen.ViewPoint.Actions
                         ViewPointActionLogHeader.PrintHeader(this.m_logger, this.m_currentOperation.SourceNode.Node, this.m_currentOperation.DestinationContainer.Node);
                     }
                     this.ResetLogByteCounter();
-                    SPNode node1 = this.m_currentOperation.SourceNode.Node;
-                    if (node1 == null)
+                    SPNode sourceNode = this.m_currentOperation.SourceNode.Node;
+                    if (sourceNode == null)
                     {
                         throw new Exception("Source node does not exist");
                     }
-                    SPNode node2 = this.m_currentOperation.DestinationContainer.Node;
-                    if (node2 == null)
+                    SPNode targetNode = this.m_currentOperation.DestinationContainer.Node;
+                    if (targetNode == null)
                     {
                         throw new Exception("Target container does not exist");
                     }
                     Console.Write("\n");
-                    Console.WriteLine("Operation " + (index1 + 1) + " of " + this.CopyOperations.Count + ": " + this.m_currentOperation.GetType().ToString());
+                    Console.WriteLine("Operation " + (iOperation + 1) + " of " + this.CopyOperations.Count + ": " + this.m_currentOperation.GetType().ToString());
                     if (this.m_currentOperation is SPCopyUsersOperation)
-                        this.FireActionStarted((Brabefen.Explorer.ILogRecord)node1, "Copying Users from: " + node1.Address, 0, 1);
+                        this.FireActionStarted((Brabefen.Explorer.ILogRecord)sourceNode, "Copying Users from: " + sourceNode.Address, 0, 1);
                     else if (this.m_currentOperation is SPCopyAudiencesOperation)
-                        this.FireActionStarted((Brabefen.Explorer.ILogRecord)node1, "Copying Audiences from: " + node1.Address, 0, 1);
+                        this.FireActionStarted((Brabefen.Explorer.ILogRecord)sourceNode, "Copying Audiences from: " + sourceNode.Address, 0, 1);
                     else
-                        this.FireActionStarted((Brabefen.Explorer.ILogRecord)node1, "Copying: " + node1.Address, 0, 1);
-                    if (!node2.RootSite.SPExtensionsServiceRunning)
+                        this.FireActionStarted((Brabefen.Explorer.ILogRecord)sourceNode, "Copying: " + sourceNode.Address, 0, 1);
+                    if (!targetNode.RootSite.SPExtensionsServiceRunning)
                     {
                         this.FireActionStatus(0, 1, "Warning: The Brabefen SharePoint Extensions service was not detected on the target server. All operations will use SharePoint Web services.");
                     }
@@ -293,69 +293,69 @@ namespace Brabefen.ViewPoint.Actions
                             if (this.Aborting())
                                 return;
                         }
-                        int num1 = 0;
+                        int iCopied = 0;
                         if (this.m_currentOperation is SPCopyRoleMembershipOperation)
-                            this.CopyRoleMembership(node1, node2, (SPCopyRoleMembershipOperation)this.m_currentOperation);
+                            this.CopyRoleMembership(sourceNode, targetNode, (SPCopyRoleMembershipOperation)this.m_currentOperation);
                         else if (this.m_currentOperation is SPCopyMySitesOperation)
-                            this.CopyMySites((SPServer)node1, (SPServer)node2);
+                            this.CopyMySites((SPServer)sourceNode, (SPServer)targetNode);
                         else if (this.m_currentOperation is SPCopySiteCollectionOperation)
-                            this.CopySiteCollection((SPWeb)node1, (SPServer)node2);
+                            this.CopySiteCollection((SPWeb)sourceNode, (SPServer)targetNode);
                         else if (this.m_currentOperation is SPCopyNavigationOperation)
-                            this.CopyNavigation((SPWeb)node1, (SPWeb)node2);
+                            this.CopyNavigation((SPWeb)sourceNode, (SPWeb)targetNode);
                         else if (this.m_currentOperation is SPCopySiteOperation)
-                            this.CopySite((SPWeb)node1, (SPWeb)node2);
+                            this.CopySite((SPWeb)sourceNode, (SPWeb)targetNode);
                         else if (this.m_currentOperation is SPCopyUsersOperation)
-                            this.CopyUsers((SPWeb)node1, (SPWeb)node2);
+                            this.CopyUsers((SPWeb)sourceNode, (SPWeb)targetNode);
                         else if (this.m_currentOperation is SPCopyAudiencesOperation)
-                            this.CopyAudiences((SPServer)node1, (SPServer)node2);
+                            this.CopyAudiences((SPServer)sourceNode, (SPServer)targetNode);
                         else if (this.m_currentOperation is SPCopyAlertsOperation)
                         {
-                            if (node1 is SPList && node2 is SPList)
-                                this.CopyAlerts((SPList)node1, (SPList)node2, true);
-                            else if (node1 is SPWeb && node2 is SPWeb)
-                                this.CopyAlerts((SPWeb)node1, (SPWeb)node2, this.m_currentOperation.CopyListSettings.AlertOptions.Recursive, true);
+                            if (sourceNode is SPList && targetNode is SPList)
+                                this.CopyAlerts((SPList)sourceNode, (SPList)targetNode, true);
+                            else if (sourceNode is SPWeb && targetNode is SPWeb)
+                                this.CopyAlerts((SPWeb)sourceNode, (SPWeb)targetNode, this.m_currentOperation.CopyListSettings.AlertOptions.Recursive, true);
                             else
-                                throw new ArgumentException("Cannot copy lists: Source is of type " + node1.Type.ToString() + " but target is of type " + node2.Type.ToString());
+                                throw new ArgumentException("Cannot copy lists: Source is of type " + sourceNode.Type.ToString() + " but target is of type " + targetNode.Type.ToString());
                         }
-                        else if (node1 is SPList)
+                        else if (sourceNode is SPList)
                         {
                             if (this.m_currentOperation is SPCopyViewsOperation)
                             {
-                                if (node2 is SPList)
-                                    this.CopyViews((SPList)node1, (SPList)node2);
+                                if (targetNode is SPList)
+                                    this.CopyViews((SPList)sourceNode, (SPList)targetNode);
                                 else
                                     throw new ArgumentException("Views may only be copied to a list");
                             }
                             else if (this.m_currentOperation is SPCopySelectedOperation)
                             {
-                                if (node2 is SPList)
-                                    num1 = this.CopySelected((SPList)node1, (SPList)node2, (SPCopySelectedOperation)this.m_currentOperation);
+                                if (targetNode is SPList)
+                                    iCopied = this.CopySelected((SPList)sourceNode, (SPList)targetNode, (SPCopySelectedOperation)this.m_currentOperation);
                                 else
                                     throw new ArgumentException("Items may only be copied to a list");
                             }
                             else
                             {
-                                num1 = this.CopyList((SPList)node1, node2);
+                                iCopied = this.CopyList((SPList)sourceNode, targetNode);
                                 this.FlushViewPageTable();
                             }
                         }
                         else if (this.m_currentOperation is SPCopyWebPartPageOperation)
                         {
-                            this.CopyWebPartsPage((SPWeb)node1, (SPWeb)node2, (SPCopyWebPartPageOperation)this.m_currentOperation);
-                            this.CopyWebPartsInPagesFolder((SPWeb)node1, (SPWeb)node2, (SPCopyWebPartPageOperation)this.m_currentOperation, "pages");
+                            this.CopyWebPartsPage((SPWeb)sourceNode, (SPWeb)targetNode, (SPCopyWebPartPageOperation)this.m_currentOperation);
+                            this.CopyWebPartsInPagesFolder((SPWeb)sourceNode, (SPWeb)targetNode, (SPCopyWebPartPageOperation)this.m_currentOperation, "pages");
                         }
                         else if (this.m_currentOperation is SPCopyPortalListingsOperation)
-                            this.CopyPortalListing((SPWeb)node1, (SPWeb)node2);
+                            this.CopyPortalListing((SPWeb)sourceNode, (SPWeb)targetNode);
                         else if (this.m_currentOperation is SPCopyPagesGalleryOperation)
-                            this.CopyPageGallery(node1.ParentSite, node2.ParentSite, (SPCopyPagesGalleryOperation)this.m_currentOperation);
+                            this.CopyPageGallery(sourceNode.ParentSite, targetNode.ParentSite, (SPCopyPagesGalleryOperation)this.m_currentOperation);
                         // The summary text depends on the operation type: views, portal listings,
                         // sites, permissions, web part pages and alerts each report their own
                         // counter, and everything else reports m_iSuccesses as items. The failure
                         // count and a warning note are appended to whichever text is chosen.
-                        string str1 = (!(this.m_currentOperation is SPCopyViewsOperation) ? (!(this.m_currentOperation is SPCopyPortalListingsOperation) ? (!(this.m_currentOperation is SPCopySiteOperation) ? (!(this.m_currentOperation is SPCopyRoleMembershipOperation) ? (!(this.m_currentOperation is SPCopyWebPartPageOperation) ? (this.m_currentOperation is SPCopyAlertsOperation ? "Copied " + (object)this.m_iAlertsCopied + " " + this.Plural("alert", this.m_iAlertsCopied) + ". " : "Copied " + (object)this.m_iSuccesses + " " + this.Plural("item", this.m_iSuccesses) + ". ") : "Copied " + (object)this.m_iWebPartsCopied + " " + this.Plural("web part", this.m_iWebPartsCopied) + ". ") : "Copied " + (object)this.m_iSuccesses + " " + this.Plural("permission", this.m_iSuccesses) + ". ") : "Copied " + (((SPCopySiteOperation)this.m_currentOperation).CopyChildren ? (object)(this.m_iSubSitesSuccessful + " " + this.Plural("subsite", this.m_iSubSitesSuccessful) + ", ") : (object)"") + this.m_iListsSuccessful + " " + this.Plural("list", this.m_iListsSuccessful) + ", and " + this.m_iSuccesses + " " + this.Plural("item", this.m_iSuccesses) + ". ") : "Copied " + (object)this.m_iSuccesses + " " + this.Plural("portal listing item", this.m_iSuccesses) + ". ") : "Copied " + (object)this.m_iViewsCopied + " " + this.Plural("view", this.m_iViewsCopied) + ". ") + (this.m_iFailures > 0 ? (object)(this.m_iFailures.ToString() + " items failed to copy. ") : (object)"") + (this.m_iWarnings > 0 ? "There were warnings. " : "");
+                        string sSummary = (!(this.m_currentOperation is SPCopyViewsOperation) ? (!(this.m_currentOperation is SPCopyPortalListingsOperation) ? (!(this.m_currentOperation is SPCopySiteOperation) ? (!(this.m_currentOperation is SPCopyRoleMembershipOperation) ? (!(this.m_currentOperation is SPCopyWebPartPageOperation) ? (this.m_currentOperation is SPCopyAlertsOperation ? "Copied " + this.m_iAlertsCopied + " " + this.Plural("alert", this.m_iAlertsCopied) + ". " : "Copied " + this.m_iSuccesses + " " + this.Plural("item", this.m_iSuccesses) + ". ") : "Copied " + this.m_iWebPartsCopied + " " + this.Plural("web part", this.m_iWebPartsCopied) + ". ") : "Copied " + this.m_iSuccesses + " " + this.Plural("permission", this.m_iSuccesses) + ". ") : "Copied " + (((SPCopySiteOperation)this.m_currentOperation).CopyChildren ? (this.m_iSubSitesSuccessful + " " + this.Plural("subsite", this.m_iSubSitesSuccessful) + ", ") : "") + this.m_iListsSuccessful + " " + this.Plural("list", this.m_iListsSuccessful) + ", and " + this.m_iSuccesses + " " + this.Plural("item", this.m_iSuccesses) + ". ") : "Copied " + this.m_iSuccesses + " " + this.Plural("portal listing item", this.m_iSuccesses) + ". ") : "Copied " + this.m_iViewsCopied + " " + this.Plural("view", this.m_iViewsCopied) + ". ") + (this.m_iFailures > 0 ? (this.m_iFailures.ToString() + " items failed to copy. ") : "") + (this.m_iWarnings > 0 ? "There were warnings. " : "");
                         // The upload size is appended only when something was uploaded, judged by
                         // the formatted byte string differing from "0 Bytes".
-                        string str2 = str1 + (this.m_sLogByteCountString != "0 Bytes" ? this.m_sLogByteCountString + " Uploaded." : "");
+                        string sMessage = sSummary + (this.m_sLogByteCountString != "0 Bytes" ? this.m_sLogByteCountString + " Uploaded." : "");
                         // Any failure counted inside the operation marks it Warning instead of
                         // Finished. An exception that escapes the operation is handled in the
                         // catch block below and marks it Error.
@@ -368,8 +368,8 @@ namespace Brabefen.ViewPoint.Actions
                             this.m_currentOperation.Status = SPCopyListOperation.OperationStatus.Finished;
                         }
                         this.m_currentOperation.TimeFinished = DateTime.Now;
-                        this.FireActionFinished((ICopyOperation)this.m_currentOperation, str2, 0, 0);
-                        this.m_iListsCopied = this.m_iListsCopied + num1;
+                        this.FireActionFinished((ICopyOperation)this.m_currentOperation, sMessage, 0, 0);
+                        this.m_iListsCopied = this.m_iListsCopied + iCopied;
                     }
                     else
                         return;
@@ -392,15 +392,15 @@ namespace Brabefen.ViewPoint.Actions
                         ++this.m_iListsFailed;
                     this.m_currentOperation.Status = SPCopyListOperation.OperationStatus.Error;
                     ++this.m_iFailures;
-                    string str = "Error performing copy: " + ex.Message;                   
+                    string sError = "Error performing copy: " + ex.Message;                   
                     this.m_currentOperation.TimeFinished = DateTime.Now;
-                    this.FireActionFinished((ICopyOperation)this.m_currentOperation, str, 0, 0);
+                    this.FireActionFinished((ICopyOperation)this.m_currentOperation, sError, 0, 0);
                     // With HaltOnError set, the remaining operations are skipped, but the summary
                     // and the cleanup after the loop still run.
                     if (m_currentOperation.CopyListSettings.HaltOnError)
                     {
                         if (this.m_currentOperation.CopyListSettings.ShowUI)
-                            this.Show(str, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                            this.Show(sError, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         break;
                     }
                 }
@@ -411,21 +411,19 @@ namespace Brabefen.ViewPoint.Actions
             // error line.
             if (this.CopyOperations.Count == 1)
             {
-                message = message + "Finished copying. \r\n" + (this.m_currentOperation is SPCopyMySitesOperation ? "MySites copied successfully: " + (object)this.m_iSiteCollectionsCopied + "\r\n" : "") + (this.m_currentOperation is SPCopySiteOperation ? "Subsites copied successfully: " + (object)this.m_iSubSitesSuccessful + "\r\n" : "") + (this.m_currentOperation != null ? "Lists copied successfully: " + (object)this.m_iListsSuccessful + "\r\n" : "");
-                object obj = (object)message;
-                message = this.m_currentOperation is SPCopyRoleMembershipOperation ? obj + "Permissions " + "copied successfully: " + (object)this.m_iSuccesses + "\r\n" : obj + "Items " + "copied successfully: " + (object)this.m_iSuccesses + "\r\n";
-                message = this.m_currentOperation is SPCopyViewsOperation ? "Views copied successfully: " + (object)this.m_iViewsCopied + "\r\n" : message;
-                message = this.m_currentOperation is SPCopyAlertsOperation ? "Alerts copied successfully: " + (object)this.m_iAlertsCopied + "\r\n" : message;
-                message = message + (this.m_iFailures == 0 ? "No Errors" : "Errors: " + (object)this.m_iFailures);
+                message = message + "Finished copying. \r\n" + (this.m_currentOperation is SPCopyMySitesOperation ? "MySites copied successfully: " + this.m_iSiteCollectionsCopied + "\r\n" : "") + (this.m_currentOperation is SPCopySiteOperation ? "Subsites copied successfully: " + this.m_iSubSitesSuccessful + "\r\n" : "") + (this.m_currentOperation != null ? "Lists copied successfully: " + this.m_iListsSuccessful + "\r\n" : "");
+                message = this.m_currentOperation is SPCopyRoleMembershipOperation ? message + "Permissions " + "copied successfully: " + this.m_iSuccesses + "\r\n" : message + "Items " + "copied successfully: " + this.m_iSuccesses + "\r\n";
+                message = this.m_currentOperation is SPCopyViewsOperation ? "Views copied successfully: " + this.m_iViewsCopied + "\r\n" : message;
+                message = this.m_currentOperation is SPCopyAlertsOperation ? "Alerts copied successfully: " + this.m_iAlertsCopied + "\r\n" : message;
+                message = message + (this.m_iFailures == 0 ? "No Errors" : "Errors: " + this.m_iFailures);
             }
             else
             {
                 // In a batch, each category line appears only when that category had at least one
                 // success or failure. For example, 3 views copied and 1 failed gives "Views copied
                 // successfully: 3, Failures: 1".
-                message = message + "Finished batch copy. \r\n\n" + message + (this.m_iSiteCollectionsCopied + this.m_iSitecollectionsFailed > 0 ? "Site collections copied successfully: " + (object)this.m_iSiteCollectionsCopied + (this.m_iSitecollectionsFailed > 0 ? ", Failures: " + (object)this.m_iSitecollectionsFailed : "") + "\r\n" : "");
-                string str = message;
-                message = str + (this.m_iAlertsCopied + this.m_iAlertsFailed > 0 ? "Alerts copied successfully: " + (object)this.m_iAlertsCopied + (this.m_iAlertsFailed > 0 ? ", Failures: " + (object)this.m_iAlertsFailed : "") + "\r\n" : "") + (this.m_iViewsCopied + this.m_iViewsFailed > 0 ? "Views copied successfully: " + (object)this.m_iViewsCopied + (this.m_iViewsFailed > 0 ? ", Failures: " + (object)this.m_iViewsFailed : "") + "\r\n" : "") + (this.m_iListsCopied + this.m_iListsFailed > 0 ? "Lists copied successfully: " + (object)this.m_iListsCopied + (this.m_iListsFailed > 0 ? ", Failures: " + (object)this.m_iListsFailed : "") + "\r\n" : "") + (this.m_iSitesCopied + this.m_iSitesFailed > 0 ? "Sites copied successfully: " + (object)this.m_iSitesCopied + (this.m_iSitesFailed > 0 ? ", Failures: " + (object)this.m_iSitesFailed : "") + "\r\n" : "") + (this.m_iPermissionsCopied + this.m_iPermissionsFailed > 0 ? "Site Permissions copied successfully: " + (object)this.m_iPermissionsCopied + (this.m_iPermissionsFailed > 0 ? ", Failures: " + (object)this.m_iPermissionsFailed : "") + "\r\n" : "") + (this.m_iWebPartsCopied + this.m_iWebPartsFailed > 0 ? "Web parts copied successfully: " + (object)this.m_iWebPartsCopied + (this.m_iWebPartsFailed > 0 ? ", Failures: " + (object)this.m_iWebPartsFailed : "") + "\r\n" : "");
+                message = message + "Finished batch copy. \r\n\n" + message + (this.m_iSiteCollectionsCopied + this.m_iSitecollectionsFailed > 0 ? "Site collections copied successfully: " + this.m_iSiteCollectionsCopied + (this.m_iSitecollectionsFailed > 0 ? ", Failures: " + this.m_iSitecollectionsFailed : "") + "\r\n" : "");
+                message = message + (this.m_iAlertsCopied + this.m_iAlertsFailed > 0 ? "Alerts copied successfully: " + this.m_iAlertsCopied + (this.m_iAlertsFailed > 0 ? ", Failures: " + this.m_iAlertsFailed : "") + "\r\n" : "") + (this.m_iViewsCopied + this.m_iViewsFailed > 0 ? "Views copied successfully: " + this.m_iViewsCopied + (this.m_iViewsFailed > 0 ? ", Failures: " + this.m_iViewsFailed : "") + "\r\n" : "") + (this.m_iListsCopied + this.m_iListsFailed > 0 ? "Lists copied successfully: " + this.m_iListsCopied + (this.m_iListsFailed > 0 ? ", Failures: " + this.m_iListsFailed : "") + "\r\n" : "") + (this.m_iSitesCopied + this.m_iSitesFailed > 0 ? "Sites copied successfully: " + this.m_iSitesCopied + (this.m_iSitesFailed > 0 ? ", Failures: " + this.m_iSitesFailed : "") + "\r\n" : "") + (this.m_iPermissionsCopied + this.m_iPermissionsFailed > 0 ? "Site Permissions copied successfully: " + this.m_iPermissionsCopied + (this.m_iPermissionsFailed > 0 ? ", Failures: " + this.m_iPermissionsFailed : "") + "\r\n" : "") + (this.m_iWebPartsCopied + this.m_iWebPartsFailed > 0 ? "Web parts copied successfully: " + this.m_iWebPartsCopied + (this.m_iWebPartsFailed > 0 ? ", Failures: " + this.m_iWebPartsFailed : "") + "\r\n" : "");
             }
             this.FireBatchFinished();
             this.Finalize_();
@@ -448,14 +446,10 @@ namespace Brabefen.ViewPoint.Actions
             {
                 if (this.ParentControl.InvokeRequired)
                 {
-                    SPCopyList.ShowDelegate method = new SPCopyList.ShowDelegate(this.Show);
-                    Control parentControl = this.ParentControl;
-                    Delegate method1 = (Delegate)method;
-                    object[] args = new object[3] { (object)sMessage, (object)btn, (object)icon };
-                    parentControl.Invoke(method1, args);
+                    this.ParentControl.Invoke(new SPCopyList.ShowDelegate(this.Show), sMessage, btn, icon);
                 }
                 else
-                    MessageBox.Show((IWin32Window)this.ParentControl, sMessage, "", btn, icon);
+                    MessageBox.Show(this.ParentControl, sMessage, "", btn, icon);
             }
         }
 
@@ -467,9 +461,9 @@ namespace Brabefen.ViewPoint.Actions
         private void CopyRoleMembership(SPNode sourceNode, SPNode targetNode, SPCopyRoleMembershipOperation operations)
         {
             string sMessage = "";
-            string str = targetNode is SPList ? "list" : "site";
-            int num1 = 0;
-            int num2 = operations.PartyMap.Count;
+            string sNodeType = targetNode is SPList ? "list" : "site";
+            int iParty = 0;
+            int iParties = operations.PartyMap.Count;
             // The SPS 2003 permissions call is used only for a portal subsite whose version is not
             // 12. Every other target uses the general call.
             XmlNode xml = !targetNode.ParentSite.SharePointVersion.StartsWith("12") && targetNode.ParentSite.IsPortal && (targetNode != targetNode.ParentSite) ? MLPermissionsService.GetSitePermissionsSPS2003(targetNode) : MLPermissionsService.GetSitePermissions(targetNode);
@@ -477,19 +471,19 @@ namespace Brabefen.ViewPoint.Actions
             // can be broken through the extensions service, which is attempted only on version 12.
             if (bool.Parse(xml.Attributes["Inherited"].Value))
             {
-                this.FireActionStatus(0, 0, "This " + str + " inherits permissions from its parent.");
+                this.FireActionStatus(0, 0, "This " + sNodeType + " inherits permissions from its parent.");
                 if (targetNode.ParentSite.SharePointVersion.StartsWith("12"))
                 {
-                    string str1 = (string)null;
-                    bool flag = false;
+                    string sResult = null;
+                    bool bConnected = false;
                     SiteContext siteContext = targetNode.SiteContext;
                     IMLSharePointService service = MLSharePointServiceProxy.GetService(siteContext.Machine);
                     try
                     {
-                        // The flag records that TestConnection succeeded, so that a later failure
+                        // The bConnected records that TestConnection succeeded, so that a later failure
                         // is reported with its own message instead of as a missing service.
                         service.TestConnection();
-                        flag = true;
+                        bConnected = true;
                         sMessage = "Breaking role inheritance";
                         this.FireActionStatus(0, 1, sMessage);
                         string address = "";
@@ -506,24 +500,24 @@ namespace Brabefen.ViewPoint.Actions
                             address = targetNode.Address;
                             guid = ((SPWeb)targetNode).ID;
                         }
-                        str1 = service.BreakRoleInheritance(address, guid, listID, true);
+                        sResult = service.BreakRoleInheritance(address, guid, listID, true);
                         // Any reply that does not contain "Success" is treated as an XML error
                         // document, and its text becomes the exception message.
-                        if (str1.Contains("Success"))
+                        if (sResult.Contains("Success"))
                         {
                             sMessage = "Role inheritance was successfully broken";
                         }
                         else
                         {
                             XmlDocument xmlDocument = new XmlDocument();
-                            xmlDocument.LoadXml(str1);
+                            xmlDocument.LoadXml(sResult);
                             string innerText = xmlDocument.InnerText;
                             throw new Exception("Breaking role inheritance was not successful: " + innerText);
                         }
                     }
                     catch (Exception ex)
                     {
-                        sMessage = flag ? ex.Message : "MLService is not detected. Could not break role inheritance";
+                        sMessage = bConnected ? ex.Message : "MLService is not detected. Could not break role inheritance";
                         throw new Exception(sMessage, ex);
                     }
                 }
@@ -548,8 +542,8 @@ namespace Brabefen.ViewPoint.Actions
                 {
                     if (this.Aborting())
                         return;
-                    ++num1;
-                    sMessage = "Copying user roles: " + num1.ToString() + "/" + num2.ToString() + " - " + key.Name;
+                    ++iParty;
+                    sMessage = "Copying user roles: " + iParty.ToString() + "/" + iParties.ToString() + " - " + key.Name;
                     this.FireActionStatus(0, 1, sMessage);
                     // The party map is indexed by login name for users and by plain name for other
                     // parties such as groups.
@@ -577,8 +571,8 @@ namespace Brabefen.ViewPoint.Actions
                 catch (Exception ex)
                 {
                     ++this.m_iFailures;
-                    string property = "Error: " + ex.Message;
-                    this.FireActionStatus(0, 0, property);
+                    string sError = "Error: " + ex.Message;
+                    this.FireActionStatus(0, 0, sError);
                 }
                 ++this.m_iSuccesses;
             }
@@ -605,24 +599,24 @@ namespace Brabefen.ViewPoint.Actions
                     {
                         // The last URL segment of the personal site is used both as the exclusion
                         // key and as the owner login that is passed to ValidateUser.
-                        string str1 = spSite.Location.URL.Substring(spSite.Location.URL.LastIndexOf('/') + 1);
-                        if (!currentOperation.MySitesToExclude.Contains(str1))
+                        string sOwnerLogin = spSite.Location.URL.Substring(spSite.Location.URL.LastIndexOf('/') + 1);
+                        if (!currentOperation.MySitesToExclude.Contains(sOwnerLogin))
                         {
                             // A slash is added only when the configured path does not already end
                             // with one. For example, path "/personal" and segment "jdoe" give
                             // "/jdoe", which is appended to form ".../personal/jdoe".
-                            currentOperation.SiteCollectionCreationSettings.URL = (currentOperation.SiteCollectionCreationSettings.Path.EndsWith("/") ? "" : "/") + str1;
-                            string str2 = currentOperation.SiteCollectionCreationSettings.WebApplication.URL + currentOperation.SiteCollectionCreationSettings.Path + currentOperation.SiteCollectionCreationSettings.URL;
+                            currentOperation.SiteCollectionCreationSettings.URL = (currentOperation.SiteCollectionCreationSettings.Path.EndsWith("/") ? "" : "/") + sOwnerLogin;
+                            string sTargetUrl = currentOperation.SiteCollectionCreationSettings.WebApplication.URL + currentOperation.SiteCollectionCreationSettings.Path + currentOperation.SiteCollectionCreationSettings.URL;
                             // A site whose computed destination equals its own URL is skipped, so
                             // a site is never copied onto itself.
-                            if (spSite.Location.URL == str2)
+                            if (spSite.Location.URL == sTargetUrl)
                             {
-                                FireActionStatus(0, 0, "Skipping MySite for " + str1 + ": Destination is the same as the source");
+                                FireActionStatus(0, 0, "Skipping MySite for " + sOwnerLogin + ": Destination is the same as the source");
                             }
                             else
                             {
                                 // Find the MySite user name
-                                string mysiteTitle = targetContainer.ValidateUser(str1);
+                                string mysiteTitle = targetContainer.ValidateUser(sOwnerLogin);
                                 try
                                 {
                                     if (this.Aborting())
@@ -643,7 +637,7 @@ namespace Brabefen.ViewPoint.Actions
                                     currentOperation.TemplateMappings = new SPTemplateMappingCollection(spSite, (SPSite)targetContainer);
                                     currentOperation.TemplateMappings.LCID = currentOperation.Language.LCID.ToString();
                                     currentOperation.SiteCollectionCreationSettings.Title = mysiteTitle;
-                                    currentOperation.SiteCollectionCreationSettings.OwnerLogin = str1;
+                                    currentOperation.SiteCollectionCreationSettings.OwnerLogin = sOwnerLogin;
 
                                     InitializeLinkCorrection();
                                     this.CopySiteCollection(spSite, targetContainer);
@@ -661,7 +655,7 @@ namespace Brabefen.ViewPoint.Actions
                                         // Matching on the end of the login name lets a
                                         // domain-prefixed login, such as "DOMAIN\name", match the
                                         // bare URL segment. The first user that matches is used.
-                                        if (user.LoginName.EndsWith(str1))
+                                        if (user.LoginName.EndsWith(sOwnerLogin))
                                         {
                                             strUser = user.LoginName;
                                             break;
@@ -683,7 +677,7 @@ namespace Brabefen.ViewPoint.Actions
                             }
                         }
                         else
-                            FireActionStatus(0, 0, "Skipping MySite for " + str1 + ": Excluded by configuration");
+                            FireActionStatus(0, 0, "Skipping MySite for " + sOwnerLogin + ": Excluded by configuration");
                     }
                 }
             }
