@@ -87,9 +87,9 @@ namespace Brabefen.ViewPoint.Actions
       // loading fails, the options built from the list are used as they are.
       try
       {
-        if (OperationDefaults.HasDefaults((IDefaultable) this.m_options))
+        if (OperationDefaults.HasDefaults(this.m_options))
         {
-          string defaults = OperationDefaults.GetDefaults((IDefaultable) this.m_options);
+          string defaults = OperationDefaults.GetDefaults(this.m_options);
           this.m_options.ImportSettings(defaults);
         }
       }
@@ -108,7 +108,7 @@ namespace Brabefen.ViewPoint.Actions
         SPCopyFile.AddMetadataField(this.m_spListDest);
       try
       {
-        OperationDefaults.SetDefaults((IDefaultable) this.m_options);
+        OperationDefaults.SetDefaults(this.m_options);
       }
       catch
       {
@@ -147,10 +147,10 @@ namespace Brabefen.ViewPoint.Actions
                   return;
                 }
                 FileInfo info = new FileInfo(path);
-                string caption = "Uploading: " + (object) info;
-                this.FireActionStarted((object) info, caption, 0, 1);
+                string caption = "Uploading: " + info;
+                this.FireActionStarted(info, caption, 0, 1);
                 this.LogBytesUploaded(((SPLibrary) this.m_spListDest).UploadDocument(info).FileSize);
-                this.FireActionFinished((object) info, caption, 0, 1);
+                this.FireActionFinished(info, caption, 0, 1);
               }
             }
             this.m_spListDest.ListItems.FetchData();
@@ -195,16 +195,15 @@ namespace Brabefen.ViewPoint.Actions
         {
           // An existing subfolder with the same name is reused. Otherwise one is created, and
           // FetchChildren refreshes SubFolders so the second lookup finds it.
-          IFolder folder1 = (IFolder) this.m_spListDest.SubFolders[directory.Name];
-          SPList listDest = (SPList) null;
-          if (folder1 == null)
+          SPList listDest = null;
+          if (this.m_spListDest.SubFolders[directory.Name] == null)
           {
-            Lists.AddFolder((SPList) this.m_spListDest, directory.Name, (DocumentEditInfo) null);
+            Lists.AddFolder(this.m_spListDest, directory.Name, null);
             this.m_spListDest.FetchChildren();
           }
-          IFolder folder2 = (IFolder) this.m_spListDest.SubFolders[directory.Name];
-          if (folder2 is SPList)
-            listDest = (SPList) folder2;
+          IFolder folder = this.m_spListDest.SubFolders[directory.Name];
+          if (folder is SPList)
+            listDest = (SPList) folder;
           this.CopyDirectory(directory, listDest);
           listDest.ListItems.CommitChanges();
         }
@@ -233,14 +232,13 @@ namespace Brabefen.ViewPoint.Actions
         }
         else
         {
-          object obj = (object) listDest.SubFolders[directoryInfo.Name];
-          SPList spList = (SPList) null;
-          if (obj == null)
+          SPList spList = null;
+          if (listDest.SubFolders[directoryInfo.Name] == null)
           {
-            Lists.AddFolder(listDest, directoryInfo.Name, (DocumentEditInfo) null);
+            Lists.AddFolder(listDest, directoryInfo.Name, null);
             listDest.FetchChildren();
           }
-          IFolder folder = (IFolder) listDest.SubFolders[directoryInfo.Name];
+          IFolder folder = listDest.SubFolders[directoryInfo.Name];
           if (folder is SPList)
             spList = (SPList) folder;
           // Each subfolder's items are edited in their own BeginEdit, CommitChanges and EndEdit
@@ -271,10 +269,10 @@ namespace Brabefen.ViewPoint.Actions
               Thread.Sleep(100);
             }
           }
-          string caption = "Uploading: " + (object) fileInfo;
-          this.FireActionStarted((object) fileInfo, caption, 0, 1);
+          string caption = "Uploading: " + fileInfo;
+          this.FireActionStarted(fileInfo, caption, 0, 1);
           this.LogBytesUploaded(((SPLibrary) listDest).UploadDocument(fileInfo).FileSize);
-          this.FireActionFinished((object) fileInfo, caption, 0, 1);
+          this.FireActionFinished(fileInfo, caption, 0, 1);
         }
         listDest.ListItems.FetchData();
       }
@@ -297,28 +295,28 @@ namespace Brabefen.ViewPoint.Actions
 
     private void CopyFile(FileInfo file, SPList listDst)
     {
-      string caption = "Updating: " + (object) file;
+      string caption = "Updating: " + file;
       try
       {
-        this.FireActionStarted((object) file, caption, 0, 1);
-        SPListItem spListItem = (SPListItem) null;
+        this.FireActionStarted(file, caption, 0, 1);
+        SPListItem spListItem = null;
         // In a library, the item is the one whose FileLeafRef equals the file name. If no match is
         // found, spListItem stays null and the source path is not written. In other lists, each
         // file adds a new item.
         if (listDst is SPLibrary)
         {
           PropertyDescriptor prop = listDst.Fields["FileLeafRef"];
-          int index = listDst.ListItems.Find(prop, (object) file.Name);
+          int index = listDst.ListItems.Find(prop, file.Name);
           if (index >= 0)
             spListItem = (SPListItem) listDst.ListItems[index];
         }
         else
           spListItem = (SPListItem) listDst.ListItems.AddNew();
         if (this.m_options.AddDirectoryMetadata && spListItem != null)
-          spListItem.Properties["ViewPointSourceFile"].SetValue((object) file.FullName);
+          spListItem.Properties["ViewPointSourceFile"].SetValue(file.FullName);
         if (this.m_options.IncludeAttachements)
           spListItem.UploadAttachment(file);
-        this.FireActionFinished((object) file, caption, 0, 1);
+        this.FireActionFinished(file, caption, 0, 1);
       }
       catch (Exception ex)
       {
