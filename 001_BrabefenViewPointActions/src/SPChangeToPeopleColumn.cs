@@ -385,9 +385,9 @@ namespace Brabefen.ViewPoint.Actions
 
 			this.w_changedItems.Items.Clear();
 
-			foreach (SPFieldChanges o1FC in this.FieldChange)
+			foreach (SPFieldChanges fieldChange in this.FieldChange)
 			{
-				otherItems = new string[] { o1FC.MappingFrom, o1FC.MappingTo };
+				otherItems = new string[] { fieldChange.MappingFrom, fieldChange.MappingTo };
 				oLVItem = new ListViewItem(otherItems);
 				this.w_changedItems.Items.Add(oLVItem);
 			}

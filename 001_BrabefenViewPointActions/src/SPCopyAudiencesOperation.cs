@@ -63,10 +63,10 @@ namespace Brabefen.ViewPoint.Actions
     public override void ImportSettings(XmlNode node)
     {
       // If the element is absent, the current mode is kept.
-      XmlNode node1 = node.SelectSingleNode("./PreserveExistingAudiences");
-      if (node1 == null)
+      XmlNode preserveNode = node.SelectSingleNode("./PreserveExistingAudiences");
+      if (preserveNode == null)
         return;
-      this.AudiencePreservation = SPCopyAudiencesOperation.GetAudiencePreservationType(node1.InnerText);
+      this.AudiencePreservation = SPCopyAudiencesOperation.GetAudiencePreservationType(preserveNode.InnerText);
     }
 
     public override string DefaultsKey
@@ -88,9 +88,9 @@ namespace Brabefen.ViewPoint.Actions
 
     public override void FromXml(XmlNode node)
     {
-      XmlNode node1 = node.SelectSingleNode("./PreserveExistingAudiences");
-      if (node1 != null)
-        this.AudiencePreservation = SPCopyAudiencesOperation.GetAudiencePreservationType(node1.InnerText);
+      XmlNode preserveNode = node.SelectSingleNode("./PreserveExistingAudiences");
+      if (preserveNode != null)
+        this.AudiencePreservation = SPCopyAudiencesOperation.GetAudiencePreservationType(preserveNode.InnerText);
       base.FromXml(node);
     }
 

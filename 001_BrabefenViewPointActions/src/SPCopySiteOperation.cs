@@ -889,15 +889,15 @@ namespace Brabefen.ViewPoint.Actions
                     m_listFilters .Clear();
                     if (siteNode.ChildNodes != null)
                     {
-                        foreach (System.Xml.XmlNode node2 in siteNode.ChildNodes)
+                        foreach (System.Xml.XmlNode filterNode in siteNode.ChildNodes)
                         {
-                            System.Xml.XmlNode intNode2 = node2.Attributes["FilterType"];
+                            System.Xml.XmlNode filterTypeNode = filterNode.Attributes["FilterType"];
                             // A child with no FilterType attribute is still loaded and keeps the
                             // default type. A child with an unrecognised type is skipped.
-                            if (intNode2 == null || ListFilter.ListFilterType.IsFilterType(intNode2.InnerText))
+                            if (filterTypeNode == null || ListFilter.ListFilterType.IsFilterType(filterTypeNode.InnerText))
                             {
                                 ListFilter filter = new ListFilter();
-                                filter.FromXml(node2);                                    
+                                filter.FromXml(filterNode);                                    
                                 this.m_listFilters.Add(filter);
                             }
                        }
@@ -918,13 +918,13 @@ namespace Brabefen.ViewPoint.Actions
                     m_siteFilters.Clear();
                     if (siteNode.ChildNodes != null)
                     {
-                        foreach (System.Xml.XmlNode node2 in siteNode.ChildNodes)
+                        foreach (System.Xml.XmlNode filterNode in siteNode.ChildNodes)
                         {
-                            System.Xml.XmlNode intNode2 = node2.Attributes["FilterType"];
-                            if (intNode2 == null || SiteFilter.SiteFilterType.IsFilterType(intNode2.InnerText))
+                            System.Xml.XmlNode filterTypeNode = filterNode.Attributes["FilterType"];
+                            if (filterTypeNode == null || SiteFilter.SiteFilterType.IsFilterType(filterTypeNode.InnerText))
                             {
                                 SiteFilter filter = new SiteFilter();
-                                filter.FromXml(node2);
+                                filter.FromXml(filterNode);
                                 this.m_siteFilters.Add(filter);
                             }
                         }
@@ -1158,13 +1158,13 @@ namespace Brabefen.ViewPoint.Actions
                     m_listFilters .Clear();
                     if (siteNode.ChildNodes != null)
                     {
-                        foreach (System.Xml.XmlNode node2 in siteNode.ChildNodes)
+                        foreach (System.Xml.XmlNode filterNode in siteNode.ChildNodes)
                         {
-                            System.Xml.XmlNode intNode2 = node2.Attributes["FilterType"];
-                            if (intNode2 == null || ListFilter.ListFilterType.IsFilterType(intNode2.InnerText))
+                            System.Xml.XmlNode filterTypeNode = filterNode.Attributes["FilterType"];
+                            if (filterTypeNode == null || ListFilter.ListFilterType.IsFilterType(filterTypeNode.InnerText))
                             {
                                 ListFilter filter = new ListFilter();
-                                filter.FromXml(node2);                                    
+                                filter.FromXml(filterNode);                                    
                                 this.m_listFilters.Add(filter);
                             }
                        }
@@ -1185,13 +1185,13 @@ namespace Brabefen.ViewPoint.Actions
                     m_siteFilters.Clear();
                     if (siteNode.ChildNodes != null)
                     {
-                        foreach (System.Xml.XmlNode node2 in siteNode.ChildNodes)
+                        foreach (System.Xml.XmlNode filterNode in siteNode.ChildNodes)
                         {
-                            System.Xml.XmlNode intNode2 = node2.Attributes["FilterType"];
-                            if (intNode2 == null || SiteFilter.SiteFilterType.IsFilterType(intNode2.InnerText))
+                            System.Xml.XmlNode filterTypeNode = filterNode.Attributes["FilterType"];
+                            if (filterTypeNode == null || SiteFilter.SiteFilterType.IsFilterType(filterTypeNode.InnerText))
                             {
                                 SiteFilter filter = new SiteFilter();
-                                filter.FromXml(node2);
+                                filter.FromXml(filterNode);
                                 this.m_siteFilters.Add(filter);
                             }
                         }

@@ -271,9 +271,9 @@ namespace Brabefen.ViewPoint.Actions
             {
                 list.Add(this.w_lbFilterList.SelectedItems[i]);
             }
-            foreach (object obj2 in list)
+            foreach (object filter in list)
             {
-                this.w_lbFilterList.Items.Remove(obj2);
+                this.w_lbFilterList.Items.Remove(filter);
             }
         }
 
@@ -301,9 +301,9 @@ namespace Brabefen.ViewPoint.Actions
             get
             {
                 List<SPCopySiteOperation.ListFilter> list = new List<SPCopySiteOperation.ListFilter>();
-                foreach (object obj2 in this.w_lbFilterList.Items)
+                foreach (object filter in this.w_lbFilterList.Items)
                 {
-                    list.Add((SPCopySiteOperation.ListFilter) obj2);
+                    list.Add((SPCopySiteOperation.ListFilter) filter);
                 }
                 return list;
             }

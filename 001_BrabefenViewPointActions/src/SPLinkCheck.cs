@@ -1001,13 +1001,13 @@ namespace Brabefen.ViewPoint.Actions
             {
                 foreach(string s in m_SuccessfulItemList)
                 {
-                    string[] flag = s.Split(';');
+                    string[] fields = s.Split(';');
                     writer.WriteStartElement("Item");
-                    writer.WriteAttributeString("ID", flag[0]);
-                    writer.WriteAttributeString("Property", flag[1]);
-                    writer.WriteAttributeString("Address", flag[2]);
-                    writer.WriteAttributeString("TargetUrl", flag[3]);
-                    writer.WriteAttributeString("Result", flag[4]);
+                    writer.WriteAttributeString("ID", fields[0]);
+                    writer.WriteAttributeString("Property", fields[1]);
+                    writer.WriteAttributeString("Address", fields[2]);
+                    writer.WriteAttributeString("TargetUrl", fields[3]);
+                    writer.WriteAttributeString("Result", fields[4]);
                     writer.WriteEndElement();
                 }
             }
@@ -1018,13 +1018,13 @@ namespace Brabefen.ViewPoint.Actions
 
             foreach(string s in m_FailedItemList)
             {
-                string[] flag = s.Split(';');
+                string[] fields = s.Split(';');
                 writer.WriteStartElement("Item");
-                writer.WriteAttributeString("ID", flag[0]);
-                writer.WriteAttributeString("Property", flag[1]);
-                writer.WriteAttributeString("Address", flag[2]);
-                writer.WriteAttributeString("TargetUrl", flag[3]);
-                writer.WriteAttributeString("Result", flag[4]);
+                writer.WriteAttributeString("ID", fields[0]);
+                writer.WriteAttributeString("Property", fields[1]);
+                writer.WriteAttributeString("Address", fields[2]);
+                writer.WriteAttributeString("TargetUrl", fields[3]);
+                writer.WriteAttributeString("Result", fields[4]);
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();            
@@ -1038,13 +1038,13 @@ namespace Brabefen.ViewPoint.Actions
 
                 foreach (string s in m_FlagedItemListSuccessful)
                 {
-                    string[] flag = s.Split(';');
+                    string[] fields = s.Split(';');
                     writer.WriteStartElement("Item");
-                    writer.WriteAttributeString("ID", flag[0]);
-                    writer.WriteAttributeString("Property", flag[1]);
-                    writer.WriteAttributeString("Address", flag[2]);
-                    writer.WriteAttributeString("TargetUrl", flag[3]);
-                    writer.WriteAttributeString("Result", flag[4]);
+                    writer.WriteAttributeString("ID", fields[0]);
+                    writer.WriteAttributeString("Property", fields[1]);
+                    writer.WriteAttributeString("Address", fields[2]);
+                    writer.WriteAttributeString("TargetUrl", fields[3]);
+                    writer.WriteAttributeString("Result", fields[4]);
                     writer.WriteEndElement();
                 }
                 writer.WriteEndElement();
@@ -1054,13 +1054,13 @@ namespace Brabefen.ViewPoint.Actions
 
                 foreach (string s in m_FlagedItemListFailed)
                 {
-                    string[] flag = s.Split(';');
+                    string[] fields = s.Split(';');
                     writer.WriteStartElement("Item");
-                    writer.WriteAttributeString("ID", flag[0]);
-                    writer.WriteAttributeString("Property", flag[1]);
-                    writer.WriteAttributeString("Address", flag[2]);
-                    writer.WriteAttributeString("TargetUrl", flag[3]);
-                    writer.WriteAttributeString("Result", flag[4]);
+                    writer.WriteAttributeString("ID", fields[0]);
+                    writer.WriteAttributeString("Property", fields[1]);
+                    writer.WriteAttributeString("Address", fields[2]);
+                    writer.WriteAttributeString("TargetUrl", fields[3]);
+                    writer.WriteAttributeString("Result", fields[4]);
                     writer.WriteEndElement();
                 }
                 writer.WriteEndElement();

@@ -204,46 +204,46 @@ namespace Brabefen.ViewPoint.Actions
     public override void FromXml(XmlDocument xmlDoc)
     {
       // Without a root element, every setting keeps its current value.
-      XmlNode node1 = xmlDoc.SelectSingleNode("//DialogSettings");
-      if (node1 == null)
+      XmlNode dialogSettings = xmlDoc.SelectSingleNode("//DialogSettings");
+      if (dialogSettings == null)
         return;
-      // A path starting with "//" searches from the document root, not below node1. The first
+      // A path starting with "//" searches from the document root, not below dialogSettings. The first
       // MainDialog anywhere in the file is used.
-      XmlNode node2 = node1.SelectSingleNode("//MainDialog");
-      if (node2 != null)
+      XmlNode mainDialog = dialogSettings.SelectSingleNode("//MainDialog");
+      if (mainDialog != null)
       {
         // Each attribute is optional, and an absent one keeps the current value. A value that
         // cannot be parsed throws, and the settings after it are not read.
-        if (node2.Attributes["height"] != null)
-          this.m_iMainDialogHeight = int.Parse(node2.Attributes["height"].Value);
-        if (node2.Attributes["width"] != null)
-          this.m_iMainDialogWidth = int.Parse(node2.Attributes["width"].Value);
-        if (node2.Attributes["maximized"] != null)
-          this.m_bMainDialogMaximized = bool.Parse(node2.Attributes["maximized"].Value);
+        if (mainDialog.Attributes["height"] != null)
+          this.m_iMainDialogHeight = int.Parse(mainDialog.Attributes["height"].Value);
+        if (mainDialog.Attributes["width"] != null)
+          this.m_iMainDialogWidth = int.Parse(mainDialog.Attributes["width"].Value);
+        if (mainDialog.Attributes["maximized"] != null)
+          this.m_bMainDialogMaximized = bool.Parse(mainDialog.Attributes["maximized"].Value);
       }
-      XmlNode xmlNode1 = node1.SelectSingleNode("//SecondExplorer");
-      if (xmlNode1 != null && xmlNode1.Attributes["show"] != null)
-        this.m_bSecondExplorerShow = bool.Parse(xmlNode1.Attributes["show"].Value);
-      XmlNode xmlNode2 = node1.SelectSingleNode("//PrimaryExplorer");
-      if (xmlNode2 != null && xmlNode2.Attributes["width"] != null)
-        this.m_iPrimaryExplorerWidth = int.Parse(xmlNode2.Attributes["width"].Value);
-      XmlNode node3 = node1.SelectSingleNode("//BatchCopyView");
-      if (node3 != null)
+      XmlNode secondExplorer = dialogSettings.SelectSingleNode("//SecondExplorer");
+      if (secondExplorer != null && secondExplorer.Attributes["show"] != null)
+        this.m_bSecondExplorerShow = bool.Parse(secondExplorer.Attributes["show"].Value);
+      XmlNode primaryExplorer = dialogSettings.SelectSingleNode("//PrimaryExplorer");
+      if (primaryExplorer != null && primaryExplorer.Attributes["width"] != null)
+        this.m_iPrimaryExplorerWidth = int.Parse(primaryExplorer.Attributes["width"].Value);
+      XmlNode batchCopyView = dialogSettings.SelectSingleNode("//BatchCopyView");
+      if (batchCopyView != null)
       {
-        if (node3.Attributes["show"] != null)
-          this.m_bBatchCopyViewShow = bool.Parse(node3.Attributes["show"].Value);
-        if (node3.Attributes["height"] != null)
-          this.m_iBatchCopyViewHeight = int.Parse(node3.Attributes["height"].Value);
+        if (batchCopyView.Attributes["show"] != null)
+          this.m_bBatchCopyViewShow = bool.Parse(batchCopyView.Attributes["show"].Value);
+        if (batchCopyView.Attributes["height"] != null)
+          this.m_iBatchCopyViewHeight = int.Parse(batchCopyView.Attributes["height"].Value);
       }
-      XmlNode xmlNode3 = node1.SelectSingleNode("//SiteUrlsShow");
-      if (xmlNode3 != null && xmlNode3.Attributes["show"] != null)
-        this.m_bSiteUrlsShow = bool.Parse(xmlNode3.Attributes["show"].Value);
+      XmlNode siteUrls = dialogSettings.SelectSingleNode("//SiteUrlsShow");
+      if (siteUrls != null && siteUrls.Attributes["show"] != null)
+        this.m_bSiteUrlsShow = bool.Parse(siteUrls.Attributes["show"].Value);
       // When this element or its attribute is missing, the method returns early and the current
       // value stays.
-      XmlNode xmlNode4 = node1.SelectSingleNode("//ShowListInternalNames");
-      if (xmlNode4 == null || xmlNode4.Attributes["show"] == null)
+      XmlNode listInternalNames = dialogSettings.SelectSingleNode("//ShowListInternalNames");
+      if (listInternalNames == null || listInternalNames.Attributes["show"] == null)
         return;
-      this.m_bListInternalNamesShow = bool.Parse(xmlNode4.Attributes["show"].Value);
+      this.m_bListInternalNamesShow = bool.Parse(listInternalNames.Attributes["show"].Value);
     }
   }
 }

@@ -20,9 +20,7 @@ namespace Brabefen.ViewPoint
         {
             get
             {
-                bool flag;
-                object oExtensionsServiceCheck = m_oExtensionsServiceCheck;
-                lock (oExtensionsServiceCheck)
+                lock (m_oExtensionsServiceCheck)
                 {
                     if (!m_bSettingsLoaded)
                     {
@@ -32,9 +30,8 @@ namespace Brabefen.ViewPoint
                         m_bSettingsLoaded = true;
                         LoadGlobalSettings();
                     }
-                    flag = m_bExtensionsServiceCheck;
+                    return m_bExtensionsServiceCheck;
                 }
-                return flag;
             }
             set
             {
@@ -46,8 +43,7 @@ namespace Brabefen.ViewPoint
         {
             get
             {
-                object oLogFileDirectoryLock = m_oLogFileDirectoryLock;
-                lock (oLogFileDirectoryLock)
+                lock (m_oLogFileDirectoryLock)
                 {
                     if (!m_bSettingsLoaded)
                     {
@@ -62,8 +58,7 @@ namespace Brabefen.ViewPoint
             }
             set
             {
-                object oLogFileDirectoryLock = m_oLogFileDirectoryLock;
-                lock (oLogFileDirectoryLock)
+                lock (m_oLogFileDirectoryLock)
                 {
                     // Assigning the current value skips the test write.
                     if (value != m_sLogFileDirectory)
@@ -80,8 +75,7 @@ namespace Brabefen.ViewPoint
                             string fullName = info.FullName;
                             using (StreamWriter writer = new StreamWriter(fullName))
                             {
-                                string str = "This is a pilot file created by SSMM to ensure that it can create log files in this directory.";
-                                writer.WriteLine(str);
+                                writer.WriteLine("This is a pilot file created by SSMM to ensure that it can create log files in this directory.");
                                 writer.Flush();
                             }
                             // A fresh FileInfo is needed because the first one already cached
@@ -131,8 +125,7 @@ namespace Brabefen.ViewPoint
         {
             try
             {
-                string str = ToXml();
-                SaveFile(SettingsFilePath, str);
+                SaveFile(SettingsFilePath, ToXml());
             }
             catch (Exception)
             {
@@ -178,11 +171,11 @@ namespace Brabefen.ViewPoint
                 // that fails, the exception ends FromXml before ExtensionsServiceCheck is read.
                 LogFileDirectory = node.InnerText;
             }
-            XmlNode node2 = documentElement.SelectSingleNode(".//ExtensionsServiceCheck");
-            if (node2 != null)
+            XmlNode checkNode = documentElement.SelectSingleNode(".//ExtensionsServiceCheck");
+            if (checkNode != null)
             {
                 // Text other than true or false throws here, and LoadGlobalSettings discards that.
-                bExtensionsServiceCheck = Convert.ToBoolean(node2.InnerText);
+                bExtensionsServiceCheck = Convert.ToBoolean(checkNode.InnerText);
             }
         }
 
@@ -208,7 +201,7 @@ namespace Brabefen.ViewPoint
 
         private static string LoadFile(string sFilePath)
         {
-            string str = "";
+            string sData = "";
             if (!File.Exists(sFilePath))
             {
                 throw new Exception("File does not exist.");
@@ -217,14 +210,14 @@ namespace Brabefen.ViewPoint
             StreamReader reader = new StreamReader(stream);
             try
             {
-                str = reader.ReadToEnd();
+                sData = reader.ReadToEnd();
             }
             finally
             {
                 reader.Close();
                 stream.Close();
             }
-            return str;
+            return sData;
         }
     }
 }
