@@ -830,6 +830,6 @@ namespace Microsoft.SharePoint.Utilities
 
 namespace Microsoft.SharePoint.Workflow
 {
-  // 003 imports this namespace; nothing of it is used.
+  // The extensions service imports this namespace; nothing of it is used.
   internal static class NamespacePlaceholder { }
 }
