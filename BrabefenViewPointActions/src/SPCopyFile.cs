@@ -313,7 +313,7 @@ namespace Brabefen.ViewPoint.Actions
         else
           spListItem = (SPListItem) listDst.ListItems.AddNew();
         if (this.m_options.AddDirectoryMetadata && spListItem != null)
-          spListItem.Properties["ViewPointSourceFile"].SetValue(file.FullName);
+          spListItem.Properties[SOURCEMETADATA].SetValue(file.FullName);
         if (this.m_options.IncludeAttachements)
           spListItem.UploadAttachment(file);
         this.FireActionFinished(file, caption, 0, 1);
@@ -348,19 +348,19 @@ namespace Brabefen.ViewPoint.Actions
     private static void AddMetadataField(SPList listDst)
     {
       SPPropertyDescriptorCollection properties = listDst.Fields;
-      bool flag = false;
+      bool bExists = false;
       foreach (SPPropertyDescriptor propertyDescriptor in (PropertyDescriptorCollection) properties)
       {
-        if (propertyDescriptor.DisplayName == "ViewPointSourceFile")
+        if (propertyDescriptor.DisplayName == SOURCEMETADATA)
         {
-          flag = true;
+          bExists = true;
           break;
         }
       }
-      if (flag)
+      if (bExists)
         return;
-      SPField spField = new SPField("ViewPointSourceFile");
-      spField.DisplayName = "ViewPointSourceFile";
+      SPField spField = new SPField(SOURCEMETADATA);
+      spField.DisplayName = SOURCEMETADATA;
       spField.Description = "The directory from which the file was migrated by Brabefen ViewPoint";
       spField.SPType = "Text";
       spField.ReadOnly = false;
