@@ -78,15 +78,15 @@ namespace Brabefen.ViewPoint.Actions
 			{
 				return;
 			}
-			System.Xml.XmlNode xmlNode1 = xmlNode.SelectSingleNode(".//CopyAlerts");
-			if (xmlNode1 != null)
+			System.Xml.XmlNode copyAlertsNode = xmlNode.SelectSingleNode(".//CopyAlerts");
+			if (copyAlertsNode != null)
 			{
-				m_bCopyAlerts = bool.Parse(xmlNode1.InnerText);
+				m_bCopyAlerts = bool.Parse(copyAlertsNode.InnerText);
 			}
-			System.Xml.XmlNode xmlNode2 = xmlNode.SelectSingleNode(".//Recursive");
-			if (xmlNode2 != null)
+			System.Xml.XmlNode recursiveNode = xmlNode.SelectSingleNode(".//Recursive");
+			if (recursiveNode != null)
 			{
-				m_bRecursive = bool.Parse(xmlNode2.InnerText);
+				m_bRecursive = bool.Parse(recursiveNode.InnerText);
 			}
 		}
 	}

@@ -129,13 +129,13 @@ namespace Brabefen.ViewPoint.Actions
           ViewPointActionLogHeader.PrintHeader(this.m_logger, null, (SPNode) this.m_spListDest);
         try
         {
-          int num = this.m_items == null ? 0 : this.m_items.Length;
+          int iCount = this.m_items == null ? 0 : this.m_items.Length;
           // For a library, top-level files are uploaded in a first pass. The RunAction loop below
           // then visits the same paths again and updates the uploaded items, which CopyFile finds
           // by file name.
           if (this.m_spListDest is SPLibrary)
           {
-            for (int index = 0; index < num; ++index)
+            for (int index = 0; index < iCount; ++index)
             {
               string path = (string) this.Items[index];
               if (System.IO.File.Exists(path))
@@ -157,7 +157,7 @@ namespace Brabefen.ViewPoint.Actions
           }
           // Every exit after Initialize, including abort and error, calls Finalize_ before
           // FireBatchFinished. This commits the edit batch opened in Initialize.
-          for (int iCurrent = 0; iCurrent < num; ++iCurrent)
+          for (int iCurrent = 0; iCurrent < iCount; ++iCurrent)
           {
             if (this.Aborting())
             {

@@ -38,8 +38,7 @@ namespace Brabefen.ViewPoint.Actions
 				int[] aiSelected = this.m_aiSelected;
 				for (int i = 0; i < aiSelected.Length; i++)
 				{
-					int num = aiSelected[i];
-					xmlWriter.WriteElementString("ID", num.ToString());
+					xmlWriter.WriteElementString("ID", aiSelected[i].ToString());
 				}
 				xmlWriter.WriteEndElement();
 			}

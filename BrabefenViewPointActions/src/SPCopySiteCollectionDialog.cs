@@ -558,10 +558,10 @@ namespace Brabefen.ViewPoint.Actions
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(xml);
                 XmlNode node = doc.DocumentElement;
-                XmlNode node2 = node.SelectSingleNode("./ExistingWebPartsAction");
-                if (node2 != null)
+                XmlNode actionNode = node.SelectSingleNode("./ExistingWebPartsAction");
+                if (actionNode != null)
                 {
-                    node2.InnerText = dialog.ExistingWebPartsAction.ToString();
+                    actionNode.InnerText = dialog.ExistingWebPartsAction.ToString();
                 }
                 this.CopyWebPartPageOperation.ImportSettings(node);
             }

@@ -41,13 +41,13 @@ namespace Brabefen.ViewPoint.Actions
         private void UpdateList()
         {
             this.w_lvMapList.Items.Clear();
-            foreach (string str in this.Mappings.Keys)
+            foreach (string sSiteName in this.Mappings.Keys)
             {
-                ListViewItem listViewItem = new ListViewItem(str);
+                ListViewItem listViewItem = new ListViewItem(sSiteName);
                 // Sub-item order is source, target, title; the Edit and OK handlers read them back
                 // by index 0, 1 and 2.
-                listViewItem.SubItems.Add(this.Mappings[str].NewSiteUrlName);
-                listViewItem.SubItems.Add(this.Mappings[str].NewSiteTitle);
+                listViewItem.SubItems.Add(this.Mappings[sSiteName].NewSiteUrlName);
+                listViewItem.SubItems.Add(this.Mappings[sSiteName].NewSiteTitle);
                 this.w_lvMapList.Items.Add(listViewItem);
             }
         }
