@@ -138,8 +138,8 @@ namespace Brabefen
 			// line throws.
 			XmlNode mapCollNode = node.SelectSingleNode( "descendant-or-self::MappingCollection" );
 			// ".//Mapping" is relative, so only Mapping elements inside this collection are
-			// added. Loading twice adds the entries again,
-			// and no MappingsChanged event is raised here.
+			// added. Loading twice adds the entries again, and no MappingsChanged event is
+			// raised here.
 			foreach ( XmlNode mapping in mapCollNode.SelectNodes( ".//Mapping" ) )
 			{
 				// Each Mapping element must carry both SourceName and TargetName. A missing

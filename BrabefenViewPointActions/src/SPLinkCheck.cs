@@ -685,13 +685,8 @@ namespace Brabefen.ViewPoint.Actions
         /// </summary>
         private bool IsHtmlField(SPListItemCollection items, string fieldname)
         {
-            for (int i = 0; i < items.Properties.Count; i++)
-            {
-                SPPropertyDescriptor s = (SPPropertyDescriptor)items.Properties[i];
-                if (s != null && s.Name == fieldname)
-                    return s.SPType == "HTML";
-            }
-            return false;
+            SPPropertyDescriptor field = items.Properties[fieldname] as SPPropertyDescriptor;
+            return field != null && field.SPType == "HTML";
         }
 
         /// <summary>

@@ -217,8 +217,7 @@ namespace Brabefen.ViewPoint.Actions
             
             string extraInfo = "<UpdateWorkflow>";
 
-            // Comments are XML-escaped before they are inserted into the
-            // instruction document.
+            // Comments are XML-escaped before they are inserted into the instruction document.
             extraInfo += (settings.CheckIn) ? "<Checkin>" + System.Security.SecurityElement.Escape(settings.CheckInComment) + "</Checkin>" : "";
             extraInfo += (settings.Publish) ? "<Publish>" + System.Security.SecurityElement.Escape(settings.PublishComment) + "</Publish>" : "";
             extraInfo += (settings.Approve) ? "<Approve>" + System.Security.SecurityElement.Escape(settings.ApproveComment) + "</Approve>" : "";

@@ -316,7 +316,9 @@ namespace Brabefen.ViewPoint.Actions
 				this.w_txtFindValue.Text = this.m_expr.Value;
 				this.w_txtReplaceValue.Text = this.m_expr.ReplaceValue;
 				this.w_checkBoxMatchCase.Checked = this.m_expr.IsCaseSensitive;
-				this.w_comboField.SelectedItem = ( this.m_expr.Property == null ) ? null : ( this.m_expr.Property is SPPropertyDescriptor ) ? ((SPPropertyDescriptor)this.m_expr.Property).DisplayName + " (" + this.m_expr.Property.Name + ")" : this.m_expr.Property.Name;
+				// A SharePoint field is listed as "DisplayName (Name)", which SelectProperty finds.
+				if( this.m_expr.Property == null || !SelectProperty( this.m_expr.Property ) )
+					this.w_comboField.SelectedItem = ( this.m_expr.Property != null ) ? this.m_expr.Property.Name : null;
 				this.w_comboOperand.SelectedItem = this.m_expr.Operand;
 			}
 		}

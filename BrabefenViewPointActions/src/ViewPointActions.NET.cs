@@ -207,8 +207,8 @@ namespace Brabefen.ViewPoint.Actions
       XmlNode dialogSettings = xmlDoc.SelectSingleNode("//DialogSettings");
       if (dialogSettings == null)
         return;
-      // A path starting with "//" searches from the document root, not below dialogSettings. The first
-      // MainDialog anywhere in the file is used.
+      // A path starting with "//" searches from the document root, not below dialogSettings.
+      // The first MainDialog anywhere in the file is used.
       XmlNode mainDialog = dialogSettings.SelectSingleNode("//MainDialog");
       if (mainDialog != null)
       {
