@@ -918,6 +918,8 @@ namespace Brabefen.SharePoint.Service
                         }
                         catch (Exception)
                         {
+                            // The outer handler logs the failure and reports it to the caller.
+                            throw;
                         }
                     }
                     finally

@@ -1256,6 +1256,8 @@ namespace Brabefen.SharePoint.Service
           }
           catch (Exception)
           {
+            // the outer handler logs the failure and reports it to the caller
+            throw;
           }
         }
         finally

@@ -596,10 +596,9 @@ namespace Brabefen.ViewPoint.Actions
 													}
 												}
 											}
-											// This throws when no default or matching value
-											// mapping exists and oVal stays null. The catch below
-											// swallows it, so the field is left unset.
-											oVal = defaultValue.ToString() == "<!--empty--!>" ? "" : defaultValue;
+											// With no default or matching value mapping the
+											// target value is null, so the field is emptied.
+											oVal = defaultValue != null && defaultValue.ToString() == "<!--empty--!>" ? "" : defaultValue;
 
 											if (oVal != null && oVal.ToString() != "")
 											{
@@ -616,7 +615,11 @@ namespace Brabefen.ViewPoint.Actions
 									}
 								}
 							}
-							catch (Exception) { }
+							catch (Exception ex)
+							{
+								FireActionStatus(0, 0, "Warning: Failed to copy field " + spSrcPropDescr.Name + ": " + ex.Message);
+								m_iWarnings++;
+							}
 						}
 					}
 

@@ -75,10 +75,8 @@ namespace Brabefen.ViewPoint.Actions
 
             m_userLoginNames = dialog.getSelectedLoginNames();
 
-            // The change event fires before m_bConfigured is set, so handlers still see the
-            // earlier configured state.
-            this.FireChanged();
             m_bConfigured = true;
+            this.FireChanged();
             try
             {
                 // Any failure to store defaults is swallowed; the configuration itself has already

@@ -392,8 +392,8 @@ namespace Brabefen.ViewPoint.Actions
                     return;
                 }
 
-                // Service availability and root status are read from the target site, not from the
-                // site being changed, so pushed sites follow the target's conditions.
+                // Service availability is read from the target site, not from the site being
+                // changed, so pushed sites follow the target's conditions.
                 if (this.TargetWeb.ParentSite.SPExtensionsServiceRunning)
                 {
                     try
@@ -430,8 +430,8 @@ namespace Brabefen.ViewPoint.Actions
                 }
             }
 
-            // Global navigation inheritance is skipped when the target is the root site.
-            if (this.m_changeTopNavBar && this.TargetWeb.ParentSite.SPExtensionsServiceRunning && !this.TargetWeb.IsRootWeb)
+            // Global navigation inheritance is skipped for the root site, which has no parent.
+            if (this.m_changeTopNavBar && this.TargetWeb.ParentSite.SPExtensionsServiceRunning && !web.IsRootWeb)
             {
                 try
                 {

@@ -8,7 +8,7 @@ namespace Brabefen.Interop
 	/// </summary>
 	public class MLFileInfo : MLFileSystemObjectInfo
 	{
-		private int m_size;
+		private long m_size;
         private MLDirectoryInfo m_directory;
                 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Brabefen.Interop
         /// <summary>
         /// Returns the size of the file defined in this instance of MLFileInfo.
         /// </summary>
-        public int Length
+        public long Length
 		{
 			get{ return m_size; }
 		}
@@ -123,10 +123,8 @@ namespace Brabefen.Interop
         protected override void LoadData( DirAccess.WIN32_FIND_DATA data )
         {
             base.LoadData( data );
-            // The high and low words are added together, not combined by shifting the high part,
-            // then cast to int. A file under 4 GB has a high word of 0, so its size equals the low
-            // word.
-            m_size = ( int ) ( data.nFileSizeHigh + data.nFileSizeLow );
+            // The high word holds the upper 32 bits of the size.
+            m_size = ( ( long ) data.nFileSizeHigh << 32 ) + data.nFileSizeLow;
         }
 	}
 

@@ -57,6 +57,11 @@ namespace Brabefen.Tests.Core
 
             created.Delete();
             Assert.False(new MLFileInfo(missing.FullName).Exists);
+
+            // A file of 3 GB (sparse, so it takes no room) has its full length.
+            using (FileStream stream = File.Create(Path.Combine(m_root, "big.bin")))
+                stream.SetLength(3L << 30);
+            Assert.Equal(3L << 30, new MLFileInfo(Path.Combine(m_root, "big.bin")).Length);
         }
     }
 }

@@ -53,6 +53,23 @@ namespace Brabefen.Tests.Jobs
 
       Store.SPList copied = new Store.SPSite(targetStore.Url).RootWeb.Lists["Announcements"];
       Assert.Equal(new[] { "Picnic/C-Picnic", "Meeting/C-Meeting" }, copied.Items.Cast<Store.SPListItem>().Select(i => i["Title"] + "/" + i["Reference"]).ToArray());
+
+      // Picnic pasted again onto its copy (same ID, not appended), through a value mapping without a default,
+      // once its Code is emptied at the source: the copy's Reference is emptied too, not left as it was.
+      Store.SPListItem picnic = announcements.GetItemById(1);
+      picnic["Code"] = null;
+      picnic.Update();
+      operation.CopyListSettings.Append = false;
+      operation.SelectedItemIDs = new[] { 1 };
+      PropertyMapping reference = (PropertyMapping)operation.CopyListSettings.PropertyMapper.MappedProperties[0];
+      reference.ValueMappings = new ValueMappingList();
+      reference.ValueMappings.Add(new ValueMapping("C-Meeting", "M"));
+      source = CopyRun.Connect(sourceStore.ServerRelativeUrl).Lists["Announcements"];
+      target = CopyRun.Connect(targetStore.ServerRelativeUrl).Lists["Announcements"];
+      SPCopyList again = CopyRun.Run(operation, "CopySelected", source, target, operation);
+      copied = new Store.SPSite(targetStore.Url).RootWeb.Lists["Announcements"];
+      Assert.Equal(new[] { "Picnic/", "Meeting/C-Meeting" }, copied.Items.Cast<Store.SPListItem>().Select(i => i["Title"] + "/" + i["Reference"]).ToArray());
+      Assert.Equal(0, CopyRun.Field<int>(again, "m_iWarnings"));
     }
 
     [Fact]

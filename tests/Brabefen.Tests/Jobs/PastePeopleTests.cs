@@ -48,6 +48,11 @@ namespace Brabefen.Tests.Jobs
       operation.SourceNode = source.Location;
       operation.DestinationContainer = target.Location;
       operation.CopyListSettings.IncludeItems = false;
+      // Confirmed in its dialog, as pasting does: whoever hears of the change finds the operation configured.
+      bool bConfiguredWhenChanged = false;
+      operation.ObjectChanged += () => bConfiguredWhenChanged = operation.IsConfigured;
+      Assert.True(PasteItemsTests.Accept(operation.Configure));
+      Assert.True(bConfiguredWhenChanged);
 
       SPCopyList action = CopyRun.Run(operation, "CopyUsers", source, target);
 

@@ -99,6 +99,17 @@ namespace Brabefen.Tests.Jobs
       Assert.True(team.TreeViewEnabled);
       Assert.False(team.InheritsNavigation);
       Assert.Equal(SPWeb.SPCurrentNavigationSettings.CurrentNavigationTypes.ShowSiblings, team.CurrentNavigationSettings.NavigationInheritance);
+
+      // Set on the root site and pushed to its sub sites: the sub site inherits the top bar again.
+      SPNavSettingsChange fromRoot = new SPNavSettingsChange();
+      fromRoot.TargetWeb = CopyRun.Connect(store.ServerRelativeUrl);
+      fromRoot.TargetWeb.ParentSite.CheckSPExtensionsService();
+      CopyRun.Set(fromRoot, "m_changeTopNavBar", true);
+      CopyRun.Set(fromRoot, "m_inheritTopNavBar", true);
+      CopyRun.Set(fromRoot, "m_pushToSubWebs", true);
+      Assert.True(fromRoot.Initialize());
+      CopyRun.Call(fromRoot, "PushToSubSite", fromRoot.TargetWeb.SubWebs["team"]);
+      Assert.True(CopyRun.Connect(store.ServerRelativeUrl).SubWebs["team"].InheritsNavigation);
     }
 
     [Fact]

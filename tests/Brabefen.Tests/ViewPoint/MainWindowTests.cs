@@ -100,6 +100,19 @@ namespace Brabefen.Tests.ViewPoint
         Assert.EndsWith(path + "/team", batch[0].DestinationContainer.Node.Address);
         Assert.True(full.BatchCopyViewShowing);
         Assert.True(full.BatchFileDirty);
+
+        // Copied after the master page gallery, the site's child lists paste as lists; copied after the portal
+        // listings, the site's alerts paste as alerts.
+        m_user.Click(primary, root, "Copy master page gallery");
+        m_user.Click(primary, root, "Copy all child lists");
+        m_user.Click(second, team, "Paste lists in batch...");
+        Assert.True(batch.Count > 2);
+        Assert.All(batch, operation => Assert.Equal(typeof(SPCopyListOperation), operation.GetType()));
+        CopyRun.Field<TreeView>(primary, "w_treeView").SelectedNode = root;
+        CopyRun.Call(primary, "On_mnuItemCopyPortalListing_Click", null, EventArgs.Empty);
+        m_user.Click(primary, root, "Copy alerts");
+        m_user.Click(second, team, "Paste alerts in batch...");
+        Assert.IsType<SPCopyAlertsOperation>(batch.Last());
       }
     }
 

@@ -815,6 +815,14 @@ namespace Brabefen.ViewPoint.Widgets
                 SelectedItems = selectedItems;
                 m_bCopyRoleMembershipSelected = false;
                 m_bCopyWebPartsSelected = false;
+                m_bCopyMySitesSelected = false;
+                m_bCopyUsersSelected = false;
+                m_bCopyViewsSelected = false;
+                m_bCopyAlertsSelected = false;
+                m_bCopyPortalListingSelected = false;
+                m_bCopyPagesGallerySelected = false;
+                m_bCopyAudiencesSelected = false;
+                m_bCopyNavigationSelected = false;
             }
             catch (Exception except)
             {
@@ -1853,6 +1861,7 @@ namespace Brabefen.ViewPoint.Widgets
                 m_bCopyMySitesSelected = false;
                 m_bCopyUsersSelected = false;
                 m_bCopyViewsSelected = false;
+                m_bCopyPortalListingSelected = false;
                 m_bCopyPagesGallerySelected = false;
                 m_bCopyAudiencesSelected = false;
                 m_bCopyNavigationSelected = false;
@@ -1898,6 +1907,7 @@ namespace Brabefen.ViewPoint.Widgets
                 SelectedItems = null;
                 m_bCopyMySitesSelected = false;
                 m_bCopyPortalListingSelected = false;
+                m_bCopyPagesGallerySelected = false;
                 m_bCopyAudiencesSelected = false;
                 m_bCopyNavigationSelected = false;
 
